@@ -4,7 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.IO;
 using CommonUtilsCore;
-using CommonUtilsCore.Logger;
+using static CommonUtilsCore.Logger;
 using static CommonUtilsCore.GlobalLog;
 using DBConnectionCore;
 using DBUpdateCore;
@@ -117,7 +117,7 @@ namespace DatabaseDefinitionCore
                 // While these flags are 1, the condition is false and the database is always
                 // opened, whatever folders exist.
                 int TotalActive = 1;
-                if (TotalActive == 0 && !Directory.Exists(StartParameters.ApplicationPath + "\\Total"))
+                if (TotalActive == 0 && !Directory.Exists(StartParameters.ApplicationPath + Path.DirectorySeparatorChar + "Total"))
                 {
                 }
                 else
@@ -137,7 +137,7 @@ namespace DatabaseDefinitionCore
                 }
 
                 int ServiceActive = 1;
-                if (ServiceActive == 0 && !Directory.Exists(StartParameters.ApplicationPath + "\\Service"))
+                if (ServiceActive == 0 && !Directory.Exists(StartParameters.ApplicationPath + Path.DirectorySeparatorChar + "Service"))
                 {
                 }
                 else
@@ -154,7 +154,7 @@ namespace DatabaseDefinitionCore
                 }
 
                 int HistoryActive = 1;
-                if (HistoryActive == 0 && !Directory.Exists(StartParameters.ApplicationPath + "\\Service"))
+                if (HistoryActive == 0 && !Directory.Exists(StartParameters.ApplicationPath + Path.DirectorySeparatorChar + "Service"))
                 {
                 }
                 else
@@ -169,7 +169,7 @@ namespace DatabaseDefinitionCore
                 }
 
                 int LedgerBaseActive = 1;
-                if (LedgerBaseActive == 0 && !Directory.Exists(StartParameters.ApplicationPath + "\\Ledger"))
+                if (LedgerBaseActive == 0 && !Directory.Exists(StartParameters.ApplicationPath + Path.DirectorySeparatorChar + "Ledger"))
                 {
                 }
                 else
@@ -185,7 +185,7 @@ namespace DatabaseDefinitionCore
 
 
                 int FundActive = 1;
-                if (FundActive == 0 && !Directory.Exists(StartParameters.ApplicationPath + "\\Fund"))
+                if (FundActive == 0 && !Directory.Exists(StartParameters.ApplicationPath + Path.DirectorySeparatorChar + "Fund"))
                 {
                 }
                 else
@@ -212,24 +212,24 @@ namespace DatabaseDefinitionCore
                 {
                     // These modules depend only on a subfolder of the install path existing, not
                     // on a database.
-                    if (Directory.Exists(StartParameters.ApplicationPath + "\\Stocks"))
+                    if (Directory.Exists(StartParameters.ApplicationPath + Path.DirectorySeparatorChar + "Stocks"))
                     {
                         AllowedModules.Stocks = true;
                         AllowedModules.Index = true;
                     }
 
-                    if (Directory.Exists(StartParameters.ApplicationPath + "\\Bonds"))
+                    if (Directory.Exists(StartParameters.ApplicationPath + Path.DirectorySeparatorChar + "Bonds"))
                     {
                         AllowedModules.Bonds = true;
                     }
 
 
-                    if (Directory.Exists(StartParameters.ApplicationPath + "\\Derivat"))
+                    if (Directory.Exists(StartParameters.ApplicationPath + Path.DirectorySeparatorChar + "Derivat"))
                     {
                         AllowedModules.Derivat = true;
                     }
 
-                    if (Directory.Exists(StartParameters.ApplicationPath + "\\Money"))
+                    if (Directory.Exists(StartParameters.ApplicationPath + Path.DirectorySeparatorChar + "Money"))
                     {
                         AllowedModules.Money = true;
                     }
@@ -328,7 +328,7 @@ namespace DatabaseDefinitionCore
                 // be the parent. Each cut is the folder name length plus one separator. For
                 // example, "InvestorJoinMain" is 16 characters, so 17 are removed, and 18 when a
                 // trailing backslash is present.
-                if (!File.Exists(strPath + "\\SQLINFO.SYS"))
+                if (!File.Exists(strPath + Path.DirectorySeparatorChar + "SQLINFO.SYS"))
                 {
                     if (strPath.EndsWith("InvestorJoinMain"))
                     {
@@ -376,9 +376,9 @@ namespace DatabaseDefinitionCore
             // settings file is found.
             InvestorJoinPath = strPath;
 
-            if (File.Exists(strPath + "\\SQLINFO.SYS"))
+            if (File.Exists(strPath + Path.DirectorySeparatorChar + "SQLINFO.SYS"))
             {
-                filePath = strPath + "\\SQLINFO.SYS";
+                filePath = strPath + Path.DirectorySeparatorChar + "SQLINFO.SYS";
                 string msg = "SQLINFO.SYS file found in the Application path " + strPath;
                 StaticLog.Log("GetSettingsFromFile()", msg, LogLevel.Full, "GetSettingsFromFile");
                 IsSQLServer = true;
