@@ -6,7 +6,7 @@ using System.Data.SqlClient;
 using Dapper;
 using Dapper.Contrib.Extensions;
 using CommonUtilsCore;
-using CommonUtilsCore.GlobalLog;
+using static CommonUtilsCore.GlobalLog;
 using DatabaseDefinitionCore;
 using DataAccessLibrary;
 using DatabaseHandler = DatabaseDefinitionCore.DatabaseHandler;

@@ -1,4 +1,3 @@
-using BusinessBaseCore.Entities;
 using CommonUtilsCore;
 using DatabaseDefinitionCore;
 using Dapper.Contrib.Extensions;

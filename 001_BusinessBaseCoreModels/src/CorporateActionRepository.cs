@@ -1,7 +1,7 @@
 using BusinessBaseCore.Models;
 using CommonUtilsCore;
-using CommonUtilsCore.GlobalLog;
-using CommonUtilsCore.Logger;
+using static CommonUtilsCore.GlobalLog;
+using static CommonUtilsCore.Logger;
 using DatabaseDefinitionCore;
 using System;
 using System.Collections.Generic;

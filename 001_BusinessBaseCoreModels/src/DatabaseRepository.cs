@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data;
-using CommonUtilsCore.GlobalLog;
+using static CommonUtilsCore.GlobalLog;
 using DataAccessLibrary;
 using DBUpdateCore;
 using DBConnectionCore;

@@ -8,7 +8,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using DatabaseDefinitionCore;
 using RestSharp;
-using CommonUtilsCore.Constants;
 using CommonUtilsCore;
 
 

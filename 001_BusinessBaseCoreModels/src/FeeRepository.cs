@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using CommonUtilsCore;
 using DataAccessLibrary;
 using DBConnectionCore;
-using CommonUtilsCore.GlobalLog;
+using static CommonUtilsCore.GlobalLog;
 using DatabaseDefinitionCore;
 
 namespace BusinessBaseCore.Models

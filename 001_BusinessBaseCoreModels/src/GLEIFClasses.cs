@@ -47,6 +47,23 @@ namespace BusinessBaseCore.Models
         public UnnamedType PostalCode { get; set; }
     }
 
+    /// <summary>
+    /// The entity part of a GLEIF record.
+    /// </summary>
+    public class Entity
+    {
+        [JsonPropertyName("LegalName")]
+        public LegalName LegalName { get; set; }
+        [JsonPropertyName("LegalAddress")]
+        public LEIAddress LegalAddress { get; set; }
+        [JsonPropertyName("HeadquartersAddress")]
+        public LEIAddress HeadquartersAddress { get; set; }
+        [JsonPropertyName("RegistrationAuthority")]
+        public RegistrationAuthority RegistrationAuthority { get; set; }
+        [JsonPropertyName("LegalForm")]
+        public LegalForm LegalForm { get; set; }
+    }
+
     public class LegalForm
     {
         [JsonPropertyName("EntityLegalFormCode")]
@@ -67,6 +84,17 @@ namespace BusinessBaseCore.Models
         public UnnamedType RegistrationAuthorityId { get; set; }
         [JsonPropertyName("RegistrationAuthorityEntityID")]
         public UnnamedType RegistrationAuthorityEntityId { get; set; }
+    }
+
+    /// <summary>
+    /// The registration part of a GLEIF record.
+    /// </summary>
+    public class Registration
+    {
+        [JsonPropertyName("InitialRegistrationDate")]
+        public UnnamedDateType InitialRegistrationDate { get; set; }
+        [JsonPropertyName("ValidationAuthority")]
+        public ValidationAuthority ValidationAuthority { get; set; }
     }
 
     public class UnnamedDateType

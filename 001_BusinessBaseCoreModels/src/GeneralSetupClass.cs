@@ -13,7 +13,7 @@ namespace BusinessBaseCore.Models
         /// [Key] tells Dapper.Contrib the database generates AutoID. Insert leaves it out and
         /// returns the new value.
         /// </summary>
-        [KeyAttribute]
+        [Dapper.Contrib.Extensions.Key]
         public long AutoID { get; set; }
         public string Company { get; set; }
         public string LogoFile { get; set; }

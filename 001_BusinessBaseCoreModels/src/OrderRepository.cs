@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using CommonUtilsCore;
-using CommonUtilsCore.GlobalLog;
+using static CommonUtilsCore.GlobalLog;
 using Dapper;
 using DatabaseDefinitionCore;
 using System.Data.Common;

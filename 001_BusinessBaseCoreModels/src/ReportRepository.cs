@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using CommonUtilsCore;
-using CommonUtilsCore.GlobalLog;
+using static CommonUtilsCore.GlobalLog;
 using Dapper;
 using DatabaseDefinitionCore;
 using DBConnectionCore;

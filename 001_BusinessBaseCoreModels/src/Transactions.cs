@@ -315,7 +315,7 @@ namespace BusinessBaseCore.Models
     [Table("ProTransLink")]
     public class TransLink
     {
-        [Key]
+        [Dapper.Contrib.Extensions.Key]
         public long AutoID { get; set; }
         [ExplicitKey]
         public long Transnumber { get; set; }

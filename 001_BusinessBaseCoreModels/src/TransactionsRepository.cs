@@ -1,5 +1,5 @@
 using CommonUtilsCore;
-using CommonUtilsCore.GlobalLog;
+using static CommonUtilsCore.GlobalLog;
 using DatabaseDefinitionCore;
 using DBConnectionCore;
 using Dapper;
@@ -17,7 +17,7 @@ using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
-using CommonUtilsCore.Logger;
+using static CommonUtilsCore.Logger;
 
 namespace BusinessBaseCore.Models
 {

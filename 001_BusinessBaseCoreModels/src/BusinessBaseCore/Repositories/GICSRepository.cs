@@ -7,7 +7,7 @@ using BusinessBaseCore.Models;
 using System.Data;
 using Dapper;
 
-namespace BusinessBaseCore.Repositories
+namespace BusinessBaseCore.Models
 {
     public class GICSRepository
     {

@@ -5,16 +5,11 @@ using System.Linq;
 using Dapper;
 using BusinessBaseCore.Models;
 using CommonUtilsCore;
-using CommonUtilsCore.CSV;
 using DatabaseDefinitionCore;
-using DataAccessCore;
-using DataAccessCore.Enums;
-using DataAccessCore.Models;
 using Microsoft.Extensions.Configuration;
 using Newtonsoft.Json;
-using DBConnectionCore.PostgreSQL;
 
-namespace BusinessBaseCore.Repositories
+namespace BusinessBaseCore.Models
 {
     public class HistoryRepository : BaseRepository, IHistoryRepository
     {

@@ -1,0 +1,6 @@
+namespace BusinessBaseCore.Models
+{
+    public class CountryRepository : BaseRepository
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace BusinessBaseCore.Models
+{
+    /// <summary>
+    /// The members of CashFlowRepository that its callers use through this interface.
+    /// </summary>
+    public interface ICashFlowRepository
+    {
+    }
+}
