@@ -1160,7 +1160,7 @@ namespace CommonUtilsCore
             return new string[] { "" };
         }
 
-        public static Y CloneObject<T, Y>(T sourceObj, Y destObj, IList<string> changedColumns)
+        public static Y CloneObject<T, Y>(this T sourceObj, Y destObj, IList<string> changedColumns = null)
         {
             if (destObj == null)
             {

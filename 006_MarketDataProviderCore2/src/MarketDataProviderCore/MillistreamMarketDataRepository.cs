@@ -4,7 +4,6 @@ using DatabaseDefinitionCore;
 using CommonUtilsCore;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
-using CommonUtilsCore.Stocks;
 using System.Linq;
 using DBConnectionCore;
 using System.Xml.Serialization;
@@ -12,10 +11,8 @@ using System.Net;
 using RestSharp;
 using Newtonsoft.Json;
 using System.IO;
-using UtilsCore.Logging;
-using CommonUtilsCore.Logger;
+using static CommonUtilsCore.Logger;
 using Microsoft.IdentityModel.Tokens;
-using CommonUtilsCore.Securities;
 using System.Data.Common;
 
 namespace MarketDataProviderCore

@@ -13,7 +13,6 @@ using RestSharp;
 using System.Runtime.InteropServices;
 using System.Net.Http;
 using System.Reflection;
-using BusinessBaseCore.Symbols;
 
 namespace MarketDataProviderCore
 {
@@ -50,9 +49,8 @@ namespace MarketDataProviderCore
 
                 GlobalLog.StaticLog = new Logger();
 
-                // The log file goes in the base directory. The path already ends with a separator,
-                // so the result contains a doubled slash, which Windows tolerates.
-                GlobalLog.StaticLog.LogFile = AppDomain.CurrentDomain.BaseDirectory + @"\HistoricPriceLog.txt";
+                // The log file goes in the base directory.
+                GlobalLog.StaticLog.LogFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "HistoricPriceLog.txt");
 
                 string argVal = string.Join(" ", args);
                 if (argVal == "")
@@ -90,9 +88,10 @@ namespace MarketDataProviderCore
                     System.Console.WriteLine("commonMarketDataRep = new CommonMarketDataRepository();");
                 commonMarketDataRep = new CommonMarketDataRepository();
 
-                // Attaches to the console of the parent process, if there is one. The return value
-                // is ignored, so a failure here does not stop the run.
-                AttachConsole(ATTACH_PARENT_PROCESS);
+                // Attaches to the console of the parent process, if there is one (kernel32, so
+                // Windows only). The return value is ignored, so a failure here does not stop the run.
+                if (OperatingSystem.IsWindows())
+                    AttachConsole(ATTACH_PARENT_PROCESS);
                 if (showDebugInfo)
                     System.Console.WriteLine("StartParameters.SymbolCriteria = \"\";");
                 // Reset before InitializeStartParameters, which parses args and may set it again.

@@ -11,7 +11,7 @@ using System.Net;
 using Newtonsoft.Json;
 using RestSharp;
 using MarketDataProviderCore2;
-using YahooHistory;
+using static MarketDataProviderCore.YahooHistory;
 
 namespace MarketDataProviderCore
 {
@@ -126,10 +126,10 @@ namespace MarketDataProviderCore
                                 // batches the progress value can exceed it.
                                 if (count == 0)
                                 {
-                                    this.ProgressMax = rapidAPISummary.quote.Count;
+                                    e.ProgressMax = rapidAPISummary.quote.Count;
                                 }
                                 count++;
-                                this.ProgressValue= count;
+                                e.ProgressValue= count;
                                 
                                 WriteLine("-----------------------");
                               

@@ -1,3 +1,4 @@
+using YahooResult = MarketDataProviderCore.Quote;
 using BusinessBaseCore.Models;
 using CommonUtilsCore;
 using DatabaseDefinitionCore;
@@ -277,11 +278,11 @@ namespace MarketDataProviderCore
                                             // An explicit StartDate wins only inside that window
                                             // and before today. With PricesFromLast set, it must
                                             // also not be earlier than the last stored date.
-                                            if (StartDate < DateTime.Today && StartDate >= dtFromDefault)
+                                            if (StartParameters.StartDate < DateTime.Today && StartParameters.StartDate >= dtFromDefault)
                                             {
-                                                if (!PricesFromLast || StartDate >= Parse.ParseDate((dtFrom??"").ToString(), "mm.DD.yyyy"))
+                                                if (!PricesFromLast || StartParameters.StartDate >= Parse.ParseDate((dtFrom??"").ToString(), "mm.DD.yyyy"))
                                                 {
-                                                    dtFromCalc = StartDate;
+                                                    dtFromCalc = StartParameters.StartDate;
                                                 }
                                             }
                                             // hoursAdded is 0 here, so localDateTime is the

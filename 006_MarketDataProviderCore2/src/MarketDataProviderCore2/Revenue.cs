@@ -1,0 +1,8 @@
+namespace MarketDataProviderCore2;
+
+public class Revenue
+{
+    public long raw { get; set; }
+    public string fmt { get; set; }
+    public string longFmt { get; set; }
+}
