@@ -79,15 +79,19 @@ namespace MarketDataProviderCore
             StartParameters.MillistreamUser = Program.Configuration.GetValue<string>("MarketDataProvider:Millistream:MillistreamUser");
             StartParameters.MillistreamDomain = Program.Configuration.GetValue<string>("MarketDataProvider:Millistream:MillistreamDomain");
             StartParameters.MillistreamPort = Program.Configuration.GetValue<string>("MarketDataProvider:Millistream:MillistreamPort");
+            StartParameters.MillistreamUrl = Program.Configuration.GetValue<string>("MarketDataProvider:Millistream:MillistreamUrl") ?? "";
             //---------RapidAPI parameters--------------
 
             StartParameters.UseRapidAPI = Program.Configuration.GetValue<bool>("MarketDataProvider:RapidAPI:UseRapidAPI");
             StartParameters.SetRapidAPICode = Program.Configuration.GetValue<bool>("MarketDataProvider:RapidAPI:SetRapidAPICode");
             StartParameters.RapidAPIKey = Program.Configuration.GetValue<string>("MarketDataProvider:RapidAPI:RapidAPIKey");
+            StartParameters.RapidAPIQuoteUrl = Program.Configuration.GetValue<string>("MarketDataProvider:RapidAPI:RapidAPIQuoteUrl") ?? "https://yahoo-finance15.p.rapidapi.com";
+            StartParameters.RapidAPIStockUrl = Program.Configuration.GetValue<string>("MarketDataProvider:RapidAPI:RapidAPIStockUrl") ?? "https://apidojo-yahoo-finance-v1.p.rapidapi.com";
             //---------Yahoo parameters---------------
 
             StartParameters.UseYahoo = Program.Configuration.GetValue<bool>("MarketDataProvider:Yahoo:UseYahoo");
             StartParameters.YahooKey = Program.Configuration.GetValue<string>("MarketDataProvider:Yahoo:YahooKey");
+            StartParameters.YahooUrl = Program.Configuration.GetValue<string>("MarketDataProvider:Yahoo:YahooUrl") ?? "https://yfapi.net";
             StartParameters.SetYahooCode = Program.Configuration.GetValue<bool>("MarketDataProvider:Yahoo:SetYahooCode");
             StartParameters.SymbolCriteria = Program.Configuration.GetValue<string>("MarketDataProvider:SymbolCriteria");
 
@@ -295,7 +299,7 @@ namespace MarketDataProviderCore
         {
             try
             {
-                string url = "https://yfapi.net/v6/finance/autocomplete";
+                string url = StartParameters.YahooUrl + "/v6/finance/autocomplete";
 
                 var client = new RestClient(url);
                 var request = new RestRequest(url, Method.Get);
@@ -353,7 +357,7 @@ namespace MarketDataProviderCore
         {
             try
             {
-                string url = "https://yfapi.net/v11/finance/quoteSummary/" + symbol;
+                string url = StartParameters.YahooUrl + "/v11/finance/quoteSummary/" + symbol;
 
                 var client = new RestClient(url);
                 var request = new RestRequest(url, Method.Get);

@@ -744,34 +744,35 @@ namespace MarketDataProviderCore
                     userPort = ":" + StartParameters.MillistreamPort;
                 else
                     userPort = "";
+                string host = StartParameters.MillistreamUrl != "" ? StartParameters.MillistreamUrl : "https://" + userDomain + ".millistream.com" + userPort;
 
 
                 if (isinList != null)
                 {
                     String s = string.Join(",", isinList);
                     // An ISIN lookup only asks for the identifying fields.
-                    httpString = String.Format("https://{3}.millistream.com{4}/mws.fcgi?cmd=quote&isin={0}{1}{2}&fields=insref,symbol,isin,name,tradecurrency"
+                    httpString = String.Format("{3}/mws.fcgi?cmd=quote&isin={0}{1}{2}&fields=insref,symbol,isin,name,tradecurrency"
                         , s
                         , ((restCriteria ?? "") != "" ? "&" + restCriteria : "")
-                        , userInfo, userDomain, userPort);
+                        , userInfo, host);
                 }
                 else if (insrefList != null)
                 {
                     String s = string.Join(",", insrefList);
                     // includenull=1 asks for fields even when they have no value. Results are
                     // ordered by symbol and times are given in Europe/Oslo.
-                    httpString = String.Format("https://{3}.millistream.com{4}/mws.fcgi?cmd=quote&includenull=1&insref={0}{1}{2}&fields=insref,symbol,name,isin,lastprice,bidprice,bidquantity,askprice,askquantity,dayhighprice,daylowprice,quantity,turnover,time,company,instrumenttype,instrumentsubtype,issuecurrency,issuer,issuername,list,marketplace,numberofshares,sector,sectorsymbol&orderby=symbol&order=asc&timezone=Europe/Oslo"
+                    httpString = String.Format("{3}/mws.fcgi?cmd=quote&includenull=1&insref={0}{1}{2}&fields=insref,symbol,name,isin,lastprice,bidprice,bidquantity,askprice,askquantity,dayhighprice,daylowprice,quantity,turnover,time,company,instrumenttype,instrumentsubtype,issuecurrency,issuer,issuername,list,marketplace,numberofshares,sector,sectorsymbol&orderby=symbol&order=asc&timezone=Europe/Oslo"
                         , s
                         , ((restCriteria ?? "") != "" ? "&" + restCriteria : "")
-                        , userInfo, userDomain, userPort);
+                        , userInfo, host);
                 }
                 else if (symbolList != null)
                 {
                     String s = string.Join(",", symbolList);
-                    httpString = String.Format("https://{3}.millistream.com{4}/mws.fcgi?cmd=quote&symbol={0}{1}{2}&fields=insref,symbol,isin,name,tradecurrency"
+                    httpString = String.Format("{3}/mws.fcgi?cmd=quote&symbol={0}{1}{2}&fields=insref,symbol,isin,name,tradecurrency"
                         , s
                         , (restCriteria != "" ? "&" + restCriteria : "")
-                        , userInfo, userDomain, userPort);
+                        , userInfo, host);
                 }
 
                 XmlSerializer serializer1 = new XmlSerializer(typeof(MillistreamMarketDataRepository.MillistreamInstrumentCollection));
@@ -808,10 +809,11 @@ namespace MarketDataProviderCore
                 userPort = ":" + StartParameters.MillistreamPort;
             else
                 userPort = "";
+            string host = StartParameters.MillistreamUrl != "" ? StartParameters.MillistreamUrl : "https://" + userDomain + ".millistream.com" + userPort;
 
             // Dates use the database format with the quotes stripped.
-            httpString = String.Format("https://{4}.millistream.com{5}/mws.fcgi?cmd=history&insref={0}&fields=insref,name,closeprice&startdate={1}&enddate={2}{3}",
-                insRef, Parse.ParseToDatabaseDate(fromDate).Replace("'", ""), Parse.ParseToDatabaseDate(toDate).Replace("'", ""), userInfo, userDomain, userPort);
+            httpString = String.Format("{4}/mws.fcgi?cmd=history&insref={0}&fields=insref,name,closeprice&startdate={1}&enddate={2}{3}",
+                insRef, Parse.ParseToDatabaseDate(fromDate).Replace("'", ""), Parse.ParseToDatabaseDate(toDate).Replace("'", ""), userInfo, host);
 
             XmlSerializer serializer1 = new XmlSerializer(typeof(MillistreamMarketDataRepository.MillistreamInstrumentCollection));
             WebClient wc = new WebClient();

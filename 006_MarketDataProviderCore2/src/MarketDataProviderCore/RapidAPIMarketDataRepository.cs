@@ -558,7 +558,7 @@ namespace MarketDataProviderCore
         {
             try
             {
-                const string url = "https://apidojo-yahoo-finance-v1.p.rapidapi.com/stock/v2/get-summary";
+                string url = StartParameters.RapidAPIStockUrl + "/stock/v2/get-summary";
                 var client = new RestClient(url);
                 var request = new RestRequest(url, Method.Get);
                 request.AddParameter("symbol", rapidAPISymbol);
@@ -581,7 +581,7 @@ namespace MarketDataProviderCore
             try
             {
                 string symbols = string.Join(",", symbolList);
-                string url = "https://yahoo-finance15.p.rapidapi.com/api/yahoo/qu/quote/" + symbols;
+                string url = StartParameters.RapidAPIQuoteUrl + "/api/yahoo/qu/quote/" + symbols;
                 var client = new RestClient(url);
                 var request = new RestRequest(url, Method.Get);
                 
@@ -648,7 +648,7 @@ namespace MarketDataProviderCore
                 {
                     period = "30m";
                 }
-                string url = "https://yahoo-finance15.p.rapidapi.com/api/yahoo/hi/history/" + symbol + "/" + period;
+                string url = StartParameters.RapidAPIQuoteUrl + "/api/yahoo/hi/history/" + symbol + "/" + period;
                 var client = new RestClient(url);
                 var request = new RestRequest(url, Method.Get);
                 
@@ -676,7 +676,7 @@ namespace MarketDataProviderCore
         {
             try
             {
-                const string url = "https://apidojo-yahoo-finance-v1.p.rapidapi.com/stock/v3/get-historical-data";
+                string url = StartParameters.RapidAPIStockUrl + "/stock/v3/get-historical-data";
                
                 var client = new RestClient(url);
                 var request = new RestRequest(url, Method.Get);

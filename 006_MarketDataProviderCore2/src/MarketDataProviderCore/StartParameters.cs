@@ -43,6 +43,14 @@ namespace MarketDataProviderCore
         public static string MillistreamPort { get; set; } = "";
         public static string RapidAPIKey { get; set; } = "";
         public static string YahooKey { get; set; } = "";
+        /// <summary>
+        /// Addresses of the providers' web services; the settings default to the providers' own hosts.
+        /// MillistreamUrl, when set, stands for https://&lt;MillistreamDomain&gt;.millistream.com&lt;:MillistreamPort&gt;.
+        /// </summary>
+        public static string YahooUrl { get; set; } = "https://yfapi.net";
+        public static string RapidAPIQuoteUrl { get; set; } = "https://yahoo-finance15.p.rapidapi.com";
+        public static string RapidAPIStockUrl { get; set; } = "https://apidojo-yahoo-finance-v1.p.rapidapi.com";
+        public static string MillistreamUrl { get; set; } = "";
       
         public static string StartReport;
         public static bool Print;

@@ -659,7 +659,7 @@ namespace MarketDataProviderCore
             try
             {
                 string symbolsString = string.Join(",", symbolList); //comma seprate stirng from list 
-                string strUrl = "https://yfapi.net/v6/finance/quote";
+                string strUrl = StartParameters.YahooUrl + "/v6/finance/quote";
                 var client = new RestClient(strUrl);
                 var request = new RestRequest(strUrl, RestSharp.Method.Get);
 
@@ -735,7 +735,7 @@ namespace MarketDataProviderCore
                     range = "30m";
                 }
 
-                string strURL = "https://yfapi.net/v8/finance/spark?interval=1d&range=" + range + "&symbols=" + symbol;
+                string strURL = StartParameters.YahooUrl + "/v8/finance/spark?interval=1d&range=" + range + "&symbols=" + symbol;
                 var client = new RestClient(strURL);
                 var request = new RestRequest(strURL, RestSharp.Method.Get);
                 request.AddHeader("x-api-key", StartParameters.YahooKey);  //key for yfapi.net
@@ -799,7 +799,7 @@ namespace MarketDataProviderCore
                     range = "max";
                 }
 
-                string strURL = "https://yfapi.net/v8/finance/spark?interval=1d&range=" + range + "&symbols=" + symbol;
+                string strURL = StartParameters.YahooUrl + "/v8/finance/spark?interval=1d&range=" + range + "&symbols=" + symbol;
                 var client = new RestClient(strURL);
                 RestRequest request = new RestRequest(strURL, RestSharp.Method.Get);
 
