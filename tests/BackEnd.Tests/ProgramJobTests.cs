@@ -39,10 +39,14 @@ INSERT INTO History (Symbol, RateDate, Rate, Source, Module) VALUES ('EQNR', '{S
         "instrument,AAPL,Apple Inc.,US0378331005,USD,1002,EQUITY,NMS,Technology,Consumer Electronics,United States,https://www.apple.com,16.7,0.6,7.4,8.7,3",
         "instrument,NHY.OL,Norsk Hydro ASA,NO0005052605,NOK,1003,EQUITY,OSL,Basic Materials,Aluminum,Norway,https://www.hydro.com,21,10.5,6.1,4.4,2",
         "instrument,USDNOK=X,USD/NOK,,NOK,0,CURRENCY,CCY,,,,,,,,,",
+        "instrument,USDNOK,USD/NOK Spot,,NOK,132,CURRENCY,CCY,,,,,,,,,",
+        "instrument,SEKNOK=X,SEK/NOK,,NOK,0,CURRENCY,CCY,,,,,,,,,",
         $"price,EQNR.OL,{Day(3)},268.40,4100000", $"price,EQNR.OL,{Day(2)},271.10,3900000", $"price,EQNR.OL,{Day(1)},269.75,4350000",
         $"price,AAPL,{Day(3)},241.20,51000000", $"price,AAPL,{Day(2)},243.05,48200000", $"price,AAPL,{Day(1)},242.10,45300000",
         $"price,NHY.OL,{Day(1)},71.20,8200000",
         $"price,USDNOK=X,{Day(2)},10.9630,0", $"price,USDNOK=X,{Day(1)},11.0104,0",
+        $"price,USDNOK,{Day(2)},10.9630,0", $"price,USDNOK,{Day(1)},11.0104,0",
+        $"price,SEKNOK=X,{Day(2)},0.9512,0", $"price,SEKNOK=X,{Day(1)},0.9498,0",
     };
 
     private static Dictionary<string, object> Settings(params (string Key, object Value)[] values) =>
@@ -85,9 +89,76 @@ INSERT INTO History (Symbol, RateDate, Rate, Source, Module) VALUES ('EQNR', '{S
         Assert.Equal(new Dictionary<string, double> { [Day(3)] = 268.40, [Day(2)] = 271.10, [Day(1)] = 269.75, [Day(0)] = 269.75 }, run.History("EQNR"));
         Assert.Equal(new Dictionary<string, double> { [Day(3)] = 241.20, [Day(2)] = 243.05, [Day(1)] = 242.10, [Day(0)] = 242.10 }, run.History("AAPL"));
         Assert.Empty(run.History("NHY"));
+        // The daily closes carry no volume; only today's quote does.
+        Assert.Equal(new object[] { 45300000L, DBNull.Value }, run.Rows("History", "SELECT DISTINCT Volume FROM History WHERE Symbol = 'AAPL' ORDER BY Volume DESC").Select(r => r["Volume"]));
         Assert.Contains("XYZ (XYZ.OL) not found in Yahoo!", output);
         Assert.Contains("INSTRUMENTS UPDATED LAST PRICE:2", output);
         Assert.Contains("HISTORIC PRICES UPDATED:6", output);
         Assert.Contains("HISTORIC PRICES UPDATED:6", File.ReadAllText(Path.Combine(run.Install, "MarketDataLog.txt")));
+    }
+
+    [Fact]
+    public void P3_RapidAPI_SavesPricesAndTagsLinkType()
+    {
+        using var run = new ProgramHarness(Rows, Prices);
+        string output = run.Run(Settings(("Yahoo:UseYahoo", false), ("RapidAPI:UseRapidAPI", true), ("RapidAPI:SetRapidAPICode", true), ("IncludeCurrency", false)));
+
+        Assert.Equal(new Dictionary<string, double> { [Day(3)] = 268.40, [Day(2)] = 271.10, [Day(1)] = 269.75, [Day(0)] = 269.75 }, run.History("EQNR"));
+        Assert.Equal(4, run.History("AAPL").Count);
+        Assert.All(run.Rows("History", "SELECT Source, Volume FROM History WHERE RateDate < date('now')"), r => Assert.Equal("RapidAPI", r["Source"]));
+        Assert.Contains("XYZ (XYZ.OL) not found in RapidAPI!", output);
+        Assert.Contains("HISTORIC PRICES UPDATED:6", output);
+        Assert.Equal(new[] { "RapidAPI", "RapidAPI", null, null },
+            run.Rows("Total", "SELECT LinkType FROM Instruments ORDER BY Symbol").Select(r => r["LinkType"] as string));
+    }
+
+    [Fact]
+    public void P4_Millistream_FindsInsrefByRicCodeOrIsin()
+    {
+        using var run = new ProgramHarness(Rows + "USE [Invest Total]\nGO\nUPDATE Instruments SET RICCode = '1002' WHERE Symbol = 'AAPL';\n", Prices);
+        string output = run.Run(Settings(("Yahoo:UseYahoo", false), ("Millistream:UseMillistream", true), ("Millistream:SetMillistreamCode", true), ("IncludeCurrency", false)));
+
+        Assert.Contains("Adding instrument EQNR, MillistreamCode 1001", output);
+        Assert.Contains("Adding instrument AAPL, MillistreamCode 1002", output);
+        Assert.Equal(new Dictionary<string, double> { [Day(3)] = 268.40, [Day(2)] = 271.10, [Day(1)] = 269.75, [Day(0)] = 269.75 }, run.History("EQNR"));
+        Assert.Equal(4, run.History("AAPL").Count);
+        Assert.Contains("HISTORIC PRICES UPDATED:6", output);
+    }
+
+    [Fact]
+    public void P5_CurrencyRates_SavedAsForexScaledByDivide()
+    {
+        string rows = Rows + @"USE [Invest Service]
+GO
+INSERT INTO Currency2 (Code, Divide, LinkType) VALUES ('SEK', 100, '');
+GO
+USE [Invest Total]
+GO
+INSERT INTO Instruments (Symbol, ISIN, CurrencyCode, Country, Module, RICCode, CalculationFactor) VALUES ('ERIC', 'SE0000108656', 'SEK', 'Sweden', 'Stocks', 'ERIC-B.ST', 1);
+INSERT INTO Transactions (Symbol, Module, TradeDate, Number, TransnumberBuy) VALUES ('ERIC', 'Stocks', '20240115', 50, 0);
+";
+        using var run = new ProgramHarness(rows, Prices);
+        run.Run(Settings(("Yahoo:UseYahoo", true), ("IncludeCurrency", true)));
+
+        Assert.Equal(new Dictionary<string, double> { [Day(2)] = 10.9630, [Day(1)] = 11.0104, [Day(0)] = 11.0104 }, run.History("USD"));
+        Assert.Equal(new Dictionary<string, double> { [Day(2)] = 95.12, [Day(1)] = 94.98, [Day(0)] = 94.98 }, run.History("SEK"));
+        Assert.All(run.Rows("History", "SELECT Module FROM History WHERE Symbol IN ('USD', 'SEK')"), r => Assert.Equal("FOREX", r["Module"]));
+    }
+
+    [Fact]
+    public void P9_SymbolListAndWindow_PriceOnlyTheChosenInstrumentsInsideTheDates()
+    {
+        using var run = new ProgramHarness(Rows, Prices);
+        string output = run.Run(Settings(("IncludeCurrency", false), ("SymbolList", "EQNR;NHY"), ("DoNotOverwriteHistoricPrices", true),
+            ("StartDate", Today.AddDays(-3).ToString("dd.MM.yyyy")), ("EndDate", Today.AddDays(-2).ToString("dd.MM.yyyy"))));
+
+        // The existing row is kept, no last price is saved (EndDate is not today) and nothing after EndDate.
+        Assert.Equal(new Dictionary<string, double> { [Day(3)] = 999, [Day(2)] = 271.10 }, run.History("EQNR"));
+        Assert.Empty(run.History("AAPL"));
+        // An explicit list drops the position check, so NHY (no position) is priced too.
+        Assert.Contains("Adding instrument NHY", output);
+
+        run.RunMain("inst", "/SymbolList=AAPL");
+        Assert.Equal(new[] { Day(3), Day(2) }, run.History("AAPL").Keys.OrderBy(d => d));
     }
 }

@@ -422,14 +422,15 @@ namespace MarketDataProviderCore
         }
         /// <summary>
         /// Returns "OR 1=1", which drops the need for a transaction, whenever some symbol criteria
-        /// are set other than exactly " AND LinkType='&lt;linkType&gt;'". Returns an empty string
-        /// when there are no criteria or only that single-type filter.
+        /// are set other than exactly " AND LinkType='&lt;linkType&gt;'" or the
+        /// " AND LinkType IN ('&lt;linkType&gt;')" that InitializeStartParameters writes. Returns an
+        /// empty string when there are no criteria or only that single-type filter.
         /// </summary>
         public string GetIgnorePosCrit(string linkType)
         {
             string ignorePosCrit = "";
             // Cannot ignore position if symbol list or symbol criteria is given
-            if (StartParameters.SymbolCriteria != " AND LinkType='" + linkType + "'")
+            if (StartParameters.SymbolCriteria != " AND LinkType='" + linkType + "'" && StartParameters.SymbolCriteria != " AND LinkType IN ('" + linkType + "')")
             {
                 if (StartParameters.SymbolCriteria != "")
                     ignorePosCrit = "OR 1=1";

@@ -256,7 +256,10 @@ namespace MarketDataProviderCore
                             }
 
                             if (toInstrument != "")
+                            {
                                 runInstruments.Add(toInstrument);
+                                symbolInsRefList.Add(currencyInstrument.Left(3), Parse.ParseInt(toInstrument));
+                            }
                         }
                     }
                 }
@@ -374,6 +377,8 @@ namespace MarketDataProviderCore
                                 // When the Instruments row is missing, the module falls back to
                                 // FOREX. The value is upper-cased before comparison.
                                 string symbModule = DatabaseHandler.Databases.TotalBase.FinnFeltVerdi("Instruments", "Symbol='" + Symbol.Replace("'", "''") + "'", "Module")?.ToString() ?? "FOREX";
+                                if (symbModule == "")
+                                    symbModule = "FOREX";
                                 if (symbModule != "")
                                     newHistPrice.Module = symbModule.ToUpper();
                                 // This factor only affects the historic rates below, because
@@ -403,7 +408,7 @@ namespace MarketDataProviderCore
                                         if (StartParameters.PricesFromLast == true)
                                             if (obj != null && obj.ToString() != "")
                                             {
-                                                fromDate = (DateTime)obj;
+                                                fromDate = Parse.ParseDate(obj.ToString(), "mm.DD.yyyy");
                                                 fromDate = fromDate.AddDays(1);
                                             }
 
@@ -488,6 +493,10 @@ namespace MarketDataProviderCore
                                             MillistreamMarketDataRepository.MillistreamInstrumentCollection histPrices;
                                             histPrices = GetMillistreamHistoricalPrices(instrument.insref, fromDate, maxToDate);
 
+                                            // A GBp instrument with zero volume stores the raw close
+                                            // unscaled. Today's volume is not carried into the historic rows.
+                                            decimal historicFactor = newHistPrice.Volume == 0 && adjustRate ? Decimal.One : CalculationFactor;
+                                            newHistPrice.Volume = null;
                                             try
                                             {
                                                 if (histPrices.MillistreamInstruments != null)
@@ -502,10 +511,8 @@ namespace MarketDataProviderCore
                                                             {
                                                                 newHistPrice.RateDate = e.date;
                                                                 // The same object is reused for each day with only
-                                                                // the date and rate changed, so today's Volume is
-                                                                // written on every row. A GBp instrument with zero
-                                                                // volume stores the raw close unscaled.
-                                                                newHistPrice.Rate = e.closeprice * (newHistPrice.Volume == 0 && adjustRate ? Decimal.One : CalculationFactor);
+                                                                // the date and rate changed.
+                                                                newHistPrice.Rate = e.closeprice * historicFactor;
 
                                                                 if (newHistPrice.Rate < 1)
                                                                     newHistPrice.Rate = Math.Round(newHistPrice.Rate, 6);

@@ -205,9 +205,11 @@ namespace MarketDataProviderCore
                                     // daily rate, because of the zero check further down.
                                     newHistory.Rate = (decimal)(instrument.regularMarketPrice.GetValueOrDefault()) * calculationFactor;
                                     newHistory.Volume = (decimal)(instrument.regularMarketVolume.GetValueOrDefault());
-                                    // A null Module column defaults to "FOREX", which makes the
-                                    // historic prices below use the Currency2 divide factor.
+                                    // A missing Instruments row (FinnFeltVerdi gives "") defaults to "FOREX", which
+                                    // makes the historic prices below use the Currency2 divide factor.
                                     string module = DatabaseHandler.Databases.TotalBase.FinnFeltVerdi("Instruments", "Symbol='" + garrofenSymbol.Replace("'", "''") + "'", "Module")?.ToString() ?? "FOREX";
+                                    if (module == "")
+                                        module = "FOREX";
                                     if (module != "")
                                     {
                                         newHistory.Module = module.ToUpper();
@@ -309,11 +311,13 @@ namespace MarketDataProviderCore
                                                     {
                                                         if (rapidAPIPrices.Count > 0)
                                                         {
+                                                            // The chart gives no volumes, so the daily quote's
+                                                            // volume is not carried into the historic rows.
+                                                            newHistory.Volume = null;
                                                             foreach (RapidAPIPrice rapidAPIPrice in rapidAPIPrices)
                                                             {
                                                                 // The chart returns Unix timestamps; only the date
-                                                                // part is kept, and the volume logged and saved is
-                                                                // still the volume of the daily quote.
+                                                                // part is kept.
                                                                 newHistory.RateDate = Program.commonMarketDataRep.UnixTimeStampToDateTime(Double.Parse(rapidAPIPrice.date.ToString())).Date;
                                                                 if (newHistory.RateDate >= fromDate && newHistory.RateDate <= maxDate && rapidAPIPrice.close != decimal.Zero)
                                                                 {

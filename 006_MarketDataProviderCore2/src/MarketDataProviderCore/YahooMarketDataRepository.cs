@@ -349,6 +349,9 @@ namespace MarketDataProviderCore
                                                 // whose yahooInstrument is null, which the checks
                                                 // below skip.
                                                 YahooHistory.InstrumentRoot priceResponse = GetYahooChartPrices(instrument.symbol, dtFromCalc);
+                                                // The chart gives closes only, so the last quote's volume
+                                                // is not carried into the historic rows.
+                                                hist.Volume = null;
 
                                                 try
                                                 {
@@ -783,8 +786,7 @@ namespace MarketDataProviderCore
                 }
                 else if (timerange <= 183)
                 {
-                    // For 93–183 days this branch sends "6m" rather than a month code.
-                    range = "6m";
+                    range = "6mo";
                 }
                 else if (timerange <= 365)
                 {
