@@ -673,8 +673,8 @@ namespace MarketDataProviderCore
                     if (DatabaseHandler.AllowedModules.Derivat)
                         if (module.ToUpper() == Modules.Derivat.ToUpper())
                             retval = retval + DatabaseHandler.Databases.TotalBase.UpdateTable("Options", "LinkType='" + linkTypeText + "'", "Ticker='" + symbolText + "' AND (LinkType<>'" + linkTypeText + "' OR LinkType='' OR LinkType IS NULL)");
-                    // Service-module symbols are currency codes and are tagged in Currency2.
-                    if (module.ToUpper() == Modules.Service.ToUpper())
+                    // FOREX-module symbols are currency codes and are tagged in Currency2.
+                    if (module.ToUpper() == Modules.Forex.ToUpper())
                         retval = retval + DatabaseHandler.Databases.ServiceBase.UpdateTable("Currency2", "LinkType='" + linkTypeText + "'", "Code='" + symbolText + "'");
                 }
                 else

@@ -327,8 +327,8 @@ namespace MarketDataProviderCore
                                 // update Instrument End of Day Price (correct calc.factor if SEK or if GBp to GBP)
                                 if (StartParameters.UpdateInstruments)
                                 {
-                                    // The insref is passed as the provider symbol.
-                                    BusinessBaseCore.Models.Instruments? newInstrument = AddProviderInstrument(sInsRef, Symbol);
+                                    // The summary comes from Yahoo, so the instrument's ticker is passed as the provider symbol.
+                                    BusinessBaseCore.Models.Instruments? newInstrument = AddProviderInstrument(instrument.symbol, Symbol);
                                     infoLine = String.Format("Update Instrument {0} : Symbol Name={1}, Sector={2}, Industry={3}, Country={4}, ESGScore={5},Environment Score={6},Social Score={7}, Governance Score={8}, Controversy Level={9}, Website={10}",
                                         newInstrument.Symbol,
                                         newInstrument.SymbolName,
@@ -635,9 +635,9 @@ namespace MarketDataProviderCore
                     if (ro == null)
                         ro = new BusinessBaseCore.Models.Instruments();
 
-                    // Symbol is set to the provider's symbol before the update, so the key written
-                    // is the provider's symbol, not the symbol of the row that was found.
-                    ro.Symbol = item.quoteType.symbol;
+                    // Symbol is our symbol (the provider symbol when we have none), and it is the
+                    // key written.
+                    ro.Symbol = garrofenSymbol;
 
                     // Descriptive fields are only overwritten when the provider has a value, so
                     // empty answers never erase stored data.

@@ -462,9 +462,9 @@ namespace MarketDataProviderCore
                             instrument = new Instruments();
                         }
 
-                        // Symbol is always replaced by the provider's symbol, and it is the upsert
-                        // key below.
-                        instrument.Symbol = rapidAPISummary.price.symbol;
+                        // Symbol is our symbol (the provider symbol when we have none), and it is
+                        // the upsert key below.
+                        instrument.Symbol = garrofenSymbol;
                         if (!String.IsNullOrEmpty(rapidAPISummary.price?.longName))
                         {
                             instrument.SymbolName = rapidAPISummary.price?.longName;

@@ -553,9 +553,9 @@ namespace MarketDataProviderCore
                                 {
                                     instrument = new Instruments();
                                 }
-                                // Symbol is always overwritten with the provider symbol, and that
-                                // value is the update key.
-                                instrument.Symbol = q.quoteType.symbol;
+                                // Symbol is our symbol (the provider symbol when we have none), and
+                                // that value is the update key.
+                                instrument.Symbol = garrofenSymbol;
                                 // Descriptive fields are overwritten only when the provider sends
                                 // a non-empty value, so stored values survive gaps in the
                                 // response.
