@@ -402,7 +402,7 @@ namespace BusinessBaseCore.Models
         }
 
         public string UpdateToMoney(string investmentAccount, string investor, string counterpart, decimal amount, string currencyCode, decimal currencyRate, 
-            DateTime transDate, DateTime settlementDate, DateTime? payDate, string sourceModule, string transType, string sourceType, long? sourceTransnumber, string textField, string paymentDescription, bool paid)
+            DateTime transDate, DateTime settlementDate, DateTime? payDate, string sourceModule, string transType, string sourceType, long? sourceTransnumber, string textField, string paymentDescription, bool paid = false)
         {
             decimal currencyRateBase = currencyRate;
             ErrorMessage = "";

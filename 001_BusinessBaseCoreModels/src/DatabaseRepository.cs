@@ -23,18 +23,18 @@ namespace BusinessBaseCore.Models
         public static DataConnector GetConnectionForModule(string module)
         {
             DataConnector conn= DatabaseDefinitionCore.DatabaseHandler.Databases.ServiceBase; // default value
-            if (module == CommonUtilsCore.Modules.Total)
+            if (module == Modules.Total)
                 conn = DatabaseDefinitionCore.DatabaseHandler.Databases.TotalBase;
-            if (module == CommonUtilsCore.Modules.Ledger)
+            if (module == Modules.Ledger)
                 conn = DatabaseDefinitionCore.DatabaseHandler.Databases.LedgerBase;
-            if (module == CommonUtilsCore.Modules.History)
+            if (module == Modules.History)
                 conn = DatabaseDefinitionCore.DatabaseHandler.Databases.HistoryBase;
-            if (module == CommonUtilsCore.Modules.Fund)
+            if (module == Modules.Fund)
                 conn = DatabaseDefinitionCore.DatabaseHandler.Databases.FundBase;
             return conn;
         }
 
-        public static List<string> GetDatabaseFieldList(string module, string mainTable, bool onlyDateFields)
+        public static List<string> GetDatabaseFieldList(string module, string mainTable, bool onlyDateFields = false)
         {
             List<string> fields = new List<string>();
             DataConnector currConn = DatabaseRepository.GetConnectionForModule(module);
@@ -52,7 +52,7 @@ namespace BusinessBaseCore.Models
             return fields;
         }
 
-        public static Dictionary<string, Type> GetDatabaseFieldDictionary(string module, string mainTable, bool onlyDateFields)
+        public static Dictionary<string, Type> GetDatabaseFieldDictionary(string module, string mainTable, bool onlyDateFields = false)
         {
             DataConnector currConn = GetConnectionForModule(module);
             return GetDatabaseFieldDictionary(currConn, mainTable, onlyDateFields);

@@ -184,7 +184,7 @@ namespace BusinessBaseCore.Models
                     // Cash account feeItem.InvestmentAccount, Investor feeItem.Investor, Activity 'FEE', 
                     string retMessage = cashRepository.UpdateToMoney(feeItem.InvestmentAccount, feeItem.Investor, "FEE", feeItem.FeeAmount, feeItem.Currency, 
                                                                         priceRate, feeItem.FeeDate, feeItem.FeeDate, null, 
-                                                                        CommonUtilsCore.Modules.Total, feeModel.FeeType, "Fee", feeItem.FeeDate.ToString("yyyyMMdd").ParseLong(),
+                                                                        Modules.Total, feeModel.FeeType, "Fee", feeItem.FeeDate.ToString("yyyyMMdd").ParseLong(),
                                                                         remark, narrative);
                     msg += retMessage;
                     if (retMessage != "")

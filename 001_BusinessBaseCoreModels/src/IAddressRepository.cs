@@ -5,5 +5,6 @@ namespace BusinessBaseCore.Models
     /// </summary>
     public interface IAddressRepository
     {
+        string GetUserCriteria(string fieldName);
     }
 }

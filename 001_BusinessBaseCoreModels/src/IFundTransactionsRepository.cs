@@ -5,5 +5,6 @@ namespace BusinessBaseCore.Models
     /// </summary>
     public interface IFundTransactionsRepository
     {
+        IList<FundTransaction> GetTransactions(string criteria);
     }
 }

@@ -5,5 +5,6 @@ namespace BusinessBaseCore.Models
     /// </summary>
     public interface IFundsRepository
     {
+        Fund GetFund(string fundcode);
     }
 }

@@ -5,5 +5,6 @@ namespace BusinessBaseCore.Models
     /// </summary>
     public interface IHistoryRepository
     {
+        decimal? GetHistoricRate(string symbol, DateTime rateDate, bool divideRate = true);
     }
 }

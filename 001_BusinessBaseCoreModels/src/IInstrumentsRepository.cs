@@ -5,5 +5,8 @@ namespace BusinessBaseCore.Models
     /// </summary>
     public interface IInstrumentsRepository
     {
+        Instruments? GetInstrument(string symbol);
+
+        decimal RoundLot(string symbol, decimal quantity);
     }
 }

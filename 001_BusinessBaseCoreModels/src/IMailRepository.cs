@@ -5,5 +5,6 @@ namespace BusinessBaseCore.Models
     /// </summary>
     public interface IMailRepository
     {
+        string SendMail(string mailReceip, string mailSubject, string msgBody);
     }
 }

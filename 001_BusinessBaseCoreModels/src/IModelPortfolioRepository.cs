@@ -5,5 +5,8 @@ namespace BusinessBaseCore.Models
     /// </summary>
     public interface IModelPortfolioRepository
     {
+        ModelPortfolio GetModelPortfolio(string modelPortfolioName);
+
+        ModelPortfolio GetModelPortfolio(int modelPortfolioId);
     }
 }

@@ -5,5 +5,6 @@ namespace BusinessBaseCore.Models
     /// </summary>
     public interface IShareholderTransactionsRepository
     {
+        IList<ShareholderTransaction> GetTransactions(string criteria);
     }
 }

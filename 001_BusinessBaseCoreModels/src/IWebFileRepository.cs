@@ -5,5 +5,6 @@ namespace BusinessBaseCore.Models
     /// </summary>
     public interface IWebFileRepository
     {
+        string WebGetFile(string url, string localPath);
     }
 }

@@ -34,7 +34,7 @@ namespace CommonUtilsCore
             return ni.NumberGroupSeparator;
         }
 
-        public static int ParseInt(string val)
+        public static int ParseInt(this string val)
         {
             int result = 0;
             if (string.IsNullOrEmpty(val))
@@ -96,7 +96,7 @@ namespace CommonUtilsCore
             return result;
         }
 
-        public static long ParseLong(string val)
+        public static long ParseLong(this string val)
         {
             long result = 0;
             long.TryParse(val.Replace(" ", ""), out result);
@@ -152,7 +152,7 @@ namespace CommonUtilsCore
             }
         }
 
-        public static decimal ParseDecimal(string val)
+        public static decimal ParseDecimal(this string val)
         {
             decimal result = 0;
             if (val == null)
@@ -238,7 +238,7 @@ namespace CommonUtilsCore
         /// Turns typed shorthand into a date; null or empty input yields today. The steps run in
         /// order and each one rewrites dDato for the next.
         /// </summary>
-        public static DateTime ParseDate(string dato, string formatDato = "mm.DD.yyyy")
+        public static DateTime ParseDate(this string dato, string formatDato = "mm.DD.yyyy")
         {
             string dFormat = formatDato;
             string dDato = dato;
@@ -525,7 +525,7 @@ namespace CommonUtilsCore
             }
         }
 
-        public static string ParseToDatabaseDate(DateTime val)
+        public static string ParseToDatabaseDate(this DateTime val)
         {
             DateTime dt = DateTime.Today;
             DateTime.TryParse(val.ToString(), out dt);

@@ -179,7 +179,7 @@ namespace DatabaseDefinitionCore
                     AllowedModules.Ledger = true;
                     if (Databases.LedgerBase.Connection?.State == System.Data.ConnectionState.Open)
                     {
-                        dicTest.Add("LedgerBase", Databases.LedgerBase.Connection.ConnectionString);
+                        dicTest.Add("Ledger", Databases.LedgerBase.Connection.ConnectionString);
                     };
                 }
 
@@ -195,7 +195,7 @@ namespace DatabaseDefinitionCore
                     AllowedModules.Fund = true;
                     if (Databases.FundBase.Connection?.State == System.Data.ConnectionState.Open)
                     {
-                        dicTest.Add("FundBase", Databases.FundBase.Connection.ConnectionString);
+                        dicTest.Add("Fund", Databases.FundBase.Connection.ConnectionString);
                     };
                 }
 

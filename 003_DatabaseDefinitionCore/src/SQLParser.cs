@@ -908,7 +908,7 @@ namespace DatabaseDefinitionCore
         /// <param name="IgnoreCase">Perform a caseless search.</param>
         /// <returns></returns>
         [DebuggerStepThrough]
-        public static int InStr(int start, string String1, string String2, bool IgnoreCase)
+        public static int InStr(int start, string String1, string String2, bool IgnoreCase = true)
         {
             if (IgnoreCase == true)
                 return String1.IndexOf(String2, start, StringComparison.CurrentCultureIgnoreCase);

@@ -74,7 +74,7 @@ namespace BusinessBaseCore.Models
         /// currency's Divide value; for example, a rate quoted per 100 units with Divide 100
         /// becomes a per-unit rate.
         /// </summary>
-        public decimal? GetHistoricRate(string symbol, DateTime rateDate, bool divideRate)
+        public decimal? GetHistoricRate(string symbol, DateTime rateDate, bool divideRate = true)
         {
             decimal? returnRate = Parse.ParseDecimalOrNull(DatabaseHandler.Databases.HistoryBase.GetFieldValue("History","Rate","Symbol='"+SqlQuote(symbol)+"' AND RateDate<="+Parse.ParseToDatabaseDate(rateDate),"","RateDate DESC",""));
             if (!returnRate.HasValue)
