@@ -6,7 +6,7 @@ using System.Reflection;
 
 namespace Dapper.Contrib.Extensions
 {
-    /// <summary>Names the table a class is stored in; without it the class name is used.</summary>
+    /// <summary>Names the table a class is stored in; without it the class name with an "s" added is used.</summary>
     [AttributeUsage(AttributeTargets.Class)]
     public class TableAttribute : Attribute
     {
@@ -118,7 +118,7 @@ namespace Dapper.Contrib.Extensions
                     map.IsList = true;
                 }
 
-                map.Table = type.GetCustomAttribute<TableAttribute>()?.Name ?? type.Name;
+                map.Table = type.GetCustomAttribute<TableAttribute>()?.Name ?? type.Name + "s";
                 var properties = type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
                     .Where(p => p.CanRead && p.GetIndexParameters().Length == 0 && IsSimple(p.PropertyType)).ToList();
                 map.Writable = properties.Where(p => p.GetCustomAttribute<WriteAttribute>()?.Write != false).ToList();

@@ -81,6 +81,18 @@ INSERT INTO History (Symbol, RateDate, Rate, Source, Module) VALUES ('EQNR', '{S
     }
 
     [Fact]
+    public void P10_RunSilent_PrintsNoProgressButLogsIt_DebugPrintsSteps()
+    {
+        using var run = new ProgramHarness(Rows, Prices);
+        string output = run.Run(new() { ["RunSilent"] = true, ["IncludeCurrency"] = false }, "inst", "/DEBUG");
+
+        Assert.DoesNotContain("Adding instrument EQNR", output);
+        Assert.Contains("Configuration = builder.Build();", output);
+        Assert.Contains("Adding instrument EQNR", File.ReadAllText(Path.Combine(run.Install, "MarketDataLog.txt")));
+        Assert.Contains("Program started with arguments : inst /DEBUG", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "HistoricPriceLog.txt")));
+    }
+
+    [Fact]
     public void P2_Yahoo_SavesLastAndDailyPricesOfInstrumentsWithPosition()
     {
         using var run = new ProgramHarness(Rows, Prices);
