@@ -73,9 +73,7 @@ namespace Dapper.Contrib.Extensions
             int? commandTimeout = null) where T : class
         {
             var map = TypeMap.Of(typeof(T));
-            var keys = map.Keys.Concat(map.ExplicitKeys).ToList();
-            if (keys.Count == 0)
-                throw new ArgumentException("Entity must have at least one [Key] or [ExplicitKey] property");
+            var keys = map.AllKeys();
             var sql = "UPDATE " + map.Table + " SET " +
                       string.Join(", ", map.Writable.Where(p => !keys.Contains(p)).Select(p => "[" + p.Name + "] = @" + p.Name)) +
                       Where(keys);
@@ -87,9 +85,7 @@ namespace Dapper.Contrib.Extensions
             int? commandTimeout = null) where T : class
         {
             var map = TypeMap.Of(typeof(T));
-            var keys = map.Keys.Concat(map.ExplicitKeys).ToList();
-            if (keys.Count == 0)
-                throw new ArgumentException("Entity must have at least one [Key] or [ExplicitKey] property");
+            var keys = map.AllKeys();
             return connection.Execute("DELETE FROM " + map.Table + Where(keys), entityToDelete, transaction, commandTimeout) > 0;
         }
 
@@ -103,6 +99,14 @@ namespace Dapper.Contrib.Extensions
             public List<PropertyInfo> Writable;
             public List<PropertyInfo> Keys;
             public List<PropertyInfo> ExplicitKeys;
+
+            public List<PropertyInfo> AllKeys()
+            {
+                var keys = Keys.Concat(ExplicitKeys).ToList();
+                if (keys.Count == 0)
+                    throw new ArgumentException("Entity must have at least one [Key] or [ExplicitKey] property");
+                return keys;
+            }
 
             public static TypeMap Of(Type type)
             {
