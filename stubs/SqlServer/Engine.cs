@@ -91,8 +91,7 @@ namespace SqlServerStandIn
         }
 
         /// <summary>Runs a batch statement by statement; stops at the first error, which it throws.</summary>
-        public List<StatementResult> Execute(Session session, string batch, IDictionary<string, object> parameters,
-            Action<StatementResult> onResult = null)
+        public List<StatementResult> Execute(Session session, string batch, IDictionary<string, object> parameters)
         {
             var results = new List<StatementResult>();
             foreach (string statement in SqlTranslator.SplitStatements(batch))
@@ -101,7 +100,6 @@ namespace SqlServerStandIn
                 if (result == null)
                     continue;
                 results.Add(result);
-                onResult?.Invoke(result);
             }
             return results;
         }
