@@ -8,7 +8,7 @@ cd "$(dirname "$0")"
 dotnet build BackEnd.sln -v q -nologo
 data=$(mktemp -d)
 dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll --port 14330 --data "$data" \
-  006_MarketDataProviderCore2/Database/MarketDataProvider.sql 006_MarketDataProviderCore2/example/example-data.sql > "$data/sqlserver.log" 2>&1 &
+  003_DatabaseDefinitionCore/Database/BackEnd.sql 006_MarketDataProviderCore2/example/example-data.sql > "$data/sqlserver.log" 2>&1 &
 sql=$!
 dotnet stubs/MarketData/bin/Debug/net10.0/MarketData.dll --port 18080 --prices 006_MarketDataProviderCore2/example/prices.csv > "$data/marketdata.log" 2>&1 &
 market=$!

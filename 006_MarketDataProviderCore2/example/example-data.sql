@@ -20,9 +20,9 @@ INSERT INTO Instruments (Symbol, SymbolName, ISIN, CurrencyCode, Country, Module
 VALUES ('NHY', 'Norsk Hydro', 'NO0005052605', 'NOK', 'Norway', 'Stocks', '', 'XOSL', '', 1, 'Materials');
 INSERT INTO Instruments (Symbol, SymbolName, ISIN, CurrencyCode, Country, Module, RICCode, ExchangeCode, LinkType, CalculationFactor, Sector)
 VALUES ('XYZ', 'Unlisted Holding', '', 'NOK', 'Norway', 'Stocks', 'XYZ.OL', '', '', 1, '');
-INSERT INTO Transactions (Symbol, Module, Investor, TradeDate, Number, TransnumberBuy) VALUES ('EQNR', 'Stocks', 'INV1', '20240115', 100, 0);
-INSERT INTO Transactions (Symbol, Module, Investor, TradeDate, Number, TransnumberBuy) VALUES ('AAPL', 'Stocks', 'INV1', '20240115', 10, 0);
-INSERT INTO Transactions (Symbol, Module, Investor, TradeDate, Number, TransnumberBuy) VALUES ('XYZ', 'Stocks', 'INV1', '20240115', 5, 0);
+INSERT INTO ProTransactions (Transnumber, Symbol, Investor, TradeDate, Number, TransnumberBuy) VALUES (1, 'EQNR', 'INV1', '20240115', 100, 0);
+INSERT INTO ProTransactions (Transnumber, Symbol, Investor, TradeDate, Number, TransnumberBuy) VALUES (2, 'AAPL', 'INV1', '20240115', 10, 0);
+INSERT INTO ProTransactions (Transnumber, Symbol, Investor, TradeDate, Number, TransnumberBuy) VALUES (3, 'XYZ', 'INV1', '20240115', 5, 0);
 GO
 USE [Invest History]
 GO

@@ -87,6 +87,7 @@ namespace SqlServerStandIn
                 cmd.CommandText = sql.ToString();
                 cmd.ExecuteNonQuery();
             }
+            Functions.Register(conn);
             return session;
         }
 
@@ -94,7 +95,9 @@ namespace SqlServerStandIn
         public List<StatementResult> Execute(Session session, string batch, IDictionary<string, object> parameters)
         {
             var results = new List<StatementResult>();
-            foreach (string statement in SqlTranslator.SplitStatements(batch))
+            // A module definition is alone in its batch, semicolons of its body included.
+            bool module = Regex.IsMatch(batch, @"^\s*(CREATE|ALTER)\s+(FUNCTION|VIEW|TRIGGER|PROC|PROCEDURE)\b", RegexOptions.IgnoreCase);
+            foreach (string statement in module ? new[] { batch } : SqlTranslator.SplitStatements(batch))
             {
                 var result = ExecuteOne(session, statement, parameters);
                 if (result == null)
@@ -130,7 +133,22 @@ namespace SqlServerStandIn
                 return null;
             }
 
-            string sql = SqlTranslator.Translate(statement, session.Catalog);
+            var function = Regex.Match(statement, @"^\s*CREATE\s+FUNCTION\s+(?:(?:\[dbo\]|dbo)\.)?\[?(\w+)\]?\s*\((.*?)\)\s*RETURNS\s+\w+(?:\s*\([^)]*\))?\s+AS\s+(.*)$",
+                RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            if (function.Success)
+            {
+                using var define = session.Connection.CreateCommand();
+                define.CommandText = "CREATE TABLE IF NOT EXISTS main.__functions (name TEXT PRIMARY KEY COLLATE NOCASE, params TEXT, body TEXT);" +
+                                     "INSERT OR REPLACE INTO main.__functions VALUES ($name, $params, $body)";
+                define.Parameters.AddWithValue("$name", function.Groups[1].Value);
+                define.Parameters.AddWithValue("$params", string.Join(",", Regex.Matches(function.Groups[2].Value, @"@\w+").Select(m => m.Value)));
+                define.Parameters.AddWithValue("$body", function.Groups[3].Value);
+                define.ExecuteNonQuery();
+                Functions.Register(session.Connection);
+                return new StatementResult { Verb = "CREATE" };
+            }
+
+            string sql = Views.WriteThrough(session.Connection, SqlTranslator.Translate(statement, session.Catalog));
             using var cmd = session.Connection.CreateCommand();
             cmd.CommandText = sql;
             foreach (Match m in Regex.Matches(sql, @"@\w+"))

@@ -24,9 +24,9 @@ INSERT INTO Instruments (Symbol, SymbolName, ISIN, CurrencyCode, Country, Module
 INSERT INTO Instruments (Symbol, SymbolName, ISIN, CurrencyCode, Country, Module, RICCode, ExchangeCode, CalculationFactor) VALUES ('AAPL', 'Apple', 'US0378331005', 'USD', 'United States', 'Stocks', 'AAPL', 'XNAS', 1);
 INSERT INTO Instruments (Symbol, SymbolName, ISIN, CurrencyCode, Country, Module, RICCode, CalculationFactor) VALUES ('NHY', 'Norsk Hydro', 'NO0005052605', 'NOK', 'Norway', 'Stocks', '', 1);
 INSERT INTO Instruments (Symbol, SymbolName, ISIN, CurrencyCode, Country, Module, RICCode, CalculationFactor) VALUES ('XYZ', 'Unlisted', '', 'NOK', 'Norway', 'Stocks', 'XYZ.OL', 1);
-INSERT INTO Transactions (Symbol, Module, TradeDate, Number, TransnumberBuy) VALUES ('EQNR', 'Stocks', '20240115', 100, 0);
-INSERT INTO Transactions (Symbol, Module, TradeDate, Number, TransnumberBuy) VALUES ('AAPL', 'Stocks', '20240115', 10, 0);
-INSERT INTO Transactions (Symbol, Module, TradeDate, Number, TransnumberBuy) VALUES ('XYZ', 'Stocks', '20240115', 5, 0);
+INSERT INTO ProTransactions (Transnumber, Symbol, TradeDate, Number, TransnumberBuy) VALUES (1, 'EQNR', '20240115', 100, 0);
+INSERT INTO ProTransactions (Transnumber, Symbol, TradeDate, Number, TransnumberBuy) VALUES (2, 'AAPL', '20240115', 10, 0);
+INSERT INTO ProTransactions (Transnumber, Symbol, TradeDate, Number, TransnumberBuy) VALUES (3, 'XYZ', '20240115', 5, 0);
 GO
 USE [Invest History]
 GO
@@ -147,7 +147,7 @@ GO
 USE [Invest Total]
 GO
 INSERT INTO Instruments (Symbol, ISIN, CurrencyCode, Country, Module, RICCode, CalculationFactor) VALUES ('ERIC', 'SE0000108656', 'SEK', 'Sweden', 'Stocks', 'ERIC-B.ST', 1);
-INSERT INTO Transactions (Symbol, Module, TradeDate, Number, TransnumberBuy) VALUES ('ERIC', 'Stocks', '20240115', 50, 0);
+INSERT INTO ProTransactions (Transnumber, Symbol, TradeDate, Number, TransnumberBuy) VALUES (4, 'ERIC', '20240115', 50, 0);
 ";
         using var run = new ProgramHarness(rows, Prices);
         run.Run(Settings(("Yahoo:UseYahoo", true), ("IncludeCurrency", true)));

@@ -1,0 +1,114 @@
+// The library example: the part of a back-office program that calls 001-005. It opens the five databases from the
+// installation folder's SQLINFO.SYS through DatabaseHandler.InitializeDatabase, as MarketDataProvider does, runs the
+// job of ../shared/JOBS.md that its first argument names with the arguments after it, and prints what comes back.
+//
+//   ./run-library-example.sh <job id> [arguments]      (see README.md)
+using System.Collections;
+using System.Data;
+using System.Globalization;
+using BusinessBaseCore.Models;
+using CommonUtilsCore;
+using DatabaseDefinitionCore;
+
+namespace LibraryExample
+{
+    public static class Program
+    {
+        public static int Main(string[] args) => Run("example", args);
+
+        /// <summary>Runs one job from the installation folder (a relative path without "/", as the code has it).</summary>
+        public static int Run(string installation, string[] args)
+        {
+            if (args.Length == 0)
+            {
+                Console.WriteLine("Usage: <job id> [arguments]");
+                return 2;
+            }
+            GlobalLog.StaticLog = new Logger();
+            DatabaseHandler.Databases.ServiceBase = null;
+            if (!DatabaseHandler.InitializeDatabase(new[] { installation }))
+            {
+                Console.WriteLine("The databases could not be opened from " + installation);
+                return 1;
+            }
+            SettingsRepository.XMLReadHelpColumns();
+            string[] a = args.Skip(1).ToArray();
+            switch (args[0].ToUpperInvariant())
+            {
+                case "H1": // symbol date rate [currency]
+                    HistoricPrices(a[0], Date(a[1]), Number(a[2]), a.Length > 3 ? a[3] : null);
+                    break;
+                default:
+                    Console.WriteLine("Unknown job " + args[0]);
+                    return 2;
+            }
+            return 0;
+        }
+
+        private static void HistoricPrices(string symbol, DateTime date, decimal rate, string currency)
+        {
+            var history = new HistoryRepository();
+            Show("SaveHistory", history.SaveHistory(new History { Symbol = symbol, RateDate = date, Rate = rate }, null));
+            Show("SaveHistory again", history.SaveHistory(new History { Symbol = symbol, RateDate = date, Rate = rate + 1 }, null));
+            Show("SaveHistory without a symbol", history.SaveHistory(new History { RateDate = date, Rate = rate }, null));
+            Show("GetHistory", history.GetHistory(symbol, date, true));
+            Show("GetHistoryList", history.GetHistoryList(symbol, date.AddDays(-7), date));
+            Show("GetHistoricRate " + symbol, history.GetHistoricRate(symbol, date));
+            if (currency != null)
+                Show("GetHistoricRate " + currency, history.GetHistoricRate(currency, date));
+            string module = DatabaseHandler.Databases.TotalBase.GetFieldValue("Instruments", "Module", "Symbol='" + symbol.Replace("'", "''") + "'");
+            Show("GetPriceTable Last updated rates " + module, history.GetPriceTable("Last updated rates", module, "", date, true));
+            Show("GetPriceTable New rates " + module, history.GetPriceTable("New rates", module, "", date, false));
+            Show("DeleteHistory", history.DeleteHistory(new History { Symbol = symbol, RateDate = date }));
+            Show("GetHistory after DeleteHistory", history.GetHistory(symbol, date, true));
+        }
+
+        private static DateTime Date(string text) => DateTime.ParseExact(text, "yyyy-MM-dd", CultureInfo.InvariantCulture);
+
+        private static decimal Number(string text) => decimal.Parse(text, CultureInfo.InvariantCulture);
+
+        /// <summary>Prints a call's answer: a value, an object's filled properties, a list's items or a table's rows.</summary>
+        public static void Show(string call, object value)
+        {
+            Console.WriteLine(call + ":");
+            switch (value)
+            {
+                case null:
+                    Console.WriteLine("  (null)");
+                    break;
+                case string or ValueType:
+                    Console.WriteLine("  " + Text(value));
+                    break;
+                case DataTable table:
+                    foreach (DataRow row in table.Rows)
+                        Console.WriteLine("  " + string.Join(", ", table.Columns.Cast<DataColumn>().Select(c => c.ColumnName + "=" + Text(row[c]))));
+                    Console.WriteLine($"  ({table.Rows.Count} rows)");
+                    break;
+                case IEnumerable items:
+                    int n = 0;
+                    foreach (object item in items)
+                    {
+                        Console.WriteLine("  " + Fields(item));
+                        n++;
+                    }
+                    Console.WriteLine($"  ({n} items)");
+                    break;
+                default:
+                    Console.WriteLine("  " + Fields(value));
+                    break;
+            }
+        }
+
+        private static string Fields(object item) => item is string or ValueType ? Text(item) :
+            string.Join(", ", item.GetType().GetProperties().Where(p => p.GetIndexParameters().Length == 0)
+                .Select(p => (p.Name, Value: p.GetValue(item))).Where(p => p.Value != null && p.Value is not DBNull && !(p.Value is string s && s == ""))
+                .Select(p => p.Name + "=" + Text(p.Value)));
+
+        private static string Text(object value) => value switch
+        {
+            DateTime d => d.ToString(d.TimeOfDay == TimeSpan.Zero ? "yyyy-MM-dd" : "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture),
+            IFormattable f => f.ToString(null, CultureInfo.InvariantCulture),
+            _ => value?.ToString() ?? ""
+        };
+    }
+}

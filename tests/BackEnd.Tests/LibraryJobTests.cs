@@ -1,0 +1,28 @@
+using Xunit;
+
+namespace BackEnd.Tests;
+
+/// <summary>One test a library job, through the library example on the example's rows.</summary>
+public class LibraryJobTests
+{
+    [Fact]
+    public void H1_HistoricPrices_SavedReadRatedListedAndDeleted()
+    {
+        using var run = new LibraryHarness();
+        string output = run.Run("H1", "EQNR", "2024-12-31", "272.4", "SEK");
+
+        Assert.Contains("SaveHistory:\n  \n", output);
+        Assert.Contains("SaveHistory again:\n  Historic price exists!", output);
+        Assert.Contains("SaveHistory without a symbol:\n  Missing Symbol!", output);
+        Assert.Contains("GetHistory:\n  Symbol=EQNR, RateDate=2024-12-31, Rate=272.4", output);
+        Assert.Contains("RateDate=2024-12-30, Rate=270.5", output);
+        Assert.Contains("  (3 items)", output);
+        Assert.Contains("GetHistoricRate EQNR:\n  272.4", output);
+        Assert.Contains("GetHistoricRate SEK:\n  1.032", output);
+        // Last rates of the instruments with a position only: AAPL and EQNR, not NHY.
+        Assert.Matches(@"Last updated rates Stocks:\n  RateDate=2024-12-30, Rate=252.2, Symbol=AAPL.*\n  RateDate=2024-12-31, Rate=272.4, Symbol=EQNR.*\n  \(2 rows\)", output);
+        Assert.Contains("  (3 rows)", output);
+        Assert.Contains("DeleteHistory:\n  1\nGetHistory after DeleteHistory:\n  (null)", output);
+        Assert.Empty(run.Rows("History", "SELECT * FROM History WHERE Symbol = 'EQNR' AND RateDate >= '2024-12-31'"));
+    }
+}
