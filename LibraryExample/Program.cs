@@ -12,7 +12,7 @@ using DatabaseDefinitionCore;
 
 namespace LibraryExample
 {
-    public static class Program
+    public static partial class Program
     {
         public static int Main(string[] args) => Run("example", args);
 
@@ -37,6 +37,39 @@ namespace LibraryExample
             {
                 case "H1": // symbol date rate [currency]
                     HistoricPrices(a[0], Date(a[1]), Number(a[2]), a.Length > 3 ? a[3] : null);
+                    break;
+                case "I1": // symbol name currency sector; an account with a balance is named by Money rows of the example
+                    InstrumentMasterData(a[0], a[1], a[2], a[3], Date(a[4]));
+                    break;
+                case "T1": // investor transnumber
+                    ListTrades(a[0], long.Parse(a[1])).Wait();
+                    break;
+                case "T3": // transnumber
+                    DeleteTrade(long.Parse(a[0])).Wait();
+                    break;
+                case "T4": // investor symbol broker number rate
+                    Brokerage(a[0], a[1], a[2], Number(a[3]), Number(a[4]));
+                    break;
+                case "C1": // investor new-account currency
+                    InvestmentAccounts(a[0], a[1], a[2]);
+                    break;
+                case "C2": // account investor amount date
+                    MoneyLegs(a[0], a[1], Number(a[2]), Date(a[3])).Wait();
+                    break;
+                case "C3": // investor fromDate toDate
+                    CashBalances(a[0], Date(a[1]), Date(a[2]));
+                    break;
+                case "PO1": // investor date
+                    Positions(a[0], Date(a[1])).Wait();
+                    break;
+                case "PO2": // investor fromDate toDate
+                    Income(a[0], Date(a[1]), Date(a[2])).Wait();
+                    break;
+                case "PO3": // investor
+                    PortfolioDataset(a[0]);
+                    break;
+                case "T2": // symbol investor date number rate saleNumber saleRate
+                    Trades(a[0], a[1], Date(a[2]), Number(a[3]), Number(a[4]), Number(a[5]), Number(a[6])).Wait();
                     break;
                 default:
                     Console.WriteLine("Unknown job " + args[0]);

@@ -123,7 +123,7 @@ namespace BusinessBaseCore.Models
             }
             using (IDbConnection cn = CreateConnection())
             {
-                if (UpdateChangedToDatabase<Instruments>(investmentAccount, Modules.Total, changedColumns, "Instruments", true, true) == 0)
+                if (UpdateChangedToDatabase<Instruments>(instrument, Modules.Total, changedColumns, "Instruments", true, true) == 0)
                 {
                     return "Investment Account was not updated!";
                 }
@@ -270,9 +270,9 @@ namespace BusinessBaseCore.Models
                 bondsList.Add(dummyAccount);
                 return bondsList;
             }
-            decimal totalInterestAccruedInstrument = 0;
             foreach (Position balance in bondsList)
             {
+                decimal totalInterestAccruedInstrument = 0;
                 decimal asset = balance.Asset;
 
                 //get all transactions for that account
@@ -317,12 +317,12 @@ namespace BusinessBaseCore.Models
                 var bondTransactions = DatabaseHandler.Databases.TotalBase.CreateListFromDatabaseTable<Position>(query);
                 DateTime fromMarketDate = fromDate;
 
-                var instrument = instrumentsRepository.GetInstrument(account);
+                var instrument = instrumentsRepository.GetInstrument(balance.Symbol);
                 if (instrument != null)
                 {
                     string interestCalculate = instrument.InterestCalculate;
                     //remove all possible existing AI from the same symbol
-                    AccruedInterestDetails.RemoveAll(a => a.Symbol == account);
+                    AccruedInterestDetails.RemoveAll(a => a.Symbol == balance.Symbol);
 
                     var interestDetail = new AccruedInterestDetail();
                     interestDetail.Symbol = balance.Symbol;
@@ -558,7 +558,7 @@ namespace BusinessBaseCore.Models
                 }
                 if (sourceTransnumber != null)
                 {
-                    where = " AND SourceTransnumber=" + sourceTransnumber;
+                    where += " AND SourceTransnumber=" + sourceTransnumber;
                 }
                 infoQuery =
                     "SELECT * FROM Transactions " +

@@ -425,8 +425,8 @@ namespace BusinessBaseCore.Models
 			{
 				// For the three transaction types the stored counter is read into sTableField but
 				// not used for the result, which always comes from the table maximum.
-				sTableField = DatabaseHandler.Databases.ServiceBase.GetFieldValue("Options", "LastTransnumber");
-				sField = DatabaseHandler.Databases.TotalBase.GetFieldValue("Transactions", "Max(Transnumber)");
+				sTableField = DatabaseHandler.Databases.ServiceBase.GetFieldValue("Options", "LastTransnumber", "");
+				sField = DatabaseHandler.Databases.TotalBase.GetFieldValue("Transactions", "Max(Transnumber)", "", "", "", null);
 				if (sField == null)
 				{
 					sField = "100000";
@@ -440,8 +440,8 @@ namespace BusinessBaseCore.Models
 			}
 			else if (transnumberType == TransnumberType.FundTransactions)
 			{
-				sTableField = DatabaseHandler.Databases.FundBase.GetFieldValue("UserSetup", "FundTransnumber");
-				sField = DatabaseHandler.Databases.FundBase.GetFieldValue("FundTransactions", "Max(Transnumber)");
+				sTableField = DatabaseHandler.Databases.FundBase.GetFieldValue("UserSetup", "FundTransnumber", "");
+				sField = DatabaseHandler.Databases.FundBase.GetFieldValue("FundTransactions", "Max(Transnumber)", "", "", "", null);
 				if (sField == null)
 				{
 					sField = "800000";
@@ -453,8 +453,8 @@ namespace BusinessBaseCore.Models
 			}
 			else if (transnumberType == TransnumberType.ShareholderTransactions)
 			{
-				sTableField = DatabaseHandler.Databases.FundBase.GetFieldValue("UserSetup", "DealsTransnumber");
-				sField = DatabaseHandler.Databases.FundBase.GetFieldValue("Transactions", "Max(Transnumber)");
+				sTableField = DatabaseHandler.Databases.FundBase.GetFieldValue("UserSetup", "DealsTransnumber", "");
+				sField = DatabaseHandler.Databases.FundBase.GetFieldValue("Transactions", "Max(Transnumber)", "", "", "", null);
 				if (sField == null)
 				{
 					sField = "700000";
@@ -466,7 +466,7 @@ namespace BusinessBaseCore.Models
 			}
 			else if (transnumberType == TransnumberType.GeneralImportFiles)
 			{
-				sField = DatabaseHandler.Databases.ServiceBase.GetFieldValue("GeneralImportFiles", "Max(ImportFileId)");
+				sField = DatabaseHandler.Databases.ServiceBase.GetFieldValue("GeneralImportFiles", "Max(ImportFileId)", "", "", "", null);
 				sTableField = sField;
 				if (sField == null)
 				{
@@ -479,7 +479,7 @@ namespace BusinessBaseCore.Models
 			}
 			else if (transnumberType == TransnumberType.Orders)
 			{
-				sField = DatabaseHandler.Databases.TotalBase.GetFieldValue("Orders", "Max(OrderNumber)");
+				sField = DatabaseHandler.Databases.TotalBase.GetFieldValue("Orders", "Max(OrderNumber)", "", "", "", null);
 				sTableField = sField;
 				if (sField == null)
 				{
@@ -492,8 +492,8 @@ namespace BusinessBaseCore.Models
 			}
 			else if (transnumberType == TransnumberType.Address)
 			{
-				sTableField = DatabaseHandler.Databases.ServiceBase.GetFieldValue("Options", "NextShortCode");
-				sField = DatabaseHandler.Databases.ServiceBase.GetFieldValue("Address", "Max(ShortCode)", "AutoShortCode=1");
+				sTableField = DatabaseHandler.Databases.ServiceBase.GetFieldValue("Options", "NextShortCode", "");
+				sField = DatabaseHandler.Databases.ServiceBase.GetFieldValue("Address", "Max(ShortCode)", "AutoShortCode=1", "", "", null);
 				if (sField == null)
 				{
 					sField = "1000";
@@ -505,7 +505,7 @@ namespace BusinessBaseCore.Models
 			}
 			else if (transnumberType == TransnumberType.Portfolio)
 			{
-				sTableField = DatabaseHandler.Databases.ServiceBase.GetFieldValue("Options", "NextPortfolioCode");
+				sTableField = DatabaseHandler.Databases.ServiceBase.GetFieldValue("Options", "NextPortfolioCode", "");
 				sField = DatabaseHandler.Databases.ServiceBase.GetFieldValue("Portfolio", "Max(Code)", "AutoCode=1");
 				// This branch tests for empty where the others test for null; an empty value from
 				// the other branches is caught by the fallback below.

@@ -148,7 +148,7 @@ namespace BusinessBaseCore.Models
 
             //Check existens of use of symbol
 
-            Int64 noOfTrans = DatabaseDefinitionCore.DatabaseHandler.Databases.ServiceBase.GetRecordCount("Instruments", $"ShortCode='{SqlText(symbol)}'", "");
+            Int64 noOfTrans = DatabaseDefinitionCore.DatabaseHandler.Databases.TotalBase.GetRecordCount("Transactions", $"Symbol='{SqlText(symbol)}'", "");
 
 
             if (noOfTrans > 0)

@@ -179,7 +179,7 @@ namespace BusinessBaseCore.Models
                 return null;
             }
 
-            string sqlQuery = GetIncomeTransactionsSql(positionCriteria, advancedCriteria, groupFields = "Transactions.Transnumber");
+            string sqlQuery = GetIncomeTransactionsSql(positionCriteria, advancedCriteria, groupFields);
 
             using (IDbConnection dbConnection = this.CreateConnection(""))
             {
@@ -195,7 +195,7 @@ namespace BusinessBaseCore.Models
                 return null;
             }
 
-            string sqlQuery = GetIncomeTransactionsSql(positionCriteria, advancedCriteria, groupFields = "Transactions.Transnumber");
+            string sqlQuery = GetIncomeTransactionsSql(positionCriteria, advancedCriteria, groupFields);
 
             using (IDbConnection connection = CreateConnection(""))
             {
@@ -222,8 +222,8 @@ namespace BusinessBaseCore.Models
             string grouping = "";
             string fields = GetGroupFields(positionCriteria, groupFields, out grouping);
 
-            string sqlQuery = string.Format("SELECT {0},Sum(CASE WHEN (Transactions.TransType='Sale' OR Transactions.TransType='Close') And Transactions.TransnumberBuy<>-999  AND Transactions.TradeDate>=«ReportStartDate» AND Transactions.TradeDate<=«ReportEndDate» THEN tTransAmount-tTransExpenses-tCostValue-tCostExpenses ELSE 0 END) As RealizedTrans," +
-                "Sum(tCostInterestPaid) InterestPaidInstrument,Sum(Transactions.CurrencyRate/Currency2.Divide*tCostInterestPaid) InterestPaidBase,Sum(tTransAmount+tTransExpenses) TransAmountInstrument,Sum(Transactions.CurrencyRate/Currency2.Divide*(tTransAmount+tTransExpenses)) TransAmountBase,Sum((CASE WHEN Transactions.TradeDate>=«ReportStartDate» And Transactions.TransnumberBuy=-999 THEN tTransAmount ELSE 0 END)) DividendAndInterestInstrument,Sum((CASE WHEN Transactions.TradeDate>=«ReportStartDate» And Transactions.TransnumberBuy=-999 THEN tTransAmount*Transactions.CurrencyRate/Currency2.Divide ELSE 0 END)) DividendAndInterestBase,Sum((CASE WHEN Transactions.Module='Money' AND Transactions.IncludeInProfit<>0 AND NOT Transactions.IncludeInProfit IS NULL THEN tTransAmount ELSE 0 END)) IncomeAndExpenditureInstrument,Sum((CASE WHEN Transactions.Module='Money' AND Transactions.IncludeInProfit<>0 AND NOT Transactions.IncludeInProfit IS NULL THEN tTransAmount*Transactions.CurrencyRate/Currency2.Divide ELSE 0 END)) IncomeAndExpenditureBase  FROM Transactions INNER JOIN Address ON Transactions.Investor=Address.ShortCode INNER JOIN Currency2 ON Transactions.CurrencyTrade=Currency2.Code INNER JOIN Instruments ON Transactions.Symbol=Instruments.Symbol WHERE {1} AND (Transactions.Number<0 And Transactions.TransnumberBuy=-999 OR Transactions.Module='Money' AND Transactions.IncludeInProfit<>0 AND NOT Transactions.IncludeInProfit IS NULL) GROUP BY {2}", fields, tableCriteria, grouping);
+            string sqlQuery = string.Format("SELECT {0},Sum(CASE WHEN (Transactions.TransType='Sale' OR Transactions.TransType='Close') And Transactions.TransnumberBuy<>-999  AND Transactions.TradeDate>=«ReportStartDate» AND Transactions.TradeDate<=«ReportEndDate» THEN tTransAmount-tTransExpenses-tCostValue-tCostExpenses ELSE 0 END) As RealizedInstrument," +
+                "Sum(tCostInterestPaid) InterestPaidInstrument,Sum(Transactions.CurrencyRate/Currency2.Divide*tCostInterestPaid) InterestPaidBase,Sum(tTransAmount+tTransExpenses) TransAmountInstrument,Sum(Transactions.CurrencyRate/Currency2.Divide*(tTransAmount+tTransExpenses)) TransAmountBase,Sum((CASE WHEN Transactions.TradeDate>=«ReportStartDate» And Transactions.TransnumberBuy=-999 THEN tTransAmount ELSE 0 END)) DividendAndInterestInstrument,Sum((CASE WHEN Transactions.TradeDate>=«ReportStartDate» And Transactions.TransnumberBuy=-999 THEN tTransAmount*Transactions.CurrencyRate/Currency2.Divide ELSE 0 END)) DividendAndInterestBase,Sum((CASE WHEN Transactions.Module='Money' AND Transactions.IncludeInProfit<>0 AND NOT Transactions.IncludeInProfit IS NULL THEN tTransAmount ELSE 0 END)) IncomeAndExpenditureInstrument,Sum((CASE WHEN Transactions.Module='Money' AND Transactions.IncludeInProfit<>0 AND NOT Transactions.IncludeInProfit IS NULL THEN tTransAmount*Transactions.CurrencyRate/Currency2.Divide ELSE 0 END)) IncomeAndExpenditureBase  FROM Transactions INNER JOIN Address ON Transactions.Investor=Address.ShortCode INNER JOIN Currency2 ON Transactions.CurrencyTrade=Currency2.Code INNER JOIN Instruments ON Transactions.Symbol=Instruments.Symbol WHERE {1} AND (Transactions.Number<0 OR Transactions.TransnumberBuy=-999 OR Transactions.Module='Money' AND Transactions.IncludeInProfit<>0 AND NOT Transactions.IncludeInProfit IS NULL) GROUP BY {2}", fields, tableCriteria, grouping);
 
             // Create helpcolumns from Custom Criteria to be replaced by value in sql query.
             if (HelpColumnUtils.HelpColumns == null)

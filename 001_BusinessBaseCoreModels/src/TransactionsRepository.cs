@@ -219,7 +219,11 @@ namespace BusinessBaseCore.Models
             Transactions transaction = GetTransaction(updateTransaction.Transnumber ?? 0);
             if (transaction == null)
             {
-                return "Transaction with Transnumber " + updateTransaction.Transnumber.ToString();
+                if ((updateTransaction.Transnumber ?? 0) != 0)
+                {
+                    return "Transaction with Transnumber " + updateTransaction.Transnumber.ToString() + " not found!";
+                }
+                transaction = updateTransaction;
             }
             Instruments instrument = instRep.GetInstrument(transaction.Symbol);
             if (instrument == null)
@@ -785,7 +789,7 @@ namespace BusinessBaseCore.Models
 
         public void UpdateSoldOnTransactions(IEnumerable<Transactions> costTransactions, Transactions saleTransaction, bool sellAverage)
         {
-            decimal SaleNumber = saleTransaction.Number ?? 0;
+            decimal SaleNumber = Math.Abs(saleTransaction.Number ?? 0);
             decimal Rate = saleTransaction.Rate ?? 0;
             decimal Expenses = saleTransaction.Expenses ?? 0;
             decimal CurrencyRate = (saleTransaction.CurrencyRate ?? 0) / CurrencyRepository.CurrencyDivide(saleTransaction.CurrencyTrade);
@@ -874,6 +878,7 @@ namespace BusinessBaseCore.Models
                 }
             }
 
+            saleTransaction.ClosedNumber = -SoldNumber;
             saleTransaction.RateBuy = (decimal?)((SoldCostTrans - SoldExpensesTrans) / SoldNumber);
             saleTransaction.CurrencyRateBuy = (decimal?)((SoldCostLocal - SoldExpensesLocal) / (SoldCostTrans - SoldExpensesTrans));
             saleTransaction.ExpensesBuy = (decimal?)SoldExpensesTrans;
@@ -968,7 +973,7 @@ namespace BusinessBaseCore.Models
 
             using (IDbConnection connection = CreateConnection())
             {
-                decimal TotSold = CommonUtilsCore.Parse.ParseDecimal(GetFieldValue("ProTransLink", "Sum(Number) As TotSold", Criteria));
+                decimal TotSold = CommonUtilsCore.Parse.ParseDecimal(GetFieldValue(Modules.Total, "ProTransLink", "Sum(Number) As TotSold", Criteria));
                 return number - TotSold;
             }
         }
@@ -990,7 +995,7 @@ namespace BusinessBaseCore.Models
             }
             Where = Where + " AND (TransnumberBuy<>-999 OR TransnumberBuy IS NULL)"; //Not including the sale themselves.
 
-            return CommonUtilsCore.Parse.ParseDecimal(GetFieldValue("ProTransactions", "Sum(Number) As TotSold", Where));
+            return CommonUtilsCore.Parse.ParseDecimal(GetFieldValue(Modules.Total, "ProTransactions", "Sum(Number) As TotSold", Where));
         }
 
         /// <summary>
@@ -1076,8 +1081,8 @@ namespace BusinessBaseCore.Models
                 {
                     using (IDbConnection connection = CreateConnection())
                     {
-                        string SQL = "UPDATE Transactions SET Rest=Rest+(SELECT Sum(Number)"
-                                   + ",OpeningNumber=OpeningNumber-COALESCE((SELECT Sum(Number) FROM ProTransLink PTL WHERE PTL.Transnumber="
+                        string SQL = "UPDATE Transactions SET Rest=Rest+COALESCE((SELECT Sum(Number) FROM ProTransLink PTL WHERE PTL.Transnumber=" + saleTrans.Transnumber + "),0)"
+                                   + ",OpenedNumber=OpenedNumber-COALESCE((SELECT Sum(Number) FROM ProTransLink PTL WHERE PTL.Transnumber="
                                    + saleTrans.Transnumber + "),0) WHERE Transnumber=" + saleTrans.Transnumber;
                         connection.Execute(SQL);
 
@@ -1278,16 +1283,16 @@ namespace BusinessBaseCore.Models
 
                 if (SettingsRepository.ModuleSetup[SettingsRepository.ModuleIndex(module)].EstimateExpenses == "Estimate from Broker")
                 {
-                    expensesPercent = CommonUtilsCore.Parse.ParseDecimal(GetFieldValue("Address", "BrokeragePercent", "ShortCode='" + SqlText(broker) + "'") ?? "0");
-                    expensesFixed = CommonUtilsCore.Parse.ParseDecimal(GetFieldValue("Address", "FixedBrokerage", "ShortCode='" + SqlText(broker) + "'") ?? "0");
-                    expensesMinimum = CommonUtilsCore.Parse.ParseDecimal(GetFieldValue("Address", "MinimumBrokerage", "ShortCode='" + SqlText(broker) + "'") ?? "0");
+                    expensesPercent = CommonUtilsCore.Parse.ParseDecimal(GetFieldValue(Modules.Service, "Address", "BrokeragePercent", "ShortCode='" + SqlText(broker) + "'") ?? "0");
+                    expensesFixed = CommonUtilsCore.Parse.ParseDecimal(GetFieldValue(Modules.Service, "Address", "FixedBrokerage", "ShortCode='" + SqlText(broker) + "'") ?? "0");
+                    expensesMinimum = CommonUtilsCore.Parse.ParseDecimal(GetFieldValue(Modules.Service, "Address", "MinimumBrokerage", "ShortCode='" + SqlText(broker) + "'") ?? "0");
                     return;
                 }
                 if (SettingsRepository.ModuleSetup[SettingsRepository.ModuleIndex(module)].EstimateExpenses == "Estimate from Investor")
                 {
-                    expensesPercent = CommonUtilsCore.Parse.ParseDecimal(GetFieldValue("Address", "BrokeragePercent", "ShortCode='" + SqlText(investor) + "'") ?? "0");
-                    expensesFixed = CommonUtilsCore.Parse.ParseDecimal(GetFieldValue("Address", "FixedBrokerage", "ShortCode='" + SqlText(investor) + "'") ?? "0");
-                    expensesMinimum = CommonUtilsCore.Parse.ParseDecimal(GetFieldValue("Address", "MinimumBrokerage", "ShortCode='" + SqlText(investor) + "'") ?? "0");
+                    expensesPercent = CommonUtilsCore.Parse.ParseDecimal(GetFieldValue(Modules.Service, "Address", "BrokeragePercent", "ShortCode='" + SqlText(investor) + "'") ?? "0");
+                    expensesFixed = CommonUtilsCore.Parse.ParseDecimal(GetFieldValue(Modules.Service, "Address", "FixedBrokerage", "ShortCode='" + SqlText(investor) + "'") ?? "0");
+                    expensesMinimum = CommonUtilsCore.Parse.ParseDecimal(GetFieldValue(Modules.Service, "Address", "MinimumBrokerage", "ShortCode='" + SqlText(investor) + "'") ?? "0");
                     return;
                 }
 

@@ -103,6 +103,7 @@ CREATE TABLE [dbo].[Instruments] (
     [BIC] nvarchar(255) NULL,
     [IBAN] nvarchar(255) NULL,
     [DecimalRate] int NULL,
+    [DecimalPart] int NULL,
     [LastRate] decimal(18,6) NULL,
     [RateDate] datetime NULL,
     [ESGScore] float NULL,
@@ -372,11 +373,51 @@ CREATE TABLE [dbo].[Options] (
     [LinkType] nvarchar(255) NULL
 )
 GO
+CREATE TABLE [dbo].[PublicHolidays] (
+    [AutoID] int IDENTITY(1,1) PRIMARY KEY,
+    [Country] nvarchar(255) NULL,
+    [HolidaysDate] datetime NULL,
+    [Name] nvarchar(255) NULL,
+    [LocalName] nvarchar(255) NULL,
+    [Fixed] bit NULL,
+    [Global] bit NULL,
+    [Type] nvarchar(255) NULL
+)
+GO
+CREATE TABLE [dbo].[BondsEvent] (
+    [Symbol] nvarchar(255) NOT NULL,
+    [EventDate] datetime NOT NULL,
+    [Instalment] decimal(18,6) NULL,
+    [NewInterest] bit NULL,
+    [InterestRate] decimal(18,6) NULL,
+    [PutPrice] decimal(18,6) NULL,
+    [CallPrice] decimal(18,6) NULL,
+    [InterestPay] bit NULL,
+    [InterestCap] decimal(18,6) NULL,
+    [InterestFloor] decimal(18,6) NULL,
+    PRIMARY KEY ([Symbol], [EventDate])
+)
+GO
+CREATE TABLE [dbo].[PeriodicPerformance] (
+    [AutoID] int IDENTITY(1,1) PRIMARY KEY,
+    [CalcLevel] nvarchar(255) NULL,
+    [Investor] nvarchar(255) NULL,
+    [StartDate] datetime NULL,
+    [EndDate] datetime NULL,
+    [TWRPercent] float NULL,
+    [CalcIndex] nvarchar(255) NULL,
+    [IndexPercent] float NULL,
+    [IndexCurrency] nvarchar(255) NULL
+)
+GO
 USE [Invest Service]
 GO
 CREATE TABLE [dbo].[Options] (
     [BaseCurrency] nvarchar(3) NULL,
-    [UseReplicatedData] bit NULL
+    [UseReplicatedData] bit NULL,
+    [LastTransnumber] bigint NULL,
+    [NextShortCode] bigint NULL,
+    [NextPortfolioCode] bigint NULL
 )
 GO
 CREATE TABLE [dbo].[Currency2] (
@@ -516,6 +557,98 @@ CREATE TABLE [dbo].[GeneralSetup] (
 )
 GO
 
+CREATE TABLE [dbo].[Address] (
+    [AutoID] bigint IDENTITY(1,1) PRIMARY KEY,
+    [ShortCode] nvarchar(255) NULL,
+    [Name] nvarchar(255) NULL,
+    [AddressRoad] nvarchar(255) NULL,
+    [POBox] nvarchar(255) NULL,
+    [AddressCity] nvarchar(255) NULL,
+    [AttensionPerson] nvarchar(255) NULL,
+    [Country] nvarchar(255) NULL,
+    [Telephone] nvarchar(255) NULL,
+    [Telefax] nvarchar(255) NULL,
+    [BankAccount] nvarchar(255) NULL,
+    [InvestmentAccount] nvarchar(255) NULL,
+    [InternalCompany] bit NULL,
+    [OwnBy1] nvarchar(255) NULL,
+    [OwnBy2] nvarchar(255) NULL,
+    [OwnBy3] nvarchar(255) NULL,
+    [Percent1] decimal(18,6) NULL,
+    [Percent2] decimal(18,6) NULL,
+    [Percent3] decimal(18,6) NULL,
+    [Category] nvarchar(255) NULL,
+    [AddressType] nvarchar(255) NULL,
+    [FeePercent] decimal(18,6) NULL,
+    [MinimumFee] decimal(18,6) NULL,
+    [TermOfAdminFee] int NULL,
+    [FixedFee] decimal(18,6) NULL,
+    [Hotline] nvarchar(255) NULL,
+    [ID] nvarchar(255) NULL,
+    [Advisers] nvarchar(255) NULL,
+    [VPSAccount] nvarchar(255) NULL,
+    [AttensionPersons] nvarchar(255) NULL,
+    [MarketModel] nvarchar(255) NULL,
+    [BrokeragePercent] decimal(18,6) NULL,
+    [MinimumBrokerage] decimal(18,6) NULL,
+    [FixedBrokerage] decimal(18,6) NULL,
+    [FeeDate] datetime NULL,
+    [Locality] nvarchar(255) NULL,
+    [OpenDate] datetime NULL,
+    [CloseDate] datetime NULL,
+    [EMail] nvarchar(255) NULL,
+    [CountyNumber] nvarchar(255) NULL,
+    [CountryCode] nvarchar(255) NULL,
+    [FundCustomer] bit NULL,
+    [AverageBooking] bit NULL,
+    [NotReinvest] bit NULL,
+    [ReportLanguage] nvarchar(255) NULL,
+    [PercentReinvest] decimal(18,6) NULL,
+    [Groups] nvarchar(255) NULL,
+    [ImportCode] nvarchar(255) NULL,
+    [InvestorGroup] nvarchar(255) NULL,
+    [SaleEstimationMethod] nvarchar(255) NULL,
+    [AttentionOwner] nvarchar(255) NULL,
+    [TWRLockDate] datetime NULL,
+    [KeepTWRLockDate] bit NULL,
+    [RecordDate] datetime NULL,
+    [ChangeDate] datetime NULL,
+    [FirstTWRDate] datetime NULL,
+    [LastAttentionOwner] nvarchar(255) NULL,
+    [RecoveryStatus] bigint NULL,
+    [Role] nvarchar(255) NULL,
+    [AutoShortCode] bit NULL,
+    [AccountType] nvarchar(255) NULL,
+    [CopyOfReportPrints] bit NULL,
+    [IsDeposit] bit NULL,
+    [LastName] nvarchar(255) NULL,
+    [FirstName] nvarchar(255) NULL,
+    [ZipCode] nvarchar(255) NULL,
+    [City] nvarchar(255) NULL,
+    [BirthCountryCode] nvarchar(255) NULL,
+    [PlaceOfBirth] nvarchar(255) NULL,
+    [AddressRoad2] nvarchar(255) NULL,
+    [AddressRoad3] nvarchar(255) NULL,
+    [TIN] nvarchar(255) NULL,
+    [GIIN] nvarchar(255) NULL,
+    [AttachedAddress] nvarchar(255) NULL,
+    [BirthDate] datetime NULL,
+    [JuristicPerson] bit NULL,
+    [LegalEntity] nvarchar(255) NULL,
+    [InternationalReportType] nvarchar(255) NULL,
+    [BIC] nvarchar(255) NULL,
+    [LEI] nvarchar(255) NULL,
+    [DefaultPortfolio] nvarchar(255) NULL,
+    [DeleteMeDate] datetime NULL,
+    [Adviser] nvarchar(255) NULL,
+    [ModelPortfolioId] int NULL,
+    [ClientCurrency] nvarchar(255) NULL,
+    [InternationalIdIssuerCountryCode] nvarchar(255) NULL,
+    [ExternalID] nvarchar(255) NULL,
+    [ImportFileId] bigint NULL,
+    [IsDistributor] bit NULL
+)
+GO
 USE [Invest History]
 GO
 CREATE TABLE [dbo].[History] (

@@ -169,9 +169,13 @@ namespace SqlServerStandIn
 
                 result.Columns = new List<ResultColumn>();
                 var schema = reader.GetSchemaTable();
+                // SQLite keeps no decimal type: a column that the statement converts to decimal is sent as one.
+                var decimals = Regex.Matches(statement, @"\b(?:CONVERT\s*\(\s*(?:decimal|numeric|money)\b(?:\s*\([^)]*\))?\s*,(?:[^()]|\([^()]*\))*\)|" +
+                    @"CAST\s*\((?:[^()]|\([^()]*\))*?\s+AS\s+(?:decimal|numeric|money)(?:\s*\([^)]*\))?\s*\))\s+(?:AS\s+)?(\[[^\]]+\]|\w+)", RegexOptions.IgnoreCase)
+                    .Select(d => d.Groups[1].Value.Trim('[', ']')).ToHashSet(StringComparer.OrdinalIgnoreCase);
                 for (int i = 0; i < reader.FieldCount; i++)
                 {
-                    string declared = DeclaredType(session, schema.Rows[i]) ?? reader.GetDataTypeName(i);
+                    string declared = DeclaredType(session, schema.Rows[i]) ?? (decimals.Contains(reader.GetName(i)) ? "decimal" : reader.GetDataTypeName(i));
                     result.Columns.Add(ColumnOf(reader.GetName(i), declared));
                 }
                 while (!session.FormatOnly && reader.Read())
@@ -363,6 +367,9 @@ namespace SqlServerStandIn
             sql = Regex.Replace(sql, @"\bLEN\s*\(", "LENGTH(", RegexOptions.IgnoreCase);
             sql = Regex.Replace(sql, @"\bSCOPE_IDENTITY\s*\(\s*\)|@@IDENTITY\b", "last_insert_rowid()", RegexOptions.IgnoreCase);
             sql = Top(sql);
+            sql = Conversions(sql);
+            sql = Concatenation(sql);
+            sql = CaseInsensitive(sql);
             if (Regex.IsMatch(sql, @"^\s*CREATE\s+TABLE\b", RegexOptions.IgnoreCase))
             {
                 sql = Regex.Replace(sql, @"\b(big)?int\s+IDENTITY\s*\(\s*\d+\s*,\s*\d+\s*\)(\s+NOT\s+NULL)?(\s+PRIMARY\s+KEY)?",
@@ -382,6 +389,112 @@ namespace SqlServerStandIn
                 return text;
             string time = m.Groups[4].Success ? $"{m.Groups[4].Value}:{m.Groups[5].Value}:{(m.Groups[6].Success ? m.Groups[6].Value : "00")}" : "00:00:00";
             return $"{m.Groups[1].Value}-{m.Groups[2].Value}-{m.Groups[3].Value} {time}";
+        }
+
+        /// <summary>
+        /// CONVERT(type, x[, style]) and CAST(x AS type): text of a date in the style's form (120/121, 23, 102, 103, 104,
+        /// 112, 8/108; cut to the length given), datetime from text or from a number of days since 1900-01-01, and numbers.
+        /// </summary>
+        private static string Conversions(string sql)
+        {
+            var call = new Regex(@"\b(CONVERT|CAST)\s*\(", RegexOptions.IgnoreCase);
+            // From the last call back, so a call's arguments are converted before it and no output is read again.
+            for (int limit = sql.Length; call.Matches(sql[..limit]).LastOrDefault() is Match m; limit = m.Index)
+            {
+                var args = Arguments(sql, m.Index + m.Length, out int end);
+                string type, value, style = null;
+                if (m.Groups[1].Value.Equals("CAST", StringComparison.OrdinalIgnoreCase))
+                {
+                    var cast = Regex.Match(string.Join(",", args), @"^(.*)\s+AS\s+(.+?)\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+                    (value, type) = (cast.Groups[1].Value, cast.Groups[2].Value);
+                }
+                else
+                    (type, value, style) = (args[0], args[1], args.Count > 2 ? args[2].Trim() : null);
+                sql = sql[..m.Index] + Convert(type.Trim(), value, style) + sql[Math.Min(end + 1, sql.Length)..];
+            }
+            return sql;
+        }
+
+        /// <summary>The arguments of a call from just after its "(" to the ")" at <paramref name="end"/>.</summary>
+        private static List<string> Arguments(string sql, int start, out int end)
+        {
+            var args = new List<string>();
+            int depth = 0, from = start;
+            for (end = start; end < sql.Length && !(sql[end] == ')' && depth == 0); end++)
+            {
+                depth += sql[end] == '(' ? 1 : sql[end] == ')' ? -1 : 0;
+                if (depth == 0 && sql[end] == ',')
+                {
+                    args.Add(sql[from..end]);
+                    from = end + 1;
+                }
+            }
+            args.Add(sql[from..Math.Min(end, sql.Length)]);
+            return args;
+        }
+
+        private static string Convert(string type, string value, string style)
+        {
+            var t = Regex.Match(type, @"^(\w+)\s*(?:\(\s*(\d+|max)\s*(?:,\s*\d+\s*)?\))?$", RegexOptions.IgnoreCase);
+            string name = t.Groups[1].Value.ToLowerInvariant();
+            if (name is "datetime" or "date" or "smalldatetime" or "datetime2")
+                return $"(CASE WHEN typeof({value}) IN ('integer','real') THEN datetime('1900-01-01', ({value}) || ' days') ELSE datetime({value}) END)";
+            if (name is "int" or "bigint" or "smallint" or "tinyint" or "bit")
+                return $"CAST({value} AS INTEGER)";
+            if (name is "decimal" or "numeric" or "float" or "real" or "money")
+                return $"CAST({value} AS REAL)";
+            string format = style switch
+            {
+                "120" or "121" => "%Y-%m-%d %H:%M:%S", "23" => "%Y-%m-%d", "102" => "%Y.%m.%d", "103" => "%d/%m/%Y",
+                "104" => "%d.%m.%Y", "112" => "%Y%m%d", "8" or "108" => "%H:%M:%S", _ => null
+            };
+            string text = format == null ? $"CAST({value} AS TEXT)" : $"strftime('{format}', {value})";
+            return int.TryParse(t.Groups[2].Value, out int length) ? $"substr({text}, 1, {length})" : text;
+        }
+
+        /// <summary>+ between text (a string, or text made by a conversion or a text function) joins it, as T-SQL does.</summary>
+        private static string Concatenation(string sql)
+        {
+            var text = new Regex(@"^(substr|strftime|upper|lower|trim|ltrim|rtrim|replace|left|right|substring)$", RegexOptions.IgnoreCase);
+            var sb = new StringBuilder(sql);
+            for (int i = 0; i < sb.Length; i++)
+            {
+                if (sb[i] != '+')
+                    continue;
+                string before = sb.ToString(0, i).TrimEnd(), after = sb.ToString(i + 1, sb.Length - i - 1).TrimStart();
+                bool textBefore = before.EndsWith('\u0002') || before.EndsWith("AS TEXT)", StringComparison.OrdinalIgnoreCase);
+                if (!textBefore && before.EndsWith(')'))
+                {
+                    int depth = 0, j = before.Length - 1;
+                    for (; j >= 0; j--)
+                        if ((depth += before[j] == ')' ? 1 : before[j] == '(' ? -1 : 0) == 0)
+                            break;
+                    textBefore = j > 0 && text.IsMatch(Regex.Match(before[..j], @"(\w+)\s*$").Groups[1].Value);
+                }
+                bool textAfter = after.StartsWith('\u0001') || text.IsMatch(Regex.Match(after, @"^(\w+)\s*\(").Groups[1].Value) ||
+                                 Regex.IsMatch(after, @"^CAST\s*\(.*?AS TEXT\)", RegexOptions.IgnoreCase);
+                if (textBefore || textAfter)
+                {
+                    sb.Remove(i, 1).Insert(i, "||");
+                    i++;
+                }
+            }
+            return sb.ToString();
+        }
+
+        /// <summary>UPPER(…) and LOWER(…) keep comparing without regard to case, as under SQL Server's CI collations.</summary>
+        private static string CaseInsensitive(string sql)
+        {
+            var call = new Regex(@"\b(UPPER|LOWER)\s*\(", RegexOptions.IgnoreCase);
+            for (Match m = call.Match(sql); m.Success; m = call.Match(sql, m.Index + m.Length))
+            {
+                int end = m.Index + m.Length, depth = 0;
+                while (end < sql.Length && !(sql[end] == ')' && depth-- == 0))
+                    depth += sql[end++] == '(' ? 1 : 0;
+                if (end < sql.Length)
+                    sql = sql.Insert(end + 1, " COLLATE NOCASE");
+            }
+            return sql;
         }
 
         /// <summary>SELECT [DISTINCT] TOP n … becomes SELECT [DISTINCT] … LIMIT n at the end of that SELECT.</summary>

@@ -205,6 +205,7 @@ namespace SqlServerStandIn
             }
             catch (Exception ex)
             {
+                log.WriteLine($"Error {(ex as SqlError)?.Number ?? 50000}: {ex.Message}{Environment.NewLine}  in: {sql}");
                 response.Error(ex is SqlError e ? e.Number : 50000, ex.Message, 16);
                 response.Done(doneToken, (ushort)(doneToken == 0xFD ? 0x02 : 0x03), 0, 0);
             }
