@@ -68,6 +68,39 @@ namespace LibraryExample
                 case "PO3": // investor
                     PortfolioDataset(a[0]);
                     break;
+                case "S1": // investor code name
+                    Portfolios(a[0], a[1], a[2]);
+                    break;
+                case "S2": // investor text
+                    Memos(a[0], a[1]).Wait();
+                    break;
+                case "S3": // category group
+                    Categories(a[0], a[1]);
+                    break;
+                case "S4": // user setting value
+                    UserSettings(a[0], int.Parse(a[1]), a[2]);
+                    break;
+                case "S5": // mic description
+                    Markets(a[0], a[1]);
+                    break;
+                case "S6": // gics cfi
+                    Classifications(a[0], a[1]);
+                    break;
+                case "S7": // firstName lastName email
+                    People(a[0], a[1], a[2]).Wait();
+                    break;
+                case "S8":
+                    PerformanceQueue();
+                    break;
+                case "B1": // investor fromDate toDate
+                    Book(a[0], Date(a[1]), Date(a[2]), false).Wait();
+                    break;
+                case "B2": // investor fromDate toDate
+                    Book(a[0], Date(a[1]), Date(a[2]), true).Wait();
+                    break;
+                case "B3": // investor
+                    LedgerSetUp(a[0]);
+                    break;
                 case "T2": // symbol investor date number rate saleNumber saleRate
                     Trades(a[0], a[1], Date(a[2]), Number(a[3]), Number(a[4]), Number(a[5]), Number(a[6])).Wait();
                     break;

@@ -237,9 +237,6 @@ namespace BusinessBaseCore.Models
                     }
                 }
 
-                if (fieldName == "AutoID")
-                    continue;
-
                 if (fieldName == "RecordDate" || fieldName == "ChangeDate")
                 {
                     if (value.ToString() == "null" || value.ToString().Contains("1900"))

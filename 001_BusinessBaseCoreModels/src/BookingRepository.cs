@@ -567,7 +567,7 @@ namespace BusinessBaseCore.Models
                             }
 
                             // Check new records
-                            for (int index = 1, loopTo = 14; index <= loopTo; index++)
+                            for (int index = 1, loopTo = 16; index <= loopTo; index++)
                             {
                                 int transType = index;
                                 amountTranseNoExpense = 0;
@@ -657,14 +657,14 @@ namespace BusinessBaseCore.Models
                                 // Balance
                                 else if (index == 8 && br.BookBalance)
                                 {
-                                    amountTranseNoExpense = -total;
-                                    amountBase = -amountPayment + fees;
+                                    amountTranseNoExpense = total;
+                                    amountBase = amountPayment - fees;
                                 }
                                 // Bank Direkt
                                 else if (index == 9 && br.BookBankDirect)
                                 {
-                                    amountTranseNoExpense = total;
-                                    amountBase = amountPayment;
+                                    amountTranseNoExpense = -total;
+                                    amountBase = -amountPayment;
                                 }
                                 // Liabilities-Receivable
                                 else if (index == 10 | index == 11)

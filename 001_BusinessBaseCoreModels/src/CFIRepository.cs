@@ -106,18 +106,17 @@ namespace BusinessBaseCore.Models
 			}
 			else if (CFICode.Length == 3)
 			{
-				// For lengths 3 to 5 the typed code is compared against the space-padded keys. A
-				// three-character code such as "ESV" only matches keys whose third character is
-				// that letter, not keys like "ES U".
-				mRes = cfiStruct.Attribute2.Where(c => c.Key.StartsWith(CFICode)).ToDictionary(v => Parse.Right(v.Key, 1), v => v.Value);
+				// For lengths 3 to 5 the keys keep the group and pad with spaces up to the attribute,
+				// so "ESV" lists the "ES U" keys.
+				mRes = cfiStruct.Attribute2.Where(c => c.Key.StartsWith(CFICode.Substring(0, 2) + " ")).ToDictionary(v => Parse.Right(v.Key, 1), v => v.Value);
 			}
 			else if (CFICode.Length == 4)
 			{
-				mRes = cfiStruct.Attribute3.Where(c => c.Key.StartsWith(CFICode)).ToDictionary(v => Parse.Right(v.Key, 1), v => v.Value);
+				mRes = cfiStruct.Attribute3.Where(c => c.Key.StartsWith(CFICode.Substring(0, 2) + "  ")).ToDictionary(v => Parse.Right(v.Key, 1), v => v.Value);
 			}
 			else if (CFICode.Length == 5)
 			{
-				mRes = cfiStruct.Attribute4.Where(c => c.Key.StartsWith(CFICode)).ToDictionary(v => Parse.Right(v.Key, 1), v => v.Value);
+				mRes = cfiStruct.Attribute4.Where(c => c.Key.StartsWith(CFICode.Substring(0, 2) + "   ")).ToDictionary(v => Parse.Right(v.Key, 1), v => v.Value);
 			}
 			else
 			{

@@ -8,9 +8,11 @@ namespace BusinessBaseCore.Models
     /// One ledger posting. Date, LedgerDate, Voucher and Amount are non-nullable, so an unset value
     /// reads as DateTime.MinValue or 0 rather than null. Transnumber alone may be null.
     /// </summary>
+    [Table("GeneralLedger")]
     public class GeneralLedger
     {
 
+        [Key]
         public long AutoID { get; set; }
         public string TableType { get; set; }
         public string Investor { get; set; }

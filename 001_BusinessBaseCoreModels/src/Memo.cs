@@ -6,6 +6,7 @@ namespace BusinessBaseCore.Models
     /// </summary>
     public class Memo
     {
+        [Dapper.Contrib.Extensions.Key]
         public long? AutoID { get; set; }
 
         public string? Code { get; set; }

@@ -56,7 +56,7 @@ namespace BusinessBaseCore.Models
             if (maximumRiskFactor != 0)
                 criteria = criteria + " AND RiskFactor<=" + maximumRiskFactor.ToString();
 
-            IList<ModelPortfolioHeader> mPortfolioHeaderList = DatabaseHandler.Databases.TotalBase.CreateListFromDatabaseTable<ModelPortfolioHeader>("ModelPortfolioHeader", "*", criteria, "", "ModelPortfolioName,Symbol", "ModelPortfolioHeader");
+            IList<ModelPortfolioHeader> mPortfolioHeaderList = DatabaseHandler.Databases.TotalBase.CreateListFromDatabaseTable<ModelPortfolioHeader>("ModelPortfolioHeader", "*", criteria, "", "ModelPortfolioName", "ModelPortfolioHeader");
             if (mPortfolioHeaderList != null)
             {
                 foreach (ModelPortfolioHeader mHeader in mPortfolioHeaderList)

@@ -410,6 +410,67 @@ CREATE TABLE [dbo].[PeriodicPerformance] (
     [IndexCurrency] nvarchar(255) NULL
 )
 GO
+CREATE TABLE [dbo].[Markets] (
+    [ShortCode] nvarchar(255) NULL,
+    [AutoID] int IDENTITY(1,1) PRIMARY KEY,
+    [MIC] nvarchar(255) NULL,
+    [OperatingMIC] nvarchar(255) NULL,
+    [OS] nvarchar(255) NULL,
+    [Country] nvarchar(255) NULL,
+    [City] nvarchar(255) NULL,
+    [CountryCode] nvarchar(255) NULL,
+    [Description] nvarchar(255) NULL,
+    [Status] nvarchar(255) NULL,
+    [StatusDate] datetime NULL,
+    [Comments] nvarchar(255) NULL,
+    [Website] nvarchar(255) NULL
+)
+GO
+CREATE TABLE [dbo].[GICSMap] (
+    [SectorId] nvarchar(255) NULL,
+    [SectorName] nvarchar(255) NULL,
+    [IndustryGroupId] nvarchar(255) NULL,
+    [IndustryGroupName] nvarchar(255) NULL,
+    [IndustryId] nvarchar(255) NULL,
+    [IndustryName] nvarchar(255) NULL,
+    [SubIndustryId] nvarchar(255) NULL,
+    [SubIndustryName] nvarchar(255) NULL,
+    [SubIndustryDescription] nvarchar(255) NULL
+)
+GO
+CREATE TABLE [dbo].[GICSMapNorwegian] (
+    [SectorId] nvarchar(255) NULL,
+    [SectorName] nvarchar(255) NULL,
+    [IndustryGroupId] nvarchar(255) NULL,
+    [IndustryGroupName] nvarchar(255) NULL,
+    [IndustryId] nvarchar(255) NULL,
+    [IndustryName] nvarchar(255) NULL,
+    [SubIndustryId] nvarchar(255) NULL,
+    [SubIndustryName] nvarchar(255) NULL,
+    [SubIndustryDescription] nvarchar(255) NULL
+)
+GO
+CREATE TABLE [dbo].[PerformanceProcess] (
+    [Criteria] nvarchar(255) NULL,
+    [FromDate] datetime NULL,
+    [ToDate] datetime NULL,
+    [ReportDate] datetime NULL,
+    [ChangeDate] datetime NULL
+)
+GO
+CREATE TABLE [dbo].[PendingEvents] (
+    [AutoID] int IDENTITY(1,1) PRIMARY KEY,
+    [Investor] nvarchar(255) NULL,
+    [Symbol] nvarchar(255) NULL,
+    [FromDate] datetime NULL,
+    [EventType] nvarchar(255) NULL,
+    [ExecutionCode] nvarchar(255) NULL,
+    [ChangeDate] datetime NULL,
+    [RecordDate] datetime NULL,
+    [CurrencyCode] nvarchar(255) NULL,
+    [Source] nvarchar(255) NULL
+)
+GO
 USE [Invest Service]
 GO
 CREATE TABLE [dbo].[Options] (
@@ -649,6 +710,65 @@ CREATE TABLE [dbo].[Address] (
     [IsDistributor] bit NULL
 )
 GO
+CREATE TABLE [dbo].[Portfolio] (
+    [Code] nvarchar(255) NOT NULL,
+    [Name] nvarchar(255) NULL,
+    [Owner] nvarchar(255) NULL,
+    [EstimatePA] int NULL,
+    [PortfolioGroup] nvarchar(255) NULL,
+    [Custodian] nvarchar(255) NULL,
+    [PortfolioType] nvarchar(255) NULL,
+    [AutoCode] bit NULL,
+    PRIMARY KEY ([Code])
+)
+GO
+CREATE TABLE [dbo].[MemoItems] (
+    [AutoID] bigint IDENTITY(1,1) PRIMARY KEY,
+    [Code] nvarchar(255) NULL,
+    [MemoDate] datetime NULL,
+    [MemoText] nvarchar(max) NULL,
+    [Responsible1] nvarchar(255) NULL,
+    [Responsible2] nvarchar(255) NULL,
+    [Responsible3] nvarchar(255) NULL,
+    [Receiver] nvarchar(255) NULL,
+    [EndDate] datetime NULL,
+    [Done] bigint NULL,
+    [LinkFile] nvarchar(255) NULL,
+    [LinkProgram] nvarchar(255) NULL,
+    [MemoTime] datetime NULL,
+    [EndTime] datetime NULL,
+    [RecordDate] datetime NULL,
+    [ChangeDate] datetime NULL,
+    [MemoType] nvarchar(255) NULL,
+    [Quantity] decimal(18,6) NULL,
+    [Unit] nvarchar(255) NULL,
+    [Title] nvarchar(255) NULL
+)
+GO
+-- Memo: the memos with the ShortCode, Name and ID of the investor that Code names, which the memo search reads.
+CREATE VIEW [dbo].[Memo] AS
+SELECT MemoItems.*, Address.ShortCode, Address.Name, Address.ID FROM MemoItems LEFT JOIN Address ON MemoItems.Code = Address.ShortCode
+GO
+CREATE TABLE [dbo].[Category] (
+    [Category] nvarchar(255) NULL,
+    [Description] nvarchar(255) NULL,
+    [CategoryGroup] nvarchar(255) NULL
+)
+GO
+CREATE TABLE [dbo].[UserSettings] (
+    [AutoID] int IDENTITY(1,1) PRIMARY KEY,
+    [UserName] nvarchar(255) NULL,
+    [SettingType] int NULL,
+    [SettingValue] nvarchar(max) NULL
+)
+GO
+CREATE TABLE [dbo].[People] (
+    [Id] int IDENTITY(1,1) PRIMARY KEY,
+    [FirstName] nvarchar(255) NOT NULL,
+    [LastName] nvarchar(255) NOT NULL,
+    [EmailAddress] nvarchar(255) NOT NULL
+)
+GO
 USE [Invest History]
 GO
 CREATE TABLE [dbo].[History] (
@@ -679,6 +799,69 @@ BEGIN
     -- Currency2.Divide of the currency (a rate quoted per 100 units has 100); 1 when none is set.
     RETURN COALESCE(NULLIF((SELECT TOP 1 Divide FROM Currency2 WHERE Code = @Currency), 0), 1)
 END
+GO
+USE [Invest Ledger]
+GO
+CREATE TABLE [dbo].[GeneralLedger] (
+    [AutoID] bigint IDENTITY(1,1) PRIMARY KEY,
+    [TableType] nvarchar(255) NULL,
+    [Investor] nvarchar(255) NULL,
+    [Text] nvarchar(255) NULL,
+    [Portfolio] nvarchar(255) NULL,
+    [Broker] nvarchar(255) NULL,
+    [Transnumber] bigint NULL,
+    [Date] datetime NULL,
+    [Voucher] bigint NULL,
+    [TransType] int NULL,
+    [LedgerAccount] nvarchar(255) NULL,
+    [AccountName] nvarchar(255) NULL,
+    [Status] nvarchar(255) NULL,
+    [Amount] decimal(18,6) NULL,
+    [IsSettlement] bit NULL,
+    [Symbol] nvarchar(255) NULL,
+    [CurrencyAmount] decimal(18,6) NULL,
+    [CurrencyCode] nvarchar(255) NULL,
+    [InvestmentAccount] nvarchar(255) NULL,
+    [Reference] nvarchar(255) NULL,
+    [Adviser] nvarchar(255) NULL,
+    [StockType] nvarchar(255) NULL,
+    [Country] nvarchar(255) NULL,
+    [LedgerDate] datetime NULL,
+    [Public] bit NULL,
+    [ManualVoucher] bit NULL
+)
+GO
+CREATE TABLE [dbo].[Accounts] (
+    [AutoID] int IDENTITY(1,1) PRIMARY KEY,
+    [LedgerAccount] int NULL,
+    [TransType] int NULL,
+    [Module] nvarchar(255) NULL,
+    [AccountName] nvarchar(255) NULL,
+    [Investor] nvarchar(255) NULL,
+    [Portfolio] nvarchar(255) NULL,
+    [Broker] nvarchar(255) NULL,
+    [CurrencyCode] nvarchar(255) NULL,
+    [StockType] nvarchar(255) NULL,
+    [InvestmentAccount] nvarchar(255) NULL,
+    [Country] nvarchar(255) NULL,
+    [TableType] nvarchar(255) NULL,
+    [DefaultAccount] bit NULL
+)
+GO
+CREATE TABLE [dbo].[Voucher] (
+    [VoucherLast] nvarchar(255) NULL,
+    [Investor] nvarchar(255) NULL,
+    [Portfolio] nvarchar(255) NULL,
+    [Module] nvarchar(255) NULL
+)
+GO
+CREATE TABLE [dbo].[LedgerTransTypes] (
+    [AutoID] int IDENTITY(1,1) PRIMARY KEY,
+    [Module] nvarchar(255) NULL,
+    [TransType] int NULL,
+    [NorwegianName] nvarchar(255) NULL,
+    [EnglishName] nvarchar(255) NULL
+)
 GO
 USE [Invest Fund]
 GO

@@ -1052,7 +1052,8 @@ namespace DBConnectionCore
 			ErrorMessage = "";
 			string strQuery;
 			int numRecords = 0;
-			if (strWhere != null)
+			// No criteria (a new record without its key): nothing to update, so it is added.
+			if (!string.IsNullOrWhiteSpace(strWhere))
 			{
 				strQuery = "SELECT Count(*) As TotRec FROM " + strTable.Trim();
 				if (strWhere.Trim() != "")

@@ -88,6 +88,7 @@ namespace SqlServerStandIn
                 cmd.ExecuteNonQuery();
             }
             Functions.Register(conn);
+            Views.CreateAcrossCatalogs(session);
             return session;
         }
 
@@ -187,6 +188,11 @@ namespace SqlServerStandIn
                 foreach (var (column, i) in result.Columns.Select((c, i) => (c, i)))
                     Settle(column, result.Rows.Select(r => r[i]).Where(v => v != DBNull.Value).ToList());
                 return result;
+            }
+            catch (SqliteException ex) when (ex.Message.Contains("cannot reference objects in database") && verb == "CREATE")
+            {
+                Views.KeepAcrossCatalogs(session, statement);
+                return new StatementResult { Verb = verb };
             }
             catch (SqliteException ex)
             {
@@ -374,8 +380,9 @@ namespace SqlServerStandIn
             {
                 sql = Regex.Replace(sql, @"\b(big)?int\s+IDENTITY\s*\(\s*\d+\s*,\s*\d+\s*\)(\s+NOT\s+NULL)?(\s+PRIMARY\s+KEY)?",
                     "INTEGER PRIMARY KEY AUTOINCREMENT", RegexOptions.IgnoreCase);
+                sql = Regex.Replace(sql, @"\(\s*max\s*\)", "", RegexOptions.IgnoreCase);
                 // Text compares without regard to case, as under SQL Server's CI collations.
-                sql = Regex.Replace(sql, @"\b(n?varchar|n?char|n?text)\b(\s*\(\s*(\d+|max)\s*\))?", "$0 COLLATE NOCASE", RegexOptions.IgnoreCase);
+                sql = Regex.Replace(sql, @"(?<![\[\w""])(n?varchar|n?char|n?text)\b(?![\]""])(\s*\(\s*(\d+|max)\s*\))?", "$0 COLLATE NOCASE", RegexOptions.IgnoreCase);
             }
 
             return Regex.Replace(sql, "\u0001(\\d+)\u0002", m => literals[int.Parse(m.Groups[1].Value)]);

@@ -1,6 +1,8 @@
 // Stand-in for SQL Server: the T-SQL modules that SQLite lacks. Scalar functions made by CREATE FUNCTION are
 // kept in a table __functions of their catalog and run statement by statement (DECLARE, SET, IF, RETURN), each
 // expression by SQLite with the function's variables bound. Writes to a view go to the table its FROM names first.
+// A view over another catalog's tables, which SQLite keeps in no catalog, is kept in __views and made a TEMP view in
+// each session.
 using System.Text.RegularExpressions;
 using Microsoft.Data.Sqlite;
 
@@ -136,6 +138,39 @@ namespace SqlServerStandIn
             if (key.Count != 1)
                 return head + rest;
             return $"{head}{rest.Substring(0, where)} WHERE \"{key[0]}\" IN (SELECT \"{key[0]}\" FROM \"{schema}\".\"{view}\" WHERE {rest.Substring(where + 5)})";
+        }
+
+        /// <summary>Keeps a CREATE VIEW that names another catalog's tables, and makes it a TEMP view of this session.</summary>
+        public static void KeepAcrossCatalogs(Session session, string createView)
+        {
+            using var cmd = session.Connection.CreateCommand();
+            cmd.CommandText = "CREATE TABLE IF NOT EXISTS main.__views (name TEXT PRIMARY KEY COLLATE NOCASE, definition TEXT);" +
+                              "INSERT OR REPLACE INTO main.__views VALUES ($name, $definition)";
+            cmd.Parameters.AddWithValue("$name", Regex.Match(createView, $@"\bVIEW\s+(?:{Name}\.)?({Name})", RegexOptions.IgnoreCase).Groups[1].Value.Trim('[', ']', '"'));
+            cmd.Parameters.AddWithValue("$definition", createView);
+            cmd.ExecuteNonQuery();
+            CreateAcrossCatalogs(session);
+        }
+
+        /// <summary>The kept views of every catalog as TEMP views of the session, its own catalog's names first.</summary>
+        public static void CreateAcrossCatalogs(Session session)
+        {
+            var views = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            foreach (string schema in Functions.Schemas(session.Connection).Where(s => Functions.HasTable(session.Connection, s, "__views")))
+            {
+                using var read = session.Connection.CreateCommand();
+                read.CommandText = $"SELECT name, definition FROM \"{schema}\".__views";
+                using var r = read.ExecuteReader();
+                while (r.Read())
+                    views.TryAdd(r.GetString(0), r.GetString(1));
+            }
+            foreach (var (name, definition) in views)
+            {
+                using var create = session.Connection.CreateCommand();
+                create.CommandText = $"DROP VIEW IF EXISTS temp.\"{name}\";" +
+                    Regex.Replace(SqlTranslator.Translate(definition, session.Catalog), @"^\s*CREATE\s+VIEW\s+(?:" + Name + @"\.)?", "CREATE TEMP VIEW ", RegexOptions.IgnoreCase);
+                create.ExecuteNonQuery();
+            }
         }
 
         /// <summary>The index of the WHERE outside quotes and brackets, or -1.</summary>

@@ -93,7 +93,8 @@ namespace SqlServerStandIn
                     if (type != 0x12)
                         return;
                     byte encryption = PreLoginOption(payload, 0x01) ?? 2;
-                    Write(stream, 0x04, PreLoginReply(encryption == 2 ? (byte)2 : (byte)1));
+                    byte mars = PreLoginOption(payload, 0x04) ?? 0;
+                    Write(stream, 0x04, PreLoginReply(encryption == 2 ? (byte)2 : (byte)1, mars));
                     if (encryption != 2)
                     {
                         var ssl = new SslStream(wrapper, false);
@@ -133,32 +134,17 @@ namespace SqlServerStandIn
                     reply.Done(0xFD, 0, 0, 0);
                     Write(stream, 0x04, reply.ToArray(), packetSize);
 
+                    if (mars == 1)
+                    {
+                        ServeSmp(stream, session, packetSize);
+                        return;
+                    }
                     while (true)
                     {
                         (type, payload) = ReadMessage(stream);
                         if (type == 0)
                             return;
-                        var response = new TokenWriter();
-                        switch (type)
-                        {
-                            case 0x01:
-                                Batch(session, Encoding.Unicode.GetString(payload, AllHeadersLength(payload), payload.Length - AllHeadersLength(payload)), null, response, 0xFD);
-                                break;
-                            case 0x03:
-                                Rpc(session, payload, response);
-                                break;
-                            case 0x06:
-                                response.Done(0xFD, 0x20, 0, 0);
-                                break;
-                            case 0x0E:
-                                Transaction(session, payload, response);
-                                break;
-                            default:
-                                response.Error(50000, $"Request type {type} is not served by this stand-in.", 16);
-                                response.Done(0xFD, 0x02, 0, 0);
-                                break;
-                        }
-                        Write(stream, 0x04, response.ToArray(), packetSize);
+                        Write(stream, 0x04, Respond(session, type, payload), packetSize);
                     }
                 }
             }
@@ -176,6 +162,102 @@ namespace SqlServerStandIn
             {
                 session?.Dispose();
             }
+        }
+
+        /// <summary>The reply tokens to one request message.</summary>
+        private byte[] Respond(Session session, byte type, byte[] payload)
+        {
+            var response = new TokenWriter();
+            switch (type)
+            {
+                case 0x01:
+                    Batch(session, Encoding.Unicode.GetString(payload, AllHeadersLength(payload), payload.Length - AllHeadersLength(payload)), null, response, 0xFD);
+                    break;
+                case 0x03:
+                    Rpc(session, payload, response);
+                    break;
+                case 0x06:
+                    response.Done(0xFD, 0x20, 0, 0);
+                    break;
+                case 0x0E:
+                    Transaction(session, payload, response);
+                    break;
+                default:
+                    response.Error(50000, $"Request type {type} is not served by this stand-in.", 16);
+                    response.Done(0xFD, 0x02, 0, 0);
+                    break;
+            }
+            return response.ToArray();
+        }
+
+        private sealed class SmpSession
+        {
+            public uint Sent, Received, Window;
+            public readonly MemoryStream In = new();
+            public readonly Queue<byte[]> Out = new();
+        }
+
+        /// <summary>
+        /// MARS: the SMP layer (16-byte header 0x53, flags SYN 1/ACK 2/FIN 4/DATA 8, session, length, sequence number,
+        /// window). Each SMP session carries TDS messages of its own, all run on the one SQL session, answered in full at
+        /// once and sent as the client's window allows, so a reader left open on one does not hold up another.
+        /// </summary>
+        private void ServeSmp(Stream stream, Session session, int packetSize)
+        {
+            var sessions = new Dictionary<ushort, SmpSession>();
+            var header = new byte[16];
+            while (ReadExactly(stream, header, 16))
+            {
+                byte flags = header[1];
+                ushort id = BitConverter.ToUInt16(header, 2);
+                var data = new byte[BitConverter.ToInt32(header, 4) - 16];
+                if (!ReadExactly(stream, data, data.Length))
+                    return;
+                if (flags == 0x01)
+                    sessions[id] = new SmpSession();
+                if (!sessions.TryGetValue(id, out var smp))
+                    continue;
+                if (flags == 0x04)
+                {
+                    sessions.Remove(id);
+                    continue;
+                }
+                smp.Window = BitConverter.ToUInt32(header, 12);
+                if (flags == 0x08)
+                {
+                    smp.Received++;
+                    SmpSend(stream, id, 0x02, smp, Array.Empty<byte>());
+                    smp.In.Write(data, 8, data.Length - 8);
+                    if ((data[1] & 0x01) != 0)
+                    {
+                        var reply = new MemoryStream();
+                        Write(reply, 0x04, Respond(session, data[0], smp.In.ToArray()), packetSize);
+                        smp.In.SetLength(0);
+                        byte[] bytes = reply.ToArray();
+                        for (int at = 0; at < bytes.Length; at += (bytes[at + 2] << 8) | bytes[at + 3])
+                            smp.Out.Enqueue(bytes[at..(at + ((bytes[at + 2] << 8) | bytes[at + 3]))]);
+                    }
+                }
+                while (smp.Out.Count > 0 && smp.Sent < smp.Window)
+                {
+                    smp.Sent++;
+                    SmpSend(stream, id, 0x08, smp, smp.Out.Dequeue());
+                }
+            }
+        }
+
+        private static void SmpSend(Stream stream, ushort id, byte flags, SmpSession smp, byte[] data)
+        {
+            var packet = new byte[16 + data.Length];
+            packet[0] = 0x53;
+            packet[1] = flags;
+            BitConverter.GetBytes(id).CopyTo(packet, 2);
+            BitConverter.GetBytes(packet.Length).CopyTo(packet, 4);
+            BitConverter.GetBytes(smp.Sent).CopyTo(packet, 8);
+            BitConverter.GetBytes(smp.Received + 4).CopyTo(packet, 12);
+            data.CopyTo(packet, 16);
+            stream.Write(packet);
+            stream.Flush();
         }
 
         private void Batch(Session session, string sql, IDictionary<string, object> parameters, TokenWriter response, byte doneToken)
@@ -284,9 +366,9 @@ namespace SqlServerStandIn
             return null;
         }
 
-        private static byte[] PreLoginReply(byte encryption)
+        private static byte[] PreLoginReply(byte encryption, byte mars)
         {
-            byte[][] options = { new byte[] { 16, 0, 0x03, 0xE8, 0, 0 }, new[] { encryption }, new byte[] { 0 }, Array.Empty<byte>(), new byte[] { 0 } };
+            byte[][] options = { new byte[] { 16, 0, 0x03, 0xE8, 0, 0 }, new[] { encryption }, new byte[] { 0 }, Array.Empty<byte>(), new[] { mars } };
             var ms = new MemoryStream();
             int offset = options.Length * 5 + 1;
             for (int i = 0; i < options.Length; i++)

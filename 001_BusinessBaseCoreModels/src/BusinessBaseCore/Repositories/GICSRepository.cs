@@ -114,6 +114,11 @@ namespace BusinessBaseCore.Models
             {
                 SQLTxt = "SELECT * FROM GICSMap WHERE SubIndustryId='" + SqlQuote(GICSCode) + "'";
             }
+            // A code of odd length names no level.
+            if (SQLTxt == "")
+            {
+                return null;
+            }
             // Language
             string languageSuffix = "";
             if (language.ToUpper() == "NORWEGIAN" || language.ToUpper() == "NORSK")
@@ -157,6 +162,11 @@ namespace BusinessBaseCore.Models
             else if (GICSCode.Length == 6)
             {
                 SQLText = "SELECT DISTINCT SubIndustryId,SubIndustryName FROM GICSMap WHERE IndustryId='" + SqlQuote(GICSCode) + "'";
+            }
+            // A code of odd length names no level.
+            if (SQLText == "")
+            {
+                return valueList;
             }
             string languageSuffix = "";
             if (language.ToUpper() == "NORWEGIAN" || language.ToUpper() == "NORSK")
