@@ -101,6 +101,54 @@ namespace LibraryExample
                 case "B3": // investor
                     LedgerSetUp(a[0]);
                     break;
+                case "MP1": // name name
+                    ModelPortfolios(a[0], a[1]);
+                    break;
+                case "RB1": // investor otherInvestor
+                    Rebalancing(a[0], a[1]);
+                    break;
+                case "O1": // symbol amount date
+                    Orders(a[0], Number(a[1]), Date(a[2]));
+                    break;
+                case "CF1": // symbol date
+                    CashFlowSchedule(a[0], Date(a[1]));
+                    break;
+                case "CF2": // symbol date price
+                    BondAnalytics(a[0], Date(a[1]), Number(a[2]));
+                    break;
+                case "CF3": // date
+                    InterestRisk(Date(a[0]));
+                    break;
+                case "CA1": // splitSymbol dividendSymbol date
+                    RegisterCorporateActions(a[0], a[1], Date(a[2]));
+                    break;
+                case "CA2": // splitSymbol dividendSymbol date
+                    ExecuteCorporateActions(a[0], a[1], Date(a[2]), false).Wait();
+                    break;
+                case "CA3": // splitSymbol dividendSymbol date
+                    ExecuteCorporateActions(a[0], a[1], Date(a[2]), true).Wait();
+                    break;
+                case "F1": // fund date
+                    FundData(a[0], Date(a[1]));
+                    break;
+                case "F2": // fund investor date
+                    ShareholderDeals(a[0], a[1], Date(a[2]));
+                    break;
+                case "F3": // name
+                    FeeModels(a[0]);
+                    break;
+                case "F4": // date
+                    FeeRun(Date(a[0])).Wait();
+                    break;
+                case "N1": // fund date
+                    ComputeNav(a[0], Date(a[1])).Wait();
+                    break;
+                case "N2": // fund date
+                    SaveNav(a[0], Date(a[1])).Wait();
+                    break;
+                case "N3": // fund date
+                    PublishNav(a[0], Date(a[1])).Wait();
+                    break;
                 case "T2": // symbol investor date number rate saleNumber saleRate
                     Trades(a[0], a[1], Date(a[2]), Number(a[3]), Number(a[4]), Number(a[5]), Number(a[6])).Wait();
                     break;

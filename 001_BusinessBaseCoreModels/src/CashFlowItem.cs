@@ -7,6 +7,7 @@ namespace BusinessBaseCore.Models;
     /// Composite key of Symbol plus EventDate, both explicit, so each symbol has at most one cash
     /// flow per date.
     /// </summary>
+    [Table("BondsEvent")]
     public class CashFlowItem
     {
         [ExplicitKey] public string Symbol { get; set; }

@@ -87,6 +87,9 @@ namespace BusinessBaseCore.Models
                 CashFlow = (IList<CashFlowItem>)cnMaster.Query<CashFlowItem>("SELECT BondsEvent.*,Instruments.SymbolName FROM BondsEvent INNER JOIN Instruments ON BondsEvent.Symbol=Instruments.Symbol WHERE " + crit + " ORDER BY BondsEvent.Symbol,BondsEvent.EventDate", new { Symbol = symbol });
                 if (CashFlow is null) return Enumerable.Empty<CashFlowItem>();
             }
+            // Without a symbol the events of every bond in the window are the answer; the schedule
+            // below is one bond's.
+            if (symbol == "") return CashFlow;
 
             CashFlowItem cfi = null;
             if (symbol != "")
@@ -270,6 +273,7 @@ namespace BusinessBaseCore.Models
             List<string> saveKeys = new List<string>();
             using (IDbConnection cnMaster = CreateConnection())
             {
+                cnMaster.Open();
                 using (IDbTransaction transaction = cnMaster.BeginTransaction())
                 {
                     cnMaster.Delete(PaymentPlan, transaction);
@@ -466,7 +470,7 @@ namespace BusinessBaseCore.Models
             string crit = "Symbol=@Symbol";
             crit += " AND EventDate>=" + Parse.ParseToDatabaseDate(inDate);
             crit += " AND (PutPrice>0 OR CallPrice>0 OR NewInterest<>0 AND NOT NewInterest IS NULL AND (InterestRate<=0 OR InterestRate IS NULL))";
-            using (IDbConnection cnMaster = CreateConnection(Modules.Service))
+            using (IDbConnection cnMaster = CreateConnection())
             {
                 CashFlowItem cfi = cnMaster.QueryFirstOrDefault<CashFlowItem>("SELECT TOP 1 EventDate FROM BondsEvent WHERE " + crit + " ORDER BY Symbol,EventDate", new { Symbol = symbol });
                 if (cfi is not null) return cfi.EventDate;

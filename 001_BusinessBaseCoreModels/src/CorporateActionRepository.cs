@@ -188,7 +188,7 @@ namespace BusinessBaseCore.Models
                                 ret.AutoSoldTransactions += DatabaseHandler.Databases.TotalBase.DeleteTable("ProTransLink", cmd);
                             }
                             //Also delete the CA record unless they are used in more than one part of the CA (ie. demerging, merging, ...)
-                            cmd = string.Format("CAType='{0}' AND CADate={1} AND ToSymbol='{2}'", EscapeSqlValue(currCA.CAType), CommonUtilsCore.Parse.ParseToDatabaseDate(currCA.CADate), EscapeSqlValue(currCA.FromSymbol));
+                            cmd = string.Format("CAType='{0}' AND CADate={1} AND FromSymbol='{2}'", EscapeSqlValue(currCA.CAType), CommonUtilsCore.Parse.ParseToDatabaseDate(currCA.CADate), EscapeSqlValue(currCA.FromSymbol));
                             if (deleteCAInfo)
                             {
                                 int rowsChanged = DatabaseHandler.Databases.HistoryBase.DeleteTable("CorporateActions", cmd);
@@ -377,6 +377,8 @@ namespace BusinessBaseCore.Models
             List<Transactions> mySales = new List<Transactions>();
             IList<Transactions> myBuys = new List<Transactions>();
             IList<Transactions> sales = new List<Transactions>();
+            // An action of one row is its own second part.
+            CA2 ??= CA1;
             if (CA2.FromSymbol == null || CA2.FromSymbol == "")
             {
                 CA2.FromSymbol = CA1.FromSymbol;
@@ -540,6 +542,8 @@ namespace BusinessBaseCore.Models
             cas.ToSymbols = 1;
             cas.FromSymbols = 1;
             int CANewBuys = 0;
+            // An action of one row is its own second part.
+            CA2 ??= CA1;
             try
             {
                 if (CA2 != null && CA2.CAType != null)
@@ -636,6 +640,7 @@ namespace BusinessBaseCore.Models
                             if (executeCorporateAction == true)
                             {
                                 revertPos.Transnumber = CommonRepository.GetNextTransnumber(CommonRepository.TransnumberType.ProTransactions);
+                                revertPos.SaleTransLink?.ForEach(link => link.Transnumber = revertPos.Transnumber ?? 0);
                             }
                             revertPos.Number = revertPos.AvailableNumber;
                             revertPos.Rate = revertPos.RateBuy;
@@ -701,6 +706,11 @@ namespace BusinessBaseCore.Models
                                 revertPos.Description = "Corporate Action";
                                 revertPos.CAID = currCA.CAID;
                                 revertPos.WithHoldingTax = currCA.WithholdingTax;
+                                // Saved before its money leg, which takes the next Transnumber after it.
+                                if (executeCorporateAction == true)
+                                {
+                                    DatabaseHandler.Databases.TotalBase.UpdateClassObjectToDatabase<Transactions>(revertPos, new List<string> { "Transnumber" }, "ProTransactions");
+                                }
                                 if (caRule.GeneratePayment && !caRule.AutoSaleTransactions)
                                 {
                                     //we have sold this position and now we must enter income or payment on the investment account
@@ -722,7 +732,8 @@ namespace BusinessBaseCore.Models
                                         }
                                         caPreview.CashPayment = cash;
                                         var fromAccount = DatabaseHandler.Databases.TotalBase.GetFieldValue("SELECT TOP 1 SymbolName FROM Instruments WHERE Symbol='" + EscapeSqlValue(revertPos.InvestmentAccount) + "'", "SymbolName");
-                                        var cashResult = cashRepository.UpdateToMoney(caPreview.InvestmentAccount, currCA.ToInvestor, revertPos.Broker, cash, currCA.ToCurrency, currCA.NewCurrencyRate, (DateTime)(currCA.CADate), currCA.PayDate ?? currCA.CADate, currCA.PayDate, Modules.Total, currCA.CAType, "ProTransactions", revertPos.Transnumber.GetValueOrDefault(), transInfo, fromAccount);
+                                        // A preview writes no money leg.
+                                        var cashResult = !executeCorporateAction ? "" : cashRepository.UpdateToMoney(caPreview.InvestmentAccount, revertPos.Investor, revertPos.Broker, cash, currCA.ToCurrency, currCA.NewCurrencyRate, (DateTime)(currCA.CADate), currCA.PayDate ?? currCA.CADate, currCA.PayDate, Modules.Total, currCA.CAType, "ProTransactions", revertPos.Transnumber.GetValueOrDefault(), transInfo, fromAccount);
                                         if (cashResult != "")
                                         {
                                             StaticLog.Log(cashResult, LogLevel.Error, "Executing Corporate Action");
@@ -732,10 +743,6 @@ namespace BusinessBaseCore.Models
                                     {
                                         StaticLog.Log("No legal Investment Account found for Investor " + revertPos.Investor + ". Register new Money account under Cash Accounts.", LogLevel.Warning, "Executing Corporate Action");
                                     }
-                                }
-                                if (executeCorporateAction == true)
-                                {
-                                    await transRep.UpdateTransLinkAndCostFieldsToBase(costTransactions, pos);
                                 }
                             }
                             caPreview.FromSymbol = revertPos.Symbol;
@@ -780,7 +787,7 @@ namespace BusinessBaseCore.Models
                                     //Create a new transactions record by buying (type='Sale','Payment' -> 'Buy','Income')
                                     if (executeCorporateAction == true)
                                     {
-                                        pos.Transnumber = CommonRepository.GetNextTransnumber(CommonRepository.TransnumberType.ProTransactions);
+                                        buy.Transnumber = CommonRepository.GetNextTransnumber(CommonRepository.TransnumberType.ProTransactions);
                                     }
                                     buy.Type = "Buy";
                                     buy.Symbol = currCA.ToSymbol;
@@ -857,7 +864,7 @@ namespace BusinessBaseCore.Models
                                     List<string> myKeys = new List<string> { "Transnumber" };
                                     if (executeCorporateAction == true)
                                     {
-                                        DatabaseHandler.Databases.TotalBase.UpdateClassObjectToDatabase<Transactions>(pos, myKeys, "ProTransactions");
+                                        DatabaseHandler.Databases.TotalBase.UpdateClassObjectToDatabase<Transactions>(buy, myKeys, "ProTransactions");
                                     }
                                     caPreview.ToSymbol = currCA.ToSymbol;
                                     caPreview.NewAsset = buy.Number ?? 0;

@@ -102,11 +102,13 @@ namespace BusinessBaseCore.Models
                         if (feeItem.FeeAmount < feeMin)
                             feeItem.FeeAmount = feeMin;
                     }
+                    if (feeModel.FeeType == FeeMethods.Fixed)
+                        feeItem.FeeAmount = feeFixed;
                     decimal costValue = 0;
                     if (feeModel.FeeType == FeeMethods.Success)
                     {
                         posCrit.ReportEndDate = feeStartDate;   // Market value on start of period
-                        if (feeStartDate.Year > 1900)
+                        if (feeStartDate.Year > 1990)
                         {
                             Position costPos = await positionRep.GetPosition(posCrit, "", "Transactions.Investor", false, false, true, false, false, false, false, true);
                             if (costPos != null)
@@ -116,7 +118,7 @@ namespace BusinessBaseCore.Models
                             costValue = currPos.CostValueBase;
                         // Calculate profit based on last fee date - we may not have an ordinary market value on market to calculate ReportStartDate
                         feeItem.Contribution = currPos.ContributionBase;
-                        feeItem.Profit = (feeItem.MarketValue - feeItem.PreviousMarketValue - currPos.ContributionBase);
+                        feeItem.Profit = (feeItem.MarketValue - costValue - currPos.ContributionBase);
                         feeItem.FeeAmount = (feeItem.Profit * feePercent) / 100;
                     }
                     feeItem.PreviousMarketValue = costValue;
@@ -146,7 +148,7 @@ namespace BusinessBaseCore.Models
         private DateTime NextFeeDate(DateTime previousFeeDate, DateTime feeCalcDate, string periodType, int periodCount)
         {
             DateTime feeDate = feeCalcDate;
-            if (previousFeeDate.Year == 1900)
+            if (previousFeeDate.Year == 1990)
                 previousFeeDate = feeCalcDate;
             if (periodType == PeriodTypes.Days)
                 feeDate = previousFeeDate.AddDays(periodCount);

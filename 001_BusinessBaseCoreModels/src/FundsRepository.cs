@@ -58,6 +58,8 @@ namespace BusinessBaseCore.Models
             if (fund == null)
                 return null;
 
+            // The fund's rate is its last NAV on or before the date.
+            fund.Rate = new HistoryRepository().GetHistoricRate(fundcode, updateDate, false) ?? fund.Rate;
             return fund;
         }
 
@@ -67,7 +69,7 @@ namespace BusinessBaseCore.Models
 
             IReportSettings iReportSettings = new ReportSettings();
             iReportSettings.ReportEndDate = updateDate;
-            DataTable tableDT = DatabaseHandler.Databases.FundBase.SQLParse.SQLConv(DatabaseHandler.Databases.FundBase, iReportSettings, sSQLCommand);
+            DataTable tableDT = DatabaseHandler.Databases.TotalBase.SQLParse.SQLConv(DatabaseHandler.Databases.TotalBase, iReportSettings, sSQLCommand);
 
             if (tableDT != null && tableDT.Rows.Count > 0)
             {

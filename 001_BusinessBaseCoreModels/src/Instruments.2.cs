@@ -478,7 +478,7 @@ namespace BusinessBaseCore.Models
                 }
                 else
                 {
-                    var constYield = (decimal)instr.ConstantYield;
+                    risk.Yield = (decimal)instr.ConstantYield;
                     failedWhere = "NV for !calculateBasedOnYield";
                     risk.TotalPrice = cashFlowRep.PV(startDate, risk.Yield);
                     risk.Price = (risk.TotalPrice - InterestMoney) / nominalAmount * 100;
@@ -491,7 +491,7 @@ namespace BusinessBaseCore.Models
                 risk.Duration = duration;
 
                 //Calculate modified duration
-                var termsOfFreq = decimal.One + risk.Yield / (decimal)(instr.TermOfInterest ?? 1);
+                var termsOfFreq = decimal.One + risk.Yield / 100 / (decimal)(instr.TermOfInterest ?? 1);
                 if (termsOfFreq != decimal.Zero)
                     risk.ModifiedDuration = (duration) / (termsOfFreq);
 

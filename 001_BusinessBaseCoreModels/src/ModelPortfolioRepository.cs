@@ -64,7 +64,7 @@ namespace BusinessBaseCore.Models
                     ModelPortfolio mHolder = new ModelPortfolio();
                     mHolder.ModelPortfolioHeader = mHeader;
                     string criteriaDetails = "ModelPortfolioId=" + mHeader.ModelPortfolioId.ToString();
-                    IList<ModelPortfolioDetails> mPortfolioDetails = DatabaseHandler.Databases.TotalBase.CreateListFromDatabaseTable<ModelPortfolioDetails>("ModelPortfolioDetails LEFT JOIN Instruments ON ModelPortfolioDetails.Symbol=Instruments.Symbol", "ModelPortfolioDetails.*,ModelPortfolioDetails.PercentWeight PercentWeightSlider,Instruments.SymbolName,Instruments.Sector,Instruments.CurrencyCode,Instruments.Country,0 FixedWeight", criteriaDetails, "", "ModelPortfolioDetails.Symbol", "ModelPortfolioDetails");
+                    IList<ModelPortfolioDetails> mPortfolioDetails = DatabaseHandler.Databases.TotalBase.CreateListFromDatabaseTable<ModelPortfolioDetails>("ModelPortfolioDetails LEFT JOIN Instruments ON ModelPortfolioDetails.Symbol=Instruments.Symbol", "ModelPortfolioDetails.*,ModelPortfolioDetails.PercentWeight*100 PercentWeightSlider,Instruments.SymbolName,Instruments.Sector,Instruments.CurrencyCode,Instruments.Country,0 FixedWeight", criteriaDetails, "", "ModelPortfolioDetails.Symbol", "ModelPortfolioDetails");
                     if (mPortfolioDetails != null)
                     {
                         mHolder.ModelPortfolioDetails = mPortfolioDetails;

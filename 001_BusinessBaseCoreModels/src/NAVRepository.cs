@@ -421,7 +421,7 @@ namespace BusinessBaseCore.Models
                 var ret3 = DatabaseHandler.Databases.FundBase.UpdateListToDatabase<DailyFee>(DailyCustodyFee, primaryKeyList, "DailyFee");
                 var ret4 = DatabaseHandler.Databases.FundBase.UpdateListToDatabase<DailyFee>(DailyDeferredTax, primaryKeyList, "DailyFee");
                 if (ret2 + ret3 + ret4 == 0)
-                    return "Fee records was not stored to database :" + DatabaseHandler.Databases.HistoryBase.ErrorMessage;
+                    return "Fee records was not stored to database :" + DatabaseHandler.Databases.FundBase.ErrorMessage;
             }
 
             primaryKeyList = new List<string>();
@@ -440,7 +440,7 @@ namespace BusinessBaseCore.Models
 
         public NAVClass GetPreviousNAV(string fundCode, DateTime navDate)
         {
-            var selectSql = "SELECT * FROM NAVCalculation WHERE FundCode = '" + EscapeSql(fundCode) + "' AND NAVDate=" + Parse.ParseToDatabaseDate(navDate);
+            var selectSql = "SELECT * FROM NAVCalculation WHERE FundCode = '" + EscapeSql(fundCode) + "' AND NAVDate<" + Parse.ParseToDatabaseDate(navDate) + " ORDER BY NAVDate DESC";
             // No stored row gives a null NAV, and InitializeNAVComponents then starts from a fresh
             // NAVClass.
             NAV = DatabaseHandler.Databases.FundBase.CreateListFromDatabaseTable<NAVClass>(selectSql).FirstOrDefault();
@@ -692,7 +692,7 @@ namespace BusinessBaseCore.Models
                         // accounts in proportion to their base market value. Interest accrued
                         // since the last NAV is then added. Example: 1,000 stored and an account
                         // holding 40 percent of the cash gets 400 plus its own new accrual.
-                        pos.InterestAccruedEndInstrument = totalAccruedInterest * pos.MarketValueBase / marketValue + accrPos[0].InterestAccruedEndInstrument; //Extra added lines older transactions
+                        pos.InterestAccruedEndInstrument = (marketValue == 0 ? 0 : totalAccruedInterest * pos.MarketValueBase / marketValue) + accrPos[0].InterestAccruedEndInstrument; //Extra added lines older transactions
                         // The base amount uses the currency rate at the NAV date, not the rates on
                         // the days the interest accrued.
                         pos.InterestAccruedEndBase = pos.InterestAccruedEndInstrument * histRep.GetHistoricRate(pos.CurrencyCode, navDate, true).GetValueOrDefault(); //At NAV date is used

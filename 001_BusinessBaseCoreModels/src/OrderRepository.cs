@@ -469,7 +469,9 @@ namespace BusinessBaseCore.Models
             };
             int id =  DatabaseHandler.Databases.TotalBase.UpdateClassObjectToDatabase(currOrder, excludeFields, "Orders");
             DatabaseHandler.Databases.TotalBase.UpdateListToDatabase(lotOrders, excludeFields, "Orders");
-            DatabaseHandler.Databases.ServiceBase.UpdateListToDatabase(posList, excludeFields, "Orders");
+            // The allocations belong to the order, one row an investor.
+            posList.ForEach(p => p.OrderNumber = currOrder.OrderNumber ?? 0);
+            DatabaseHandler.Databases.TotalBase.UpdateListToDatabase(posList, new List<string> { "OrderNumber", "Investor" }, "OrderAllocation");
             return id;
         }
     }

@@ -7,6 +7,7 @@ namespace BusinessBaseCore.Models
     /// Symbol and PaymentDate together form the key; both are supplied by the caller rather than
     /// generated.
     /// </summary>
+    [Table("PaymentPlan")]
     public class PaymentPlanItem
     {
         [ExplicitKey]

@@ -130,7 +130,8 @@ public class RebalancingRepository
                 p.MarketRate = 1;
             }
 
-            p.MarketCurrencyRate = histRep.GetHistoricRate(p.CurrencyCode, DateTime.Now.Date, true).GetValueOrDefault();
+            // No rate (the base currency) counts as 1.
+            p.MarketCurrencyRate = histRep.GetHistoricRate(p.CurrencyCode, DateTime.Now.Date, true).GetValueOrDefault(1);
 
             // PercentWeight here is recomputed from MarketValueBase before the rate refresh, so it
             // reflects stored values, not the rates just fetched above; missing model holdings get
@@ -194,7 +195,7 @@ public class RebalancingRepository
             newOrder.AllocationMethod = AllocationMethods.InvestorMarketValue;
             newOrder.CurrencyCode = p.CurrencyCode;
             newOrder.AmountBase = valueToChange;
-            newOrder.AmountInstrument = valueToChange * p.MarketCurrencyRate;
+            newOrder.AmountInstrument = valueToChange / p.MarketCurrencyRate;
             newOrder.DurationCode = DurationCodes.GTCCode;
             newOrder.OrderMethod = OrderMethods.MailTextCode;
             newOrder.CurrencyRate = p.MarketCurrencyRate;
@@ -422,7 +423,8 @@ public class RebalancingRepository
             if (p.Symbol != null)
             {
                 p.MarketRate = p.Module != Modules.Money ? histRep.GetHistoricRate(p.Symbol, DateTime.Now.Date, true).GetValueOrDefault() : 1;
-                p.MarketCurrencyRate = histRep.GetHistoricRate(p.CurrencyCode, DateTime.Now.Date, true).GetValueOrDefault();
+                // No rate (the base currency) counts as 1.
+            p.MarketCurrencyRate = histRep.GetHistoricRate(p.CurrencyCode, DateTime.Now.Date, true).GetValueOrDefault(1);
                 p.MarketValueInstrument = p.Asset * p.MarketRate;
                 p.MarketValueBase= p.Asset*p.MarketRate* p.MarketCurrencyRate;
                 netMarketValueBase += p.MarketValueBase;

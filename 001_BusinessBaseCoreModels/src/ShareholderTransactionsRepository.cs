@@ -114,7 +114,7 @@ namespace BusinessBaseCore.Models
 
                 UpdateAverageCostOnTransactions(transactionList, saleTransaction);
 
-                if (saleTransaction.TransType == "SELL" && saleTransaction.TransType != "SELL" && (saleTransaction.UnitNumber == null || saleTransaction.UnitNumber == 0.0M))
+                if (saleTransaction.TransType == "SELL" && (saleTransaction.UnitNumber == null || saleTransaction.UnitNumber == 0.0M))
                 {
                     saleTransaction.UnitNumber = saleTransaction.AvailableNumber;
                 }
@@ -636,8 +636,8 @@ namespace BusinessBaseCore.Models
         {
             if (saleTrans.Transnumber != null)
             {
-                DatabaseHandler.Databases.FundBase.Execute($"UPDATE Transactions SET Rest=Rest+(SELECT Sum(Number),OpeningNumber=OpeningNumber-COALESCE((SELECT Sum(Number) FROM ProTransLink STL WHERE STL.TransnumberSale={saleTrans.Transnumber}),0) WHERE Transnumber={saleTrans.Transnumber}");
-                DatabaseHandler.Databases.FundBase.Execute($"DELETE FROM ProTransLink WHERE Transnumber={saleTrans.Transnumber}");
+                DatabaseHandler.Databases.FundBase.Execute($"UPDATE Transactions SET Rest=Rest+COALESCE((SELECT Sum(UnitNumber) FROM Sales STL WHERE STL.TransnumberSale={saleTrans.Transnumber}),0),OpenedNumber=OpenedNumber-COALESCE((SELECT Sum(UnitNumber) FROM Sales STL WHERE STL.TransnumberSale={saleTrans.Transnumber}),0) WHERE Transnumber={saleTrans.Transnumber}");
+                DatabaseHandler.Databases.FundBase.Execute($"DELETE FROM Sales WHERE TransnumberSale={saleTrans.Transnumber}");
             }
 
             return true;

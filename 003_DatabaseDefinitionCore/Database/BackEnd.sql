@@ -471,6 +471,150 @@ CREATE TABLE [dbo].[PendingEvents] (
     [Source] nvarchar(255) NULL
 )
 GO
+CREATE TABLE [dbo].[Orders] (
+    [OrderNumber] int NULL,
+    [LotNumber] int NULL,
+    [Investor] nvarchar(255) NULL,
+    [Portfolio] nvarchar(255) NULL,
+    [Symbol] nvarchar(255) NULL,
+    [Side] nvarchar(255) NULL,
+    [OrderType] nvarchar(255) NULL,
+    [LastPrice] decimal(18,6) NULL,
+    [LimitPrice] decimal(18,6) NULL,
+    [StopPrice] decimal(18,6) NULL,
+    [StopPercent] decimal(18,6) NULL,
+    [LimitEndTime] datetime NULL,
+    [DurationCode] nvarchar(255) NULL,
+    [QuantityType] nvarchar(255) NULL,
+    [Quantity] decimal(18,6) NULL,
+    [AmountBase] decimal(18,6) NULL,
+    [AmountInstrument] decimal(18,6) NULL,
+    [CurrencyCode] nvarchar(255) NULL,
+    [CurrencyRate] decimal(18,6) NULL,
+    [Expenses] decimal(18,6) NULL,
+    [FixedExpenses] bit NULL,
+    [OneOrderPer] nvarchar(255) NULL,
+    [Broker] nvarchar(255) NULL,
+    [OrderMethod] nvarchar(255) NULL,
+    [TargetPercent] decimal(18,6) NULL,
+    [AllocationMethod] nvarchar(255) NULL,
+    [IncludeExistingAsset] bit NULL,
+    [SwitchSide] bit NULL,
+    [OrderStatus] nvarchar(255) NULL
+)
+GO
+CREATE TABLE [dbo].[OrderAllocation] (
+    [OrderNumber] bigint NULL,
+    [Symbol] nvarchar(255) NULL,
+    [InvestorGroup] nvarchar(255) NULL,
+    [Investor] nvarchar(255) NULL,
+    [InvestorName] nvarchar(255) NULL,
+    [Portfolio] nvarchar(255) NULL,
+    [Side] nvarchar(255) NULL,
+    [MarketValueCash] decimal(18,6) NULL,
+    [InvestmentAccount] nvarchar(255) NULL,
+    [MarketValueLimit] decimal(18,6) NULL,
+    [MarketValueOther] decimal(18,6) NULL,
+    [MarketValueInvestor] decimal(18,6) NULL,
+    [MarketValueInvestorGroup] decimal(18,6) NULL,
+    [CurrentAsset] decimal(18,6) NULL,
+    [AssetInvestorGroup] decimal(18,6) NULL,
+    [OrderAssetCashLimit] decimal(18,6) NULL,
+    [RegisteredLimit] nvarchar(255) NULL,
+    [LimitType] nvarchar(255) NULL,
+    [OrderAssetRegLimit] decimal(18,6) NULL,
+    [Limitation] nvarchar(255) NULL,
+    [OrderLimit] decimal(18,6) NULL,
+    [NewPercent] decimal(18,6) NULL,
+    [OverdrawnAsset] decimal(18,6) NULL,
+    [OrderAsset] decimal(18,6) NULL,
+    [Expenses] decimal(18,6) NULL,
+    [Interest] decimal(18,6) NULL,
+    [VPSAccount] nvarchar(255) NULL,
+    [Transnumber] bigint NULL,
+    [AmountInstrument] decimal(18,6) NULL,
+    [AmountBase] decimal(18,6) NULL,
+    [Include] bit NULL,
+    [ErrorCode] nvarchar(255) NULL,
+    [ErrorText] nvarchar(255) NULL
+)
+GO
+CREATE TABLE [dbo].[Account] (
+    [InvestmentAccount] nvarchar(255) NOT NULL PRIMARY KEY,
+    [Creditor] nvarchar(255) NULL,
+    [CurrencyAccount] nvarchar(3) NULL,
+    [Balance] decimal(18,2) NULL
+)
+GO
+CREATE TABLE [dbo].[ReportDates] (
+    [ReportDate] datetime NOT NULL PRIMARY KEY
+)
+GO
+CREATE TABLE [dbo].[ModelPortfolioHeader] (
+    [ModelPortfolioId] int NULL,
+    [ModelPortfolioName] nvarchar(255) NULL,
+    [GroupLevel] nvarchar(255) NULL,
+    [Description] nvarchar(255) NULL,
+    [Status] nvarchar(255) NULL,
+    [StatusDate] datetime NULL,
+    [RiskFactor] int NULL,
+    [MiFIDCode] nvarchar(255) NULL,
+    [Investor] nvarchar(255) NULL,
+    [FromDate] datetime NULL,
+    [ToDate] datetime NULL
+)
+GO
+CREATE TABLE [dbo].[ModelPortfolioDetails] (
+    [ModelPortfolioId] int NULL,
+    [Symbol] nvarchar(255) NULL,
+    [PercentWeight] decimal(18,6) NULL,
+    [FixedWeight] bit NULL,
+    [LastRate] decimal(18,6) NULL,
+    [AllocationType] nvarchar(255) NULL,
+    [FromDate] datetime NULL,
+    [ToDate] datetime NULL
+)
+GO
+-- PositionsSymbol: positions per investor, portfolio, symbol and report date (DatabaseModel.cs), its help columns
+-- expanded as ParseSQL does with ReportDate for the report end date and the base currency NOK.
+CREATE VIEW [dbo].[PositionsSymbol] AS
+SELECT Investor,Portfolio,Symbol,CurrencyCode,Module,ReportDate,
+Sum(CASE WHEN TradeDate<=ReportDate THEN (IIf(Currency2.Code='NOK',1,(SELECT TOP 1 Rate FROM History WHERE RateDate <= ReportDate AND Symbol=Currency2.Code ORDER BY RateDate DESC)))/Currency2.Divide*((((CASE WHEN Transactions.TransnumberBuy=-999 THEN 0 ELSE Transactions.[Number] END))*(COALESCE((SELECT TOP 1 Rate FROM History WHERE RateDate <= ReportDate AND Symbol=Transactions.Symbol ORDER BY RateDate DESC),Transactions.Rate))*COALESCE(Transactions.CalculationFactor,1)/(CASE WHEN Transactions.[Module]='Bonds' THEN 100 ELSE 1 END))+(COALESCE(Transactions.Rep_AccruedEnd,0))) ELSE 0 END) As MarketValue,
+Sum(CASE WHEN TradeDate<ReportDate THEN (IIf(Currency2.Code='NOK',1,(SELECT TOP 1 Rate FROM History WHERE RateDate <= Dateadd(day,-1,ReportDate) AND Symbol=Currency2.Code ORDER BY RateDate DESC)))/Currency2.Divide*((((CASE WHEN Transactions.TransnumberBuy=-999 THEN 0 ELSE Transactions.[Number] END))*(COALESCE((SELECT TOP 1 Rate FROM History WHERE RateDate <= Dateadd(day,-1,ReportDate) AND Symbol=Transactions.Symbol ORDER BY RateDate DESC),Transactions.Rate))*COALESCE(Transactions.CalculationFactor,1)/(CASE WHEN Transactions.[Module]='Bonds' THEN 100 ELSE 1 END))+(COALESCE(Transactions.Rep_AccruedEnd,0))) ELSE 0 END) As MarketValuePrev,
+Sum(CASE WHEN TradeDate<=ReportDate THEN ((CASE WHEN Transactions.TransnumberBuy=-999 THEN 0 ELSE Transactions.[Number] END)) ELSE 0 END) As Position,
+Sum(CASE WHEN TradeDate=ReportDate THEN (CASE WHEN Transactions.IncludeInProfit=0 OR Transactions.IncludeInProfit IS NULL THEN Transactions.CurrencyRate/Currency2.Divide*((Transactions.[Number]*Transactions.Rate*COALESCE(Transactions.CalculationFactor,1)/(CASE WHEN Transactions.[Module]='Bonds' THEN 100 ELSE 1 END))+(COALESCE(Transactions.Expenses,0))+(COALESCE(Transactions.InterestPay,0))) ELSE 0 END) ELSE 0 END) As Amount,
+Sum(CASE WHEN TradeDate<=ReportDate THEN 0 ELSE 0 END) As AccruedInterest
+FROM Transactions CROSS JOIN ReportDates INNER JOIN Currency2 ON Transactions.CurrencyTrade=Currency2.Code
+WHERE ReportDate>=(SELECT TOP 1 TradeDate FROM Transactions PT WHERE PT.Investor=Transactions.Investor ORDER BY PT.TradeDate)
+GROUP BY Investor,Portfolio,Symbol,CurrencyCode,Module,ReportDate
+GO
+-- OptionsService: the Service database's Options (DatabaseModel.cs).
+CREATE VIEW [dbo].[OptionsService] AS SELECT * FROM [Invest Service].dbo.Options
+GO
+CREATE TABLE [dbo].[PaymentPlan] (
+    [Symbol] nvarchar(255) NOT NULL,
+    [PaymentDate] datetime NOT NULL,
+    [Instalment] decimal(18,6) NULL,
+    [InterestPay] bit NULL,
+    [SameInstalmentUntilNextPlan] bit NULL,
+    PRIMARY KEY ([Symbol], [PaymentDate])
+)
+GO
+CREATE TABLE [dbo].[FeeModel] (
+    [FeeModelName] nvarchar(255) NULL,
+    [FeeType] nvarchar(255) NULL,
+    [FeeMethod] nvarchar(255) NULL,
+    [SelectionCriteria] nvarchar(255) NULL,
+    [PeriodType] nvarchar(255) NULL,
+    [PeriodCount] int NULL,
+    [StartDate] datetime NULL,
+    [EndDate] datetime NULL,
+    [FeePercent] decimal(18,6) NULL,
+    [FixedFee] decimal(18,6) NULL,
+    [MinimumFee] decimal(18,6) NULL,
+    [LastExecutionDate] datetime NULL
+)
+GO
 USE [Invest Service]
 GO
 CREATE TABLE [dbo].[Options] (
@@ -719,6 +863,7 @@ CREATE TABLE [dbo].[Portfolio] (
     [Custodian] nvarchar(255) NULL,
     [PortfolioType] nvarchar(255) NULL,
     [AutoCode] bit NULL,
+    [ModelPortfolioId] int NULL,
     PRIMARY KEY ([Code])
 )
 GO
@@ -769,6 +914,72 @@ CREATE TABLE [dbo].[People] (
     [EmailAddress] nvarchar(255) NOT NULL
 )
 GO
+CREATE TABLE [dbo].[GeneralExportHeader] (
+    [ExportName] nvarchar(255) NULL,
+    [FileName] nvarchar(255) NULL,
+    [Separator] nvarchar(255) NULL,
+    [ShowPosition] bit NULL,
+    [StartDate] datetime NULL,
+    [EndDate] datetime NULL,
+    [SQLString] nvarchar(max) NULL,
+    [Module] nvarchar(255) NULL,
+    [GroupField] nvarchar(255) NULL,
+    [IgnoreStartDate] bit NULL,
+    [IgnoreEndDate] bit NULL,
+    [IncludeHeader] bit NULL,
+    [MergeFile] bit NULL,
+    [FileHeader] nvarchar(255) NULL,
+    [FileFooter] nvarchar(255) NULL,
+    [FTPPath] nvarchar(255) NULL,
+    [ExportTable] nvarchar(255) NULL,
+    [ExportJoin] nvarchar(255) NULL,
+    [DateField] nvarchar(255) NULL,
+    [Precalculate] bit NULL,
+    [ExportXML] bit NULL,
+    [FileEncoding] nvarchar(255) NULL,
+    [ExportOrder] int NULL,
+    [ExportGroup] nvarchar(255) NULL,
+    [DoNotExport] bit NULL,
+    [StoreAsView] nvarchar(255) NULL,
+    [ViewAlias] nvarchar(255) NULL,
+    [SetTransferred] bit NULL,
+    [Investor] nvarchar(255) NULL,
+    [MainTable] nvarchar(255) NULL
+)
+GO
+CREATE TABLE [dbo].[GeneralExportLines] (
+    [ExportName] nvarchar(255) NULL,
+    [FieldNumber] int NULL,
+    [FieldName] nvarchar(255) NULL,
+    [FieldType] nvarchar(255) NULL,
+    [FieldSize] int NULL,
+    [Condition] nvarchar(255) NULL,
+    [Format] nvarchar(255) NULL,
+    [Alignment] nvarchar(255) NULL,
+    [Options] nvarchar(255) NULL,
+    [LeadingSymbol] nvarchar(255) NULL,
+    [StartEndSymbol] nvarchar(255) NULL,
+    [Description] nvarchar(255) NULL
+)
+GO
+CREATE TABLE [dbo].[MailSettings] (
+    [AccountName] nvarchar(255) NULL,
+    [AsHTML] bit NULL,
+    [FromName] nvarchar(255) NULL,
+    [FromDisplayName] nvarchar(255) NULL,
+    [SMTPHost] nvarchar(255) NULL,
+    [EncodeType] int NULL,
+    [TLS] bit NULL,
+    [UserName] nvarchar(255) NULL,
+    [Password] nvarchar(255) NULL,
+    [UseAuthentication] bit NULL,
+    [UsePopAuthentication] bit NULL,
+    [POP3Host] nvarchar(255) NULL,
+    [DefaultAccount] bit NULL,
+    [Port] int NULL,
+    [UseInstalledMailClient] bit NULL
+)
+GO
 USE [Invest History]
 GO
 CREATE TABLE [dbo].[History] (
@@ -799,6 +1010,36 @@ BEGIN
     -- Currency2.Divide of the currency (a rate quoted per 100 units has 100); 1 when none is set.
     RETURN COALESCE(NULLIF((SELECT TOP 1 Divide FROM Currency2 WHERE Code = @Currency), 0), 1)
 END
+GO
+CREATE TABLE [dbo].[CorporateActions] (
+    [Module] nvarchar(255) NULL,
+    [CADate] datetime NULL,
+    [PayDate] datetime NULL,
+    [CAType] nvarchar(255) NULL,
+    [CAID] bigint NULL,
+    [CAOrdinal] int NULL,
+    [FromSymbol] nvarchar(255) NULL,
+    [ToSymbol] nvarchar(255) NULL,
+    [RateFactor] decimal(18,6) NULL,
+    [RateChange] decimal(18,6) NULL,
+    [FromCurrency] nvarchar(255) NULL,
+    [ToCurrency] nvarchar(255) NULL,
+    [UserFactor1] decimal(18,6) NULL,
+    [UserFactor2] decimal(18,6) NULL,
+    [UserFactor3] decimal(18,6) NULL,
+    [UserFactor4] decimal(18,6) NULL,
+    [NewRate] decimal(18,6) NULL,
+    [NewCurrencyRate] decimal(18,6) NULL,
+    [RoundingRule] nvarchar(255) NULL,
+    [ExpiryDate] datetime NULL,
+    [Executed] bit NULL,
+    [RoundUpLimit] decimal(18,6) NULL,
+    [FromInvestor] nvarchar(255) NULL,
+    [ToInvestor] nvarchar(255) NULL,
+    [Deactivated] bit NULL,
+    [WithholdingTax] decimal(18,6) NULL,
+    [ExtraordinaryPayment] bit NULL
+)
 GO
 USE [Invest Ledger]
 GO
@@ -880,4 +1121,281 @@ BEGIN
     -- Currency2.Divide of the currency (a rate quoted per 100 units has 100); 1 when none is set.
     RETURN COALESCE(NULLIF((SELECT TOP 1 Divide FROM Currency2 WHERE Code = @Currency), 0), 1)
 END
+GO
+CREATE TABLE [dbo].[Funds] (
+    [ShortCode] nvarchar(255) NULL,
+    [Type] nvarchar(255) NULL,
+    [CompanyNumber] nvarchar(255) NULL,
+    [RateCode] nvarchar(255) NULL,
+    [Nominal] decimal(18,6) NULL,
+    [Partial] bigint NULL,
+    [MinimumUnit] decimal(18,6) NULL,
+    [MinimumAmount] decimal(18,6) NULL,
+    [CurrencyCode] nvarchar(255) NULL,
+    [Dealer] nvarchar(255) NULL,
+    [Payment] bigint NULL,
+    [Reminder] bigint NULL,
+    [BankDays] bigint NULL,
+    [BrokerageNew] decimal(18,6) NULL,
+    [ManagementBrokerageNew] decimal(18,6) NULL,
+    [BrokerageOut] decimal(18,6) NULL,
+    [ManagementBrokerageOut] decimal(18,6) NULL,
+    [BrokerageYear] decimal(18,6) NULL,
+    [BrokerageDate] datetime NULL,
+    [BrokerageNumberPerYear] decimal(18,6) NULL,
+    [DecimalPart] bigint NULL,
+    [DecimalRate] bigint NULL,
+    [YearRate3112] decimal(18,6) NULL,
+    [YearRate0101] decimal(18,6) NULL,
+    [Rate] decimal(18,6) NULL,
+    [RateDate] datetime NULL,
+    [InterestRate] decimal(18,6) NULL,
+    [ManagementCode] nvarchar(255) NULL,
+    [ManagementCompanyNumber] nvarchar(255) NULL,
+    [AttentionPerson] nvarchar(255) NULL,
+    [SaleLimit] decimal(18,6) NULL,
+    [SaleLimitCharge] decimal(18,6) NULL,
+    [SaleLimitBook] decimal(18,6) NULL,
+    [SaleLimitAmount] decimal(18,6) NULL,
+    [PreformanceFee] decimal(18,6) NULL,
+    [InstituteNumber] nvarchar(255) NULL,
+    [InstituteType] nvarchar(255) NULL,
+    [TypeCode] nvarchar(255) NULL,
+    [MimimumOnlyFirstTrans] bigint NULL,
+    [AdvancedBrokerage] bit NULL,
+    [AdminFeeAmountYear] decimal(18,6) NULL,
+    [AdminFeeAmountToday] decimal(18,6) NULL,
+    [PreviousRateDate] datetime NULL,
+    [InterestAmountYear] decimal(18,6) NULL,
+    [InterestAmountToday] decimal(18,6) NULL,
+    [PreviousInterestDate] datetime NULL,
+    [RiskAmount] decimal(18,6) NULL,
+    [RiskDate] datetime NULL,
+    [RiskHistory] nvarchar(255) NULL,
+    [PerformanceFund] decimal(18,6) NULL,
+    [PerformanceTotal] decimal(18,6) NULL,
+    [IndexFund] nvarchar(255) NULL,
+    [IncDividend] bigint NULL,
+    [PreviousDividendDate] datetime NULL,
+    [DividendAmountYear] decimal(18,6) NULL,
+    [DividendAmountToday] decimal(18,6) NULL,
+    [MinimumAccount] nvarchar(255) NULL,
+    [DividendAccount] nvarchar(255) NULL,
+    [InvestmentAccount] nvarchar(255) NULL,
+    [CalculatePerformance] bit NULL,
+    [AutoPaymentID] nvarchar(255) NULL,
+    [FileName] nvarchar(255) NULL,
+    [ExactDate] bigint NULL,
+    [TransferAccount] nvarchar(255) NULL,
+    [CustodyFeeYear] decimal(18,6) NULL,
+    [CustodyFeeAmountYear] decimal(18,6) NULL,
+    [CustodyFeeAmountToday] decimal(18,6) NULL,
+    [OpenDate] datetime NULL,
+    [YearRate] decimal(18,6) NULL,
+    [DeferredTax] bit NULL,
+    [LossCarryforward] decimal(18,6) NULL,
+    [TaxOnProfitPercent] decimal(18,6) NULL,
+    [AccruedPreviousDate] bigint NULL,
+    [ExportToCustodian] nvarchar(255) NULL,
+    [LastExportDate] datetime NULL,
+    [IsFundManager] bit NULL,
+    [FundClassification] nvarchar(255) NULL,
+    [SendMailToExchange] bit NULL,
+    [MappingID] nvarchar(255) NULL,
+    [CID] nvarchar(255) NULL,
+    [MailSubject] nvarchar(255) NULL
+)
+GO
+CREATE TABLE [dbo].[ShareClass] (
+    [FundCode] nvarchar(255) NULL,
+    [ShareClassCode] nvarchar(255) NULL,
+    [ShareClassName] nvarchar(255) NULL,
+    [MinimumAmount] decimal(18,6) NULL,
+    [IncludeInvestedAmount] decimal(18,6) NULL,
+    [FallBehindShareClassCode] nvarchar(255) NULL,
+    [ExceedShareClassCode] nvarchar(255) NULL
+)
+GO
+CREATE TABLE [dbo].[Transactions] (
+    [RecordType] nvarchar(255) NULL,
+    [Rest] decimal(18,6) NULL,
+    [OpenedNumber] decimal(18,6) NULL,
+    [Transnumber] bigint NULL,
+    [FundCode] nvarchar(255) NULL,
+    [TransType] nvarchar(255) NULL,
+    [Investor] nvarchar(255) NULL,
+    [Dealer] nvarchar(255) NULL,
+    [Reference] nvarchar(255) NULL,
+    [DealDate] datetime NULL,
+    [SettlementDate] datetime NULL,
+    [UnitNumber] decimal(18,6) NULL,
+    [BlockedUnits] decimal(18,6) NULL,
+    [BlockedDescription] nvarchar(255) NULL,
+    [Rate] decimal(18,6) NULL,
+    [IncInterest] decimal(18,6) NULL,
+    [IncDividend] decimal(18,6) NULL,
+    [Correction] decimal(18,6) NULL,
+    [Value] decimal(18,6) NULL,
+    [Cost] decimal(18,6) NULL,
+    [BankCost] decimal(18,6) NULL,
+    [TotalAmount] decimal(18,6) NULL,
+    [Description] nvarchar(255) NULL,
+    [BankAccount] nvarchar(255) NULL,
+    [Paid] bigint NULL,
+    [DealerAmount] decimal(18,6) NULL,
+    [DealerPaid] bigint NULL,
+    [GeneralLedgerVoucher] nvarchar(255) NULL,
+    [DealerCharge] decimal(18,6) NULL,
+    [ManagementCharge] decimal(18,6) NULL,
+    [FundCharge] decimal(18,6) NULL,
+    [PerformanceCharge] decimal(18,6) NULL,
+    [Printed] bigint NULL,
+    [PrintedBookKeeping] bigint NULL,
+    [CurrencyRate] decimal(18,6) NULL,
+    [BuyRate] decimal(18,6) NULL,
+    [BuyCurrencyRate] decimal(18,6) NULL,
+    [BuyBrokerage] decimal(18,6) NULL,
+    [Allotment] bigint NULL,
+    [Reinvested] bigint NULL,
+    [TotalHoldingsInFund] decimal(18,6) NULL,
+    [Approved] bigint NULL,
+    [Adviser] nvarchar(255) NULL,
+    [ImportCode] nvarchar(255) NULL,
+    [ChangeDate] datetime NULL,
+    [RecordDate] datetime NULL,
+    [DealTime] datetime NULL,
+    [GeneralLedgerVoucher2] nvarchar(255) NULL,
+    [PayCurrencyRate] decimal(18,6) NULL,
+    [Heritage] bigint NULL,
+    [OriginalRate] decimal(18,6) NULL,
+    [Status] nvarchar(255) NULL,
+    [HeritageType] nvarchar(255) NULL,
+    [HeritageBuyTransnumber] bigint NULL,
+    [OriginalBuyDate] datetime NULL,
+    [OriginalBuyCost] decimal(18,6) NULL,
+    [OriginalBuyCurrencyRate] decimal(18,6) NULL,
+    [Portfolio] nvarchar(255) NULL,
+    [FixedUnits] bit NULL,
+    [FixedCost] bit NULL,
+    [FixedAmount] bit NULL
+)
+GO
+CREATE TABLE [dbo].[Sales] (
+    [TransnumberSale] bigint NULL,
+    [TransnumberBuy] bigint NULL,
+    [DealDate] datetime NULL,
+    [UnitNumber] decimal(18,6) NULL,
+    [TaxRegulation3] decimal(18,6) NULL,
+    [ChangeDate] datetime NULL,
+    [RecordDate] datetime NULL
+)
+GO
+CREATE TABLE [dbo].[FundTransactions] (
+    [RecordType] nvarchar(255) NULL,
+    [Transnumber] bigint NULL,
+    [FundCode] nvarchar(255) NULL,
+    [Paid] bit NULL,
+    [Amount] decimal(18,6) NULL,
+    [Counterpart] nvarchar(255) NULL,
+    [DealDate] datetime NULL,
+    [SettlementDate] datetime NULL,
+    [PaymentType] nvarchar(255) NULL,
+    [Decription] nvarchar(255) NULL,
+    [Category] nvarchar(255) NULL,
+    [CurrencyCode] nvarchar(255) NULL,
+    [CurrencyRate] decimal(18,6) NULL,
+    [Status] nvarchar(255) NULL,
+    [GeneralLedgerVoucher] nvarchar(255) NULL,
+    [GeneralLedgerVoucher2] nvarchar(255) NULL,
+    [Include] bit NULL,
+    [Approved] bit NULL,
+    [Adviser] nvarchar(255) NULL,
+    [InvestmentAccount] nvarchar(255) NULL,
+    [PayCurrencyRate] decimal(18,6) NULL,
+    [UserDefinedType] nvarchar(255) NULL
+)
+GO
+CREATE TABLE [dbo].[NAVCalculation] (
+    [FundCode] nvarchar(255) NULL,
+    [NAVDate] datetime NULL,
+    [CostPrice] decimal(18,6) NULL,
+    [PaidSecurityInterest] decimal(18,6) NULL,
+    [UnrealizedResult] decimal(18,6) NULL,
+    [AccruedBondsEnd] decimal(18,6) NULL,
+    [AccruedBondsStart] decimal(18,6) NULL,
+    [PortfolioValue] decimal(18,6) NULL,
+    [Cash] decimal(18,6) NULL,
+    [AccruedMoneyToLastNAV] decimal(18,6) NULL,
+    [AccruedMoneyFromLastNAV] decimal(18,6) NULL,
+    [ReceivableSecurities] decimal(18,6) NULL,
+    [ReceivableFund] decimal(18,6) NULL,
+    [ReceivableShareholder] decimal(18,6) NULL,
+    [ReceivableCash] decimal(18,6) NULL,
+    [LiabilitiesSecurities] decimal(18,6) NULL,
+    [LiabilitiesFund] decimal(18,6) NULL,
+    [LiabilitiesShareholder] decimal(18,6) NULL,
+    [LiabilitiesCash] decimal(18,6) NULL,
+    [SubscriptionChargeThisYear] decimal(18,6) NULL,
+    [AdministrationFeeToLastNAV] decimal(18,6) NULL,
+    [AdministrationFeeFromLastNAV] decimal(18,6) NULL,
+    [CustodyFeeToLastNAV] decimal(18,6) NULL,
+    [CustodyFeeFromLastNAV] decimal(18,6) NULL,
+    [DeferredTaxToLastNAV] decimal(18,6) NULL,
+    [DeferredTaxFromLastNAV] decimal(18,6) NULL,
+    [TotalFundValue] decimal(18,6) NULL,
+    [NumberOfUnits] decimal(18,6) NULL,
+    [ValuePerUnit] decimal(18,6) NULL,
+    [SubscriptionRate] decimal(18,6) NULL,
+    [RedemptionRate] decimal(18,6) NULL,
+    [InterestDividendPerUnit] decimal(18,6) NULL,
+    [PaidShareholderInterest] decimal(18,6) NULL,
+    [CapitalizedFundInterest] decimal(18,6) NULL,
+    [CapitalizedBankInterest] decimal(18,6) NULL,
+    [CapitalizedFundFee] decimal(18,6) NULL,
+    [CapitalizedAdminFee] decimal(18,6) NULL,
+    [CapitalizedCost] decimal(18,6) NULL,
+    [CapitalizedTax] decimal(18,6) NULL,
+    [TotalFundTransAmountBaseThisYear] decimal(18,6) NULL,
+    [IncludedNAVInterest] decimal(18,6) NULL,
+    [RealizedResult] decimal(18,6) NULL,
+    [Adviser] nvarchar(255) NULL
+)
+GO
+CREATE TABLE [dbo].[DailyFee] (
+    [RecordType] nvarchar(255) NULL,
+    [FundCode] nvarchar(255) NULL,
+    [FeeDate] datetime NULL,
+    [FeeCode] nvarchar(255) NULL,
+    [Amount] decimal(18,6) NULL,
+    [AmountPerUnit] decimal(18,6) NULL,
+    [NumberOfUnits] decimal(18,6) NULL,
+    [ChangeCode] nvarchar(255) NULL
+)
+GO
+CREATE TABLE [dbo].[Dealer] (
+    [ShortCode] nvarchar(255) NULL,
+    [IncNewCharge] decimal(18,6) NULL,
+    [IncOutCharge] decimal(18,6) NULL,
+    [IncYearCharge] decimal(18,6) NULL,
+    [IncNewBook] decimal(18,6) NULL,
+    [IncOutBook] decimal(18,6) NULL,
+    [IncYearBook] decimal(18,6) NULL
+)
+GO
+CREATE TABLE [dbo].[UserSetup] (
+    [FundTransnumber] bigint NULL,
+    [DealsTransnumber] bigint NULL
+)
+GO
+CREATE TABLE [dbo].[DailyInterest] (
+    [RecordType] nvarchar(255) NULL,
+    [FundCode] nvarchar(255) NULL,
+    [InterestDate] datetime NULL,
+    [InterestAmount] decimal(18,6) NULL,
+    [BankAccount] nvarchar(255) NULL,
+    [CurrencyCode] nvarchar(255) NULL,
+    [ChangeCode] nvarchar(255) NULL,
+    [InterestAmountBase] decimal(18,6) NULL,
+    [MarketCurrencyRate] decimal(18,6) NULL
+)
 GO

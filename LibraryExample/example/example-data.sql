@@ -27,7 +27,7 @@ INSERT INTO ProTransactions (Transnumber, Symbol, Investor, Portfolio, Broker, T
 VALUES (7, 'AAPL', 'INV1', 'P1', 'BRK', '20241115', -4, -4, 240, 220, 0, 0, 'USD', 11, 10.5, 'Sale', 'Sale', -1000, -4);
 INSERT INTO ProTransLink (Transnumber, TransnumberBuy, TradeDate, Number, TransLinkType) VALUES (7, 2, '20241002', 4, 'FIFO-INV-INT');
 INSERT INTO ProTransactions (Transnumber, Symbol, Investor, Portfolio, TradeDate, Number, Rate, CurrencyTrade, CurrencyRate, CurrencyRateBuy, TransType, Type, TransnumberBuy)
-VALUES (8, 'EQNR', 'INV1', 'P1', '20241120', 100, 3.5, 'NOK', 1, 1, 'Dividend', 'Buy', -999);
+VALUES (8, 'EQNR', 'INV1', 'P1', '20241120', 100, 3.5, 'NOK', 1, 1, 'Dividend', 'Sale', -999);
 GO
 USE [Invest History]
 GO
@@ -41,9 +41,9 @@ GO
 USE [Invest Total]
 GO
 INSERT INTO Instruments (Symbol, SymbolName, CurrencyCode, Module, Owner, Issuer, DefaultPortfolio, AssetClass, CalculationFactor, OriginalInterest, InterestCalculate)
-VALUES ('NOK-1', 'INV1 NOK account', 'NOK', 'Money', 'INV1', 'Bank', 'P1', 'Cash', 1, 3.65, '365');
+VALUES ('NOK-1', 'INV1 NOK account', 'NOK', 'Money', 'INV1', 'Bank', 'CASH', 'Cash', 1, 3.65, '365');
 INSERT INTO Instruments (Symbol, SymbolName, CurrencyCode, Module, Owner, Issuer, DefaultPortfolio, AssetClass, CalculationFactor, OriginalInterest, InterestCalculate)
-VALUES ('USD-1', 'INV1 USD account', 'USD', 'Money', 'INV1', 'Bank', 'P1', 'Cash', 1, 1, '360');
+VALUES ('USD-1', 'INV1 USD account', 'USD', 'Money', 'INV1', 'Bank', 'CASH', 'Cash', 1, 1, '360');
 INSERT INTO ProTransactions (Transnumber, Symbol, Investor, Portfolio, TradeDate, PayDate, Number, PaidAmount, Rate, CurrencyTrade, CurrencyRate, CurrencyRateBuy, TransType, Type, TransnumberBuy, Paid, TextField)
 VALUES (3, 'NOK-1', 'INV1', 'P1', '20240930', '20240930', 100000, 100000, 1, 'NOK', 1, 1, 'Manual', 'Deposits', 0, 1, 'Deposit');
 INSERT INTO ProTransactions (Transnumber, Symbol, Investor, Portfolio, TradeDate, PayDate, Number, PaidAmount, Rate, CurrencyTrade, CurrencyRate, CurrencyRateBuy, TransType, Type, TransnumberBuy, Paid, TextField, SourceTransnumber)
@@ -130,4 +130,96 @@ INSERT INTO ModuleSetup (Module, DefaultPortfolio, DaysToSettlement, UseOfPaid, 
 VALUES ('Fund', 'P1', 2, 0, '', 0, 0, 0, 0);
 INSERT INTO ModuleSetup (Module, DefaultPortfolio, DaysToSettlement, UseOfPaid, EstimateExpenses, ExpensesPercent, FixedExpenses, MinimumExpenses, AverageValues)
 VALUES ('Derivat', 'P1', 2, 0, '', 0, 0, 0, 0);
+GO
+-- A second investor with its own portfolio, for allocation and rebalancing; INV1 follows model portfolio 1 and
+-- INV2's portfolio P2 model portfolio 2; report dates for the positions view.
+USE [Invest Service]
+GO
+UPDATE Address SET ModelPortfolioId = 1 WHERE ShortCode = 'INV1';
+UPDATE Portfolio SET ModelPortfolioId = 2 WHERE Code = 'P2';
+GO
+USE [Invest Total]
+GO
+INSERT INTO ProTransactions (Transnumber, Symbol, Investor, Portfolio, Broker, TradeDate, Number, Rest, Rate, Expenses, CurrencyTrade, CurrencyRate, CurrencyRateBuy, TransType, Type, TransnumberBuy)
+VALUES (20, 'EQNR', 'INV2', 'P2', 'BRK', '20241001', 300, 300, 245, 0, 'NOK', 1, 1, 'Buy', 'Buy', 0);
+INSERT INTO ProTransactions (Transnumber, Symbol, Investor, Portfolio, Broker, TradeDate, Number, Rest, Rate, Expenses, CurrencyTrade, CurrencyRate, CurrencyRateBuy, TransType, Type, TransnumberBuy)
+VALUES (21, 'NHY', 'INV2', 'P2', 'BRK', '20241001', 500, 500, 65, 0, 'NOK', 1, 1, 'Buy', 'Buy', 0);
+INSERT INTO Account (InvestmentAccount, Creditor, CurrencyAccount, Balance) VALUES ('NOK-1', 'INV1', 'NOK', 75000);
+INSERT INTO ReportDates (ReportDate) VALUES ('20241230');
+INSERT INTO ReportDates (ReportDate) VALUES ('20241231');
+GO
+-- A five per cent bullet bond paying twice a year (ACT/365), with its events registered, held by INV1 and INV2.
+USE [Invest Total]
+GO
+INSERT INTO Instruments (Symbol, SymbolName, CurrencyCode, Country, Module, AssetClass, CalculationFactor, OpenDate, ExpiryDate, FirstInterest, FirstInstalment,
+  NominalAmount, TypeAccount, TermOfBalance, TermOfInterest, OriginalInterest, InterestCalculate, BuyInterestCalculate, ClosePrice, YieldDurationCalc,
+  DaysInterestPay, DaysAmortization, ConstantYield, ConstantDuration)
+VALUES ('NOR27', 'Norwegian bond 2027', 'NOK', 'Norway', 'Bonds', 'Fixed Income', 1, '20240115', '20270115', '20240715', '20270115',
+  1000, 'Bullet loan', 1, 2, 5, '365/365', '365/365', 100, 'YTM', 0, 0, 4.5, 2);
+INSERT INTO BondsEvent (Symbol, EventDate, Instalment, InterestRate, InterestPay, NewInterest) VALUES ('NOR27', '20240715', 0, 5, 1, 0);
+INSERT INTO BondsEvent (Symbol, EventDate, Instalment, InterestRate, InterestPay, NewInterest) VALUES ('NOR27', '20250115', 0, 5, 1, 0);
+INSERT INTO BondsEvent (Symbol, EventDate, Instalment, InterestRate, InterestPay, NewInterest) VALUES ('NOR27', '20250715', 0, 5, 1, 0);
+INSERT INTO BondsEvent (Symbol, EventDate, Instalment, InterestRate, InterestPay, NewInterest) VALUES ('NOR27', '20260115', 0, 5, 1, 0);
+INSERT INTO BondsEvent (Symbol, EventDate, Instalment, InterestRate, InterestPay, NewInterest) VALUES ('NOR27', '20260715', 0, 5, 1, 0);
+INSERT INTO BondsEvent (Symbol, EventDate, Instalment, InterestRate, InterestPay, NewInterest) VALUES ('NOR27', '20270115', 1000, 5, 1, 0);
+INSERT INTO ProTransactions (Transnumber, Symbol, Investor, Portfolio, Broker, TradeDate, Number, Rest, Rate, Expenses, CurrencyTrade, CurrencyRate, CurrencyRateBuy, TransType, Type, TransnumberBuy)
+VALUES (30, 'NOR27', 'INV1', 'P1', 'BRK', '20240301', 100000, 100000, 99.5, 0, 'NOK', 1, 1, 'Buy', 'Buy', 0);
+INSERT INTO ProTransactions (Transnumber, Symbol, Investor, Portfolio, Broker, TradeDate, Number, Rest, Rate, Expenses, CurrencyTrade, CurrencyRate, CurrencyRateBuy, TransType, Type, TransnumberBuy)
+VALUES (31, 'NOR27', 'INV2', 'P2', 'BRK', '20240301', 50000, 50000, 99.5, 0, 'NOK', 1, 1, 'Buy', 'Buy', 0);
+GO
+USE [Invest History]
+GO
+INSERT INTO History (Symbol, RateDate, Rate, Source, Module) VALUES ('NOR27', '20241230', 101.5, 'Manual', 'BONDS');
+GO
+-- An instrument nobody holds.
+USE [Invest Total]
+GO
+INSERT INTO Instruments (Symbol, SymbolName, ISIN, CurrencyCode, Country, Module, ExchangeCode, CalculationFactor, Sector)
+VALUES ('TEL', 'Telenor', 'NO0010063308', 'NOK', 'Norway', 'Stocks', 'XOSL', 1, 'Telecom');
+GO
+USE [Invest History]
+GO
+INSERT INTO History (Symbol, RateDate, Rate, Source, Module) VALUES ('TEL', '20241230', 128.9, 'Manual', 'STOCKS');
+GO
+-- A fund FUND1: its portfolio is held in Total under the investor FUND1 (EQNR and a cash account), its shareholders
+-- INV1 and INV2 subscribed units and INV1 redeemed some; a share class, a dealer, a fund deal, the export of NAV
+-- rates to the custodian and the mail account (the example's fake SMTP server on 127.0.0.1).
+USE [Invest Fund]
+GO
+INSERT INTO Funds (ShortCode, CurrencyCode, Dealer, Rate, RateDate, OpenDate, InvestmentAccount, ExportToCustodian, SendMailToExchange, MailSubject, CID,
+  MappingID, InstituteNumber, Nominal, BrokerageNew, BrokerageOut)
+VALUES ('FUND1', 'NOK', 'DLR', 100, '20241201', '20241201', 'FUND-NOK', 'DNB', 1, 'FUND1-NAV', 'C123', 'SRNED', 'NO0000000001', 100, 1, 0.5);
+INSERT INTO ShareClass (FundCode, ShareClassCode) VALUES ('FUND1', 'A');
+INSERT INTO ShareClass (FundCode, ShareClassCode) VALUES ('FUND1', 'B');
+INSERT INTO Dealer (ShortCode, IncNewCharge, IncOutCharge, IncYearCharge) VALUES ('DLR', 0.5, 0, 0.1);
+INSERT INTO FundTransactions (Transnumber, FundCode, PaymentType, DealDate, SettlementDate, Amount, Decription, CurrencyCode, CurrencyRate) VALUES (800001, 'FUND1', 'Fee', '20241210', '20241231', -250, 'Custody fee', 'NOK', 1);
+INSERT INTO Transactions (Transnumber, FundCode, TransType, Investor, Dealer, DealDate, SettlementDate, UnitNumber, Rate, Cost, TotalAmount, CurrencyRate, Rest, OpenedNumber)
+VALUES (700001, 'FUND1', 'BUY', 'INV1', 'DLR', '20241201', '20241203', 1000, 100, 50, 100050, 1, 1000, 1000);
+INSERT INTO Transactions (Transnumber, FundCode, TransType, Investor, Dealer, DealDate, SettlementDate, UnitNumber, Rate, Cost, TotalAmount, CurrencyRate, Rest, OpenedNumber)
+VALUES (700002, 'FUND1', 'BUY', 'INV2', 'DLR', '20241201', '20241203', 500, 100, 25, 50025, 1, 500, 500);
+INSERT INTO Transactions (Transnumber, FundCode, TransType, Investor, Dealer, DealDate, SettlementDate, UnitNumber, Rate, Cost, TotalAmount, CurrencyRate, Rest, OpenedNumber)
+VALUES (700003, 'FUND1', 'SELL', 'INV1', 'DLR', '20241220', '20250105', 200, 104, 0, 20800, 1, 200, 0);
+INSERT INTO UserSetup (FundTransnumber, DealsTransnumber) VALUES (800001, 700003);
+GO
+USE [Invest Service]
+GO
+UPDATE FundSetup SET AmountPrecision = 2;
+INSERT INTO FundSetup (AmountPrecision, RatePrecision) SELECT 2, 4 WHERE NOT EXISTS (SELECT 1 FROM FundSetup);
+INSERT INTO Address (ShortCode, Name, Country, DefaultPortfolio) VALUES ('FUND1', 'Example Equity Fund', 'Norway', 'F1');
+INSERT INTO Address (ShortCode, Name, EMail) VALUES ('FUNDUPDATE', 'Exchange fund updates', 'fundupdate@example.com');
+INSERT INTO MailSettings (AccountName, FromName, SMTPHost, Port, TLS, AsHTML, DefaultAccount, UseInstalledMailClient) VALUES ('NAV', 'nav@example.com', '127.0.0.1', 2525, 0, 0, 1, 0);
+INSERT INTO GeneralExportHeader (ExportName, FileName, Separator, SQLString, Module, DateField, IncludeHeader, FileHeader, ExportGroup, Investor)
+VALUES ('NAV rates', 'nav-rates.txt', ';', 'SELECT Symbol, RateDate, Rate FROM History', 'History', 'RateDate', 1, 'SYMBOL;DATE;NAV', 'DNB DEPOT', '');
+INSERT INTO GeneralExportLines (ExportName, FieldNumber, FieldName, FieldType, FieldSize) VALUES ('NAV rates', 1, 'Symbol', 'Text', 0);
+INSERT INTO GeneralExportLines (ExportName, FieldNumber, FieldName, FieldType, FieldSize, Format) VALUES ('NAV rates', 2, 'RateDate', 'Date', 0, 'yyyyMMdd');
+INSERT INTO GeneralExportLines (ExportName, FieldNumber, FieldName, FieldType, FieldSize, Format) VALUES ('NAV rates', 3, 'Rate', 'Number', 0, '0.0000');
+GO
+USE [Invest Total]
+GO
+INSERT INTO Instruments (Symbol, SymbolName, CurrencyCode, Module, Owner, Issuer, DefaultPortfolio, AssetClass, CalculationFactor, OriginalInterest, InterestCalculate)
+VALUES ('FUND-NOK', 'FUND1 NOK account', 'NOK', 'Money', 'FUND1', 'Bank', 'CASH', 'Cash', 1, 2, '365');
+INSERT INTO ProTransactions (Transnumber, Symbol, Investor, Portfolio, Broker, TradeDate, Number, Rest, Rate, Expenses, CurrencyTrade, CurrencyRate, CurrencyRateBuy, TransType, Type, TransnumberBuy)
+VALUES (40, 'EQNR', 'FUND1', 'F1', 'BRK', '20241202', 400, 400, 250, 0, 'NOK', 1, 1, 'Buy', 'Buy', 0);
+INSERT INTO ProTransactions (Transnumber, Symbol, Investor, Portfolio, TradeDate, PayDate, Number, PaidAmount, Rate, CurrencyTrade, CurrencyRate, CurrencyRateBuy, TransType, Type, TransnumberBuy, Paid, TextField)
+VALUES (41, 'FUND-NOK', 'FUND1', 'F1', '20241202', '20241202', 50075, 50075, 1, 'NOK', 1, 1, 'Manual', 'Deposits', 0, 1, 'Subscriptions less the EQNR buy');
 GO

@@ -165,6 +165,8 @@ namespace SqlServerStandIn
                 if (reader.FieldCount == 0)
                 {
                     result.RecordsAffected = reader.RecordsAffected;
+                    reader.Close();
+                    Views.CheckCatalogs(session, statement);
                     return result;
                 }
 
@@ -404,13 +406,19 @@ namespace SqlServerStandIn
         /// </summary>
         private static string Conversions(string sql)
         {
-            var call = new Regex(@"\b(CONVERT|CAST)\s*\(", RegexOptions.IgnoreCase);
+            var call = new Regex(@"\b(CONVERT|CAST|DATEADD|DATEDIFF|DATEPART|YEAR|MONTH|DAY)\s*\(", RegexOptions.IgnoreCase);
             // From the last call back, so a call's arguments are converted before it and no output is read again.
             for (int limit = sql.Length; call.Matches(sql[..limit]).LastOrDefault() is Match m; limit = m.Index)
             {
                 var args = Arguments(sql, m.Index + m.Length, out int end);
+                string function = m.Groups[1].Value.ToUpperInvariant();
+                if (function is not ("CONVERT" or "CAST"))
+                {
+                    sql = sql[..m.Index] + DateFunction(function, args) + sql[Math.Min(end + 1, sql.Length)..];
+                    continue;
+                }
                 string type, value, style = null;
-                if (m.Groups[1].Value.Equals("CAST", StringComparison.OrdinalIgnoreCase))
+                if (function == "CAST")
                 {
                     var cast = Regex.Match(string.Join(",", args), @"^(.*)\s+AS\s+(.+?)\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
                     (value, type) = (cast.Groups[1].Value, cast.Groups[2].Value);
@@ -420,6 +428,36 @@ namespace SqlServerStandIn
                 sql = sql[..m.Index] + Convert(type.Trim(), value, style) + sql[Math.Min(end + 1, sql.Length)..];
             }
             return sql;
+        }
+
+        /// <summary>DATEADD, DATEDIFF (boundaries crossed) and DATEPART with their date parts, and YEAR, MONTH and DAY.</summary>
+        private static string DateFunction(string function, List<string> args)
+        {
+            if (function is "YEAR" or "MONTH" or "DAY")
+                (function, args) = ("DATEPART", new List<string> { function, args[0] });
+            string part = args[0].Trim().ToLowerInvariant() switch
+            {
+                "year" or "yy" or "yyyy" => "Y", "quarter" or "qq" or "q" => "Q", "month" or "mm" or "m" => "m", "day" or "dd" or "d" or "dayofyear" or "dy" or "y" => "d",
+                "week" or "wk" or "ww" => "W", "hour" or "hh" => "H", "minute" or "mi" or "n" => "M", _ => "S"
+            };
+            if (function == "DATEPART")
+                return part == "Q" ? $"((CAST(strftime('%m', {args[1]}) AS INTEGER) + 2) / 3)" : $"CAST(strftime('%{part}', {args[1]}) AS INTEGER)";
+            if (function == "DATEADD")
+            {
+                string unit = part switch { "Y" => "years", "Q" => "months", "m" => "months", "d" => "days", "W" => "days", "H" => "hours", "M" => "minutes", _ => "seconds" };
+                string count = part == "Q" ? $"3 * ({args[1]})" : part == "W" ? $"7 * ({args[1]})" : $"({args[1]})";
+                return $"datetime({args[2]}, ({count}) || ' {unit}')";
+            }
+            string from = args[1], to = args[2];
+            return part switch
+            {
+                "Y" => $"(CAST(strftime('%Y', {to}) AS INTEGER) - CAST(strftime('%Y', {from}) AS INTEGER))",
+                "m" or "Q" => $"((CAST(strftime('%Y', {to}) AS INTEGER) - CAST(strftime('%Y', {from}) AS INTEGER)) * 12 + CAST(strftime('%m', {to}) AS INTEGER) - CAST(strftime('%m', {from}) AS INTEGER))" + (part == "Q" ? " / 3" : ""),
+                "d" or "W" => $"CAST(julianday(date({to})) - julianday(date({from})) AS INTEGER)" + (part == "W" ? " / 7" : ""),
+                "H" => $"CAST(round((julianday({to}) - julianday({from})) * 24) AS INTEGER)",
+                "M" => $"CAST(round((julianday({to}) - julianday({from})) * 1440) AS INTEGER)",
+                _ => $"CAST(round((julianday({to}) - julianday({from})) * 86400) AS INTEGER)"
+            };
         }
 
         /// <summary>The arguments of a call from just after its "(" to the ")" at <paramref name="end"/>.</summary>

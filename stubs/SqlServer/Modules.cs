@@ -108,10 +108,11 @@ namespace SqlServerStandIn
             string view = m.Groups[3].Value.Trim('[', ']', '"');
             string schema = m.Groups[2].Success ? m.Groups[2].Value.Trim('[', ']', '"') : null;
             string definition = null;
+            // The first catalog that has the name decides, as name lookup does.
             foreach (string s in schema != null ? new[] { schema } : Functions.Schemas(conn))
             {
                 using var cmd = conn.CreateCommand();
-                cmd.CommandText = $"SELECT sql FROM \"{s}\".sqlite_master WHERE type = 'view' AND name = $n COLLATE NOCASE";
+                cmd.CommandText = $"SELECT CASE WHEN type = 'view' THEN sql ELSE '' END FROM \"{s}\".sqlite_master WHERE type IN ('table', 'view') AND name = $n COLLATE NOCASE";
                 cmd.Parameters.AddWithValue("$n", view);
                 if ((definition = cmd.ExecuteScalar() as string) != null)
                 {
@@ -119,7 +120,7 @@ namespace SqlServerStandIn
                     break;
                 }
             }
-            if (definition == null)
+            if (string.IsNullOrEmpty(definition))
                 return sql;
             string table = Regex.Match(Regex.Replace(definition, @"^.*?\bAS\b", "", RegexOptions.IgnoreCase | RegexOptions.Singleline),
                 $@"\bFROM\s+(?:{Name}\.)?({Name})", RegexOptions.IgnoreCase).Groups[1].Value.Trim('[', ']', '"');
@@ -138,6 +139,27 @@ namespace SqlServerStandIn
             if (key.Count != 1)
                 return head + rest;
             return $"{head}{rest.Substring(0, where)} WHERE \"{key[0]}\" IN (SELECT \"{key[0]}\" FROM \"{schema}\".\"{view}\" WHERE {rest.Substring(where + 5)})";
+        }
+
+        /// <summary>A view just made that finds a table only in another catalog is kept across catalogs instead.</summary>
+        public static void CheckCatalogs(Session session, string statement)
+        {
+            var view = Regex.Match(statement, $@"^\s*CREATE\s+VIEW\s+(?:{Name}\.)?({Name})", RegexOptions.IgnoreCase);
+            if (!view.Success)
+                return;
+            string name = view.Groups[1].Value.Trim('[', ']', '"');
+            using var cmd = session.Connection.CreateCommand();
+            cmd.CommandText = $"SELECT * FROM main.\"{name}\" LIMIT 0";
+            try
+            {
+                cmd.ExecuteNonQuery();
+            }
+            catch (SqliteException ex) when (ex.Message.Contains("no such table: main."))
+            {
+                cmd.CommandText = $"DROP VIEW main.\"{name}\"";
+                cmd.ExecuteNonQuery();
+                KeepAcrossCatalogs(session, statement);
+            }
         }
 
         /// <summary>Keeps a CREATE VIEW that names another catalog's tables, and makes it a TEMP view of this session.</summary>

@@ -2,7 +2,7 @@ using Xunit;
 
 namespace BackEnd.Tests;
 
-/// <summary>Ledger set-up, booking and its undo (B1-B3) on the example's trades: an EQNR buy, an AAPL buy and sale in USD and two cash deposits.</summary>
+/// <summary>Ledger set-up, booking and its undo (B1-B3) on the example's trades: an EQNR buy and dividend, an AAPL buy and sale in USD, a bond buy and two cash deposits.</summary>
 public class LedgerJobTests
 {
     [Fact]
@@ -11,9 +11,9 @@ public class LedgerJobTests
         using var run = new LibraryHarness();
         string output = run.Run("B1", "INV1", "2024-01-01", "2024-12-31");
 
-        Assert.Contains("  (12 items)\nExecuteBooking:\n  True", output);
+        Assert.Contains("  (16 items)\nExecuteBooking:\n  True", output);
         var vouchers = run.Rows("Ledger", "SELECT Text, Voucher, sum(Amount) Total, count(*) Lines FROM GeneralLedger GROUP BY Text, Voucher ORDER BY Text, Voucher");
-        Assert.Equal(5, vouchers.Count);                                   // 2 cash deposits, 3 stock trades
+        Assert.Equal(7, vouchers.Count);                                   // 2 cash deposits, 3 stock trades, a dividend, a bond buy
         Assert.All(vouchers, v => Assert.Equal(0.0, Convert.ToDouble(v["Total"]), 6));
         var sale = run.Rows("Ledger", "SELECT LedgerAccount, Amount FROM GeneralLedger WHERE Transnumber = 7 ORDER BY TransType");
         Assert.Equal(new[] { "1510", "8000", "8050", "1920" }, sale.Select(l => l["LedgerAccount"].ToString()));
@@ -32,7 +32,7 @@ public class LedgerJobTests
         Assert.Contains("One of the parameters deleteLedgerRecords and addChangeRecords has to be true!", output);
         Assert.Empty(run.Rows("Ledger", "SELECT * FROM GeneralLedger"));
         Assert.All(run.Rows("Total", "SELECT GeneralLedgerVoucher FROM ProTransactions WHERE Transnumber IN (1, 2, 7)"), r => Assert.Equal("-1", r["GeneralLedgerVoucher"]));
-        Assert.Contains("GetBookingList after the undo:\n  12", output);
+        Assert.Contains("GetBookingList after the undo:\n  16", output);
     }
 
     [Fact]

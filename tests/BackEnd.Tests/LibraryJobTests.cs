@@ -19,9 +19,10 @@ public class LibraryJobTests
         Assert.Contains("  (3 items)", output);
         Assert.Contains("GetHistoricRate EQNR:\n  272.4", output);
         Assert.Contains("GetHistoricRate SEK:\n  1.032", output);
-        // Last rates of the instruments with a position only: AAPL and EQNR, not NHY.
-        Assert.Matches(@"Last updated rates Stocks:\n  RateDate=2024-12-30, Rate=252.2, Symbol=AAPL.*\n  RateDate=2024-12-31, Rate=272.4, Symbol=EQNR.*\n  \(2 rows\)", output);
-        Assert.Contains("  (3 rows)", output);
+        // Last rates of the instruments with a position only: AAPL, EQNR and NHY, not TEL.
+        Assert.Matches(@"Last updated rates Stocks:\n  RateDate=2024-12-30, Rate=252.2, Symbol=AAPL.*\n  RateDate=2024-12-31, Rate=272.4, Symbol=EQNR.*\n  RateDate=2024-12-30, Rate=70.1, Symbol=NHY.*\n  \(3 rows\)", output);
+        Assert.Contains("Symbol=TEL, Module=STOCKS", output);
+        Assert.Contains("  (4 rows)", output);
         Assert.Contains("DeleteHistory:\n  1\nGetHistory after DeleteHistory:\n  (null)", output);
         Assert.Empty(run.Rows("History", "SELECT * FROM History WHERE Symbol = 'EQNR' AND RateDate >= '2024-12-31'"));
     }

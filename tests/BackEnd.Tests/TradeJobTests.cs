@@ -22,7 +22,7 @@ public class TradeJobTests
         Assert.Contains("RoundLot 1234.5:\n  1230", output);
         Assert.Contains("AccountBalance NOK-1:\n  75000", output);
         Assert.Contains("AccountBalance USD-1:\n  31780", output); // 2 800 USD at 11.35
-        Assert.Contains("DeleteInstrument EQNR:\n  There exists 2 transactions with Symbol EQNR.", output);
+        Assert.Contains("DeleteInstrument EQNR:\n  There exists 3 transactions with Symbol EQNR.", output);
         Assert.Contains("DeleteInstrument DNB:\n  1records deleted!\nGetInstrument:\n  (null)", output);
         Assert.Single(run.Rows("Total", "SELECT * FROM Instruments WHERE Symbol = 'EQNR'"));
     }
@@ -33,7 +33,7 @@ public class TradeJobTests
         using var run = new LibraryHarness();
         string output = run.Run("T1", "INV1", "2");
 
-        Assert.Contains("  (8 items)", output);
+        Assert.Contains("  (12 items)", output);
         Assert.Contains("GetByIdAsync 2:\n  Transnumber=2, Symbol=AAPL, Investor=INV1", output);
         Assert.Contains("GetTransactionCriteria:\n  Transactions.Investor='INV1' AND Transactions.Number>0", output);
         Assert.Contains("GetTransaction 999999:\n  (null)", output);
@@ -45,22 +45,22 @@ public class TradeJobTests
         using var run = new LibraryHarness();
         string output = run.Run("T2", "NHY", "INV1", "2024-12-16", "100", "260", "60", "280");
 
-        Assert.Contains("GetNextTransnumber:\n  9", output);
-        var trades = run.Rows("Total", "SELECT Transnumber, Number, Rest, SettlementDate, Expenses, RateBuy FROM ProTransactions WHERE Symbol = 'NHY' ORDER BY Transnumber");
-        Assert.Equal(new object[] { 9L, 11L }, trades.Select(t => t["Transnumber"]));
+        Assert.Contains("GetNextTransnumber:\n  32", output);
+        var trades = run.Rows("Total", "SELECT Transnumber, Number, Rest, SettlementDate, Expenses, RateBuy FROM ProTransactions WHERE Symbol = 'NHY' AND Investor = 'INV1' ORDER BY Transnumber");
+        Assert.Equal(new object[] { 32L, 34L }, trades.Select(t => t["Transnumber"]));
         Assert.Equal(40.0, Convert.ToDouble(trades[0]["Rest"]));                                        // 100 bought, 60 sold
         Assert.Equal("2024-12-18 00:00:00", trades[0]["SettlementDate"]);
         Assert.Equal("2024-12-27 00:00:00", trades[1]["SettlementDate"]);             // Monday 23rd + 2 days past Christmas
         Assert.Equal(99.0, Convert.ToDouble(trades[0]["Expenses"]));                                    // the broker's minimum
         Assert.Equal(260.0, Convert.ToDouble(trades[1]["RateBuy"]));
-        var link = run.Rows("Total", "SELECT TransnumberBuy, Number FROM ProTransLink WHERE Transnumber = 11").Single();
-        Assert.Equal(9L, link["TransnumberBuy"]);
+        var link = run.Rows("Total", "SELECT TransnumberBuy, Number FROM ProTransLink WHERE Transnumber = 34").Single();
+        Assert.Equal(32L, link["TransnumberBuy"]);
         Assert.Equal(60.0, Convert.ToDouble(link["Number"]));
-        var cash = run.Rows("Total", "SELECT Symbol, Number FROM ProTransactions WHERE SourceTransnumber IN (9, 11) ORDER BY SourceTransnumber");
+        var cash = run.Rows("Total", "SELECT Symbol, Number FROM ProTransactions WHERE SourceTransnumber IN (32, 34) ORDER BY SourceTransnumber");
         Assert.Equal(new[] { -26099.0, 16701.0 }, cash.Select(c => Convert.ToDouble(c["Number"])));  // -(100 x 260 + 99), 60 x 280 - 99
         Assert.All(cash, c => Assert.Equal("NOK-1", c["Symbol"]));
         Assert.Contains("RestOnDateTransaction buy:\n  40", output);
-        Assert.Contains("GetCostTransactions open lots (matched by UpdateSoldOnTransactions):\n  Transnumber=9", output);
+        Assert.Contains("GetCostTransactions open lots (matched by UpdateSoldOnTransactions):\n  Transnumber=32", output);
         Assert.Contains("Transaction with Transnumber 999999 not found!", output);
     }
 
@@ -109,7 +109,7 @@ public class TradeJobTests
         Assert.Contains("there can't be transactions in currency SEK there!", output);
         Assert.Contains("Number=3000.000000", output);
         Assert.Contains("UpdateToMoneyExisting of a leg that isn't there:\n  No Money record with that criteria!", output);
-        Assert.Contains("UpdateAccountBalance NOK-1:\n  Symbol=NOK-1, SymbolName=INV1 NOK account, CurrencyCode=NOK, Owner=INV1, Issuer=Bank, DefaultPortfolio=P1, Volume=78000", output);
+        Assert.Contains("UpdateAccountBalance NOK-1:\n  Symbol=NOK-1, SymbolName=INV1 NOK account, CurrencyCode=NOK, Owner=INV1, Issuer=Bank, DefaultPortfolio=CASH, Volume=78000", output);
         Assert.Empty(run.Rows("Total", "SELECT * FROM ProTransactions WHERE SourceTransnumber = 100"));
         Assert.Equal(75000.0, Convert.ToDouble(run.Rows("Total", "SELECT Volume FROM Instruments WHERE Symbol = 'NOK-1'").Single()["Volume"]));
     }
@@ -156,9 +156,9 @@ public class TradeJobTests
         using var run = new LibraryHarness();
         string output = run.Run("PO3", "INV1");
 
-        Assert.Contains("Table PositionsInvestor:\n  Investor=INV1, Market Value=106363.2", output);
+        Assert.Contains("Table PositionsInvestor:\n  Investor=INV1, Market Value=207863.2", output);   // market values in the instruments' currencies
         Assert.Contains("Table PositionsSector:\n", output);
         Assert.Contains("Sector=Energy, Market Value=27050", output);
-        Assert.Contains("  (8 rows)", output);
+        Assert.Contains("  (9 rows)", output);
     }
 }

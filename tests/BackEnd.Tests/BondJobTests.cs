@@ -1,0 +1,55 @@
+using Xunit;
+
+namespace BackEnd.Tests;
+
+/// <summary>
+/// Bond cash flow, analytics and interest-rate risk (CF1-CF3) on the example's NOR27: 5 % twice a year (ACT/365) from
+/// 2024-01-15 to 2027-01-15, priced 101.5 on 2024-12-30, held by INV1 (100 000) and INV2 (50 000).
+/// </summary>
+public class BondJobTests
+{
+    [Fact]
+    public void CF1_CashFlowSchedule_BuiltSavedReadAndPaymentPlan()
+    {
+        using var run = new LibraryHarness();
+        string output = run.Run("CF1", "NOR27", "2024-12-31");
+
+        Assert.Contains("EventDate=2024-07-15, InterestRate=5, InterestPay=True, NewInterest=False, DaysFromLast=0, Interest=24.93", output);   // 1000 x 5 % x 182/365
+        Assert.Contains("SaveCashFlow:\n  True", output);
+        Assert.Equal(1000.0, Convert.ToDouble(run.Rows("Total", "SELECT Instalment FROM BondsEvent WHERE EventDate = '2027-01-15 00:00:00'").Single()["Instalment"]));
+        Assert.Contains("EventDate=2025-01-15, InterestRate=5, InterestPay=True, NewInterest=False, DaysFromLast=184, Interest=2520.54", output);   // 100 000 x 5 % x 184/365
+        Assert.Contains("Instalment=100000.000000, ActPayment=102520.54", output);
+        Assert.Contains("GetCashFlow of every bond in the year:\n  Symbol=NOR27, EventDate=2024-07-15", output);
+        Assert.Contains("NextTerm:\n  2025-01-15", output);
+        Assert.Contains("GetNextIPCDate:\n  2027-01-15", output);
+        Assert.Equal(2, run.Rows("Total", "SELECT * FROM PaymentPlan WHERE Symbol = 'NOR27'").Count);
+    }
+
+    [Fact]
+    public void CF2_BondAnalytics_AccruedYieldValueDuration()
+    {
+        using var run = new LibraryHarness();
+        string output = run.Run("CF2", "NOR27", "2024-12-31", "101.5");
+
+        Assert.Contains("GetAccruedInterestPerShare:\n  0.02308743", output);          // 5 % x 169/366
+        // The yield that discounts 25.21, 24.79, 25.21, 24.79 and 1025.21 to the dirty price 1038.09.
+        Assert.Matches(@"GetYield at 101.5 % \(on 1000 with accrued interest 1038.0874\):\n  4\.272", output);
+        Assert.Contains("PV at 0 %:\n  1125.20547", output);
+        Assert.Contains("GetDurationAndConvexity:\n  1.92295", output);
+        Assert.Contains("FindNumberOfDays 360:\n  30\nFindNumberOfDays 365:\n  29", output);
+        Assert.Contains("GetYield of an unknown bond:\n  0", output);
+    }
+
+    [Fact]
+    public void CF3_InterestRisk_OfEachBondPosition()
+    {
+        using var run = new LibraryHarness();
+        string output = run.Run("CF3", "2024-12-31");
+
+        Assert.Contains("GetInterestRisk INV1 NOR27 100000:\n  Symbol=NOR27, Asset=100000, Price=101.500000, TotalPrice=103808.74", output);
+        Assert.Contains("ModifiedDuration=1.88273", output);                               // 1.92295 / (1 + 4.272 % / 2)
+        Assert.Contains("GetInterestRisk INV2 NOR27 50000", output);
+        Assert.Contains("Yield=4.5, TotalPrice=103373.89", output);
+        Assert.Contains("Price=101.0651", output);
+    }
+}
