@@ -32,12 +32,13 @@ namespace LibraryExample
             var deals = new ShareholderTransactionsRepository();
             Show("GetTransactions " + investor, deals.GetTransactions($"FundCode='{fund}' AND Investor='{investor}'").Select(Deal));
             var sale = deals.GetTransaction(700003);
+            sale.CurrencyTrade = new FundsRepository().GetFund(fund).CurrencyCode;     // shown with the deal, from its fund
             Show("GetTransaction 700003 (the redemption)", Deal(sale));
             var lots = deals.GetCostTransactions(sale, false, false);
             Show("GetCostTransactions (lots matched by UpdateSoldOnTransactions)", lots.Select(Deal));
             Show("UpdateTransLinkAndCostFieldsToBase", deals.UpdateTransLinkAndCostFieldsToBase(lots, sale));
             Show("GetCostTransactions connected", deals.GetCostTransactions(sale, true, false).Select(Deal));
-            Show("RestOnDateTransaction 700001", deals.RestOnDateTransaction(10000, 700001, date, null));
+            Show("RestOnDateTransaction 700001", deals.RestOnDateTransaction(1000, 700001, date, null));
             Show("RestOnDateSymbol", deals.RestOnDateSymbol(investor, fund, date, ""));
             Show("DeleteTransLinkAndUpdateRestInBase", deals.DeleteTransLinkAndUpdateRestInBase(sale));
             Show("GetCostTransactions connected after the delete", deals.GetCostTransactions(sale, true, false).Count);
@@ -113,6 +114,7 @@ namespace LibraryExample
             var settings = new MailRepository().GetMailSettings("");
             using var smtp = SimpleSmtpServer.Start(settings.Port ?? 25);
             var nav = await Nav(fund, date);
+            Show("SaveNAV", nav.SaveNAV());
             Show("ExportNAV", nav.ExportNAV().Select(r => new { r.ExportName, r.ExportOK, r.ExportedLines, r.RejectedLines, r.ExportMessage }));
             foreach (string file in Directory.GetFiles(".", "nav-*.txt"))
                 Show("Export file " + Path.GetFileName(file), File.ReadAllLines(file));

@@ -184,7 +184,7 @@ namespace BusinessBaseCore.Models
                     var rate = histRepository.GetHistoricRate(feeItem.Currency, feeItem.FeeDate);
                     decimal priceRate = rate ?? 1;
                     // Cash account feeItem.InvestmentAccount, Investor feeItem.Investor, Activity 'FEE', 
-                    string retMessage = cashRepository.UpdateToMoney(feeItem.InvestmentAccount, feeItem.Investor, "FEE", feeItem.FeeAmount, feeItem.Currency, 
+                    string retMessage = cashRepository.UpdateToMoney(feeItem.InvestmentAccount, feeItem.Investor, "FEE", -feeItem.FeeAmount, feeItem.Currency, 
                                                                         priceRate, feeItem.FeeDate, feeItem.FeeDate, null, 
                                                                         Modules.Total, feeModel.FeeType, "Fee", feeItem.FeeDate.ToString("yyyyMMdd").ParseLong(),
                                                                         remark, narrative);

@@ -494,6 +494,7 @@ namespace BusinessBaseCore.Models
 
             // These are averages over all matched lots. The buy rate leaves expenses out, and the
             // currency rate is local over trade, also without expenses.
+            saleTransaction.ClosedNumber = -accSoldNumber;
             saleTransaction.BuyRate = (accCostPriceTrans - accCostExpensesTrans) / accSoldNumber;
             saleTransaction.BuyCurrencyRate = (accCostPriceLocal - accCostExpensesLocal) / (accCostPriceTrans - accCostExpensesTrans);
             saleTransaction.BuyBrokerage = accCostExpensesTrans;

@@ -1220,6 +1220,7 @@ CREATE TABLE [dbo].[Transactions] (
     [RecordType] nvarchar(255) NULL,
     [Rest] decimal(18,6) NULL,
     [OpenedNumber] decimal(18,6) NULL,
+    [CurrencyTrade] nvarchar(3) NULL,
     [Transnumber] bigint NULL,
     [FundCode] nvarchar(255) NULL,
     [TransType] nvarchar(255) NULL,

@@ -193,20 +193,22 @@ INSERT INTO ShareClass (FundCode, ShareClassCode) VALUES ('FUND1', 'A');
 INSERT INTO ShareClass (FundCode, ShareClassCode) VALUES ('FUND1', 'B');
 INSERT INTO Dealer (ShortCode, IncNewCharge, IncOutCharge, IncYearCharge) VALUES ('DLR', 0.5, 0, 0.1);
 INSERT INTO FundTransactions (Transnumber, FundCode, PaymentType, DealDate, SettlementDate, Amount, Decription, CurrencyCode, CurrencyRate) VALUES (800001, 'FUND1', 'Fee', '20241210', '20241231', -250, 'Custody fee', 'NOK', 1);
-INSERT INTO Transactions (Transnumber, FundCode, TransType, Investor, Dealer, DealDate, SettlementDate, UnitNumber, Rate, Cost, TotalAmount, CurrencyRate, Rest, OpenedNumber)
-VALUES (700001, 'FUND1', 'BUY', 'INV1', 'DLR', '20241201', '20241203', 1000, 100, 50, 100050, 1, 1000, 1000);
-INSERT INTO Transactions (Transnumber, FundCode, TransType, Investor, Dealer, DealDate, SettlementDate, UnitNumber, Rate, Cost, TotalAmount, CurrencyRate, Rest, OpenedNumber)
-VALUES (700002, 'FUND1', 'BUY', 'INV2', 'DLR', '20241201', '20241203', 500, 100, 25, 50025, 1, 500, 500);
-INSERT INTO Transactions (Transnumber, FundCode, TransType, Investor, Dealer, DealDate, SettlementDate, UnitNumber, Rate, Cost, TotalAmount, CurrencyRate, Rest, OpenedNumber)
-VALUES (700003, 'FUND1', 'SELL', 'INV1', 'DLR', '20241220', '20250105', 200, 104, 0, 20800, 1, 200, 0);
+INSERT INTO Transactions (Transnumber, FundCode, TransType, Investor, Dealer, DealDate, SettlementDate, UnitNumber, Rate, Cost, TotalAmount, CurrencyRate, CurrencyTrade, Rest, OpenedNumber, Portfolio)
+VALUES (700001, 'FUND1', 'BUY', 'INV1', 'DLR', '20241201', '20241203', 1000, 100, 50, 100050, 1, 'NOK', 1000, 1000, 'A');
+INSERT INTO Transactions (Transnumber, FundCode, TransType, Investor, Dealer, DealDate, SettlementDate, UnitNumber, Rate, Cost, TotalAmount, CurrencyRate, CurrencyTrade, Rest, OpenedNumber, Portfolio)
+VALUES (700002, 'FUND1', 'BUY', 'INV2', 'DLR', '20241201', '20241203', 500, 100, 25, 50025, 1, 'NOK', 500, 500, 'A');
+INSERT INTO Transactions (Transnumber, FundCode, TransType, Investor, Dealer, DealDate, SettlementDate, UnitNumber, Rate, Cost, TotalAmount, CurrencyRate, CurrencyTrade, Rest, OpenedNumber, Portfolio)
+VALUES (700003, 'FUND1', 'SELL', 'INV1', 'DLR', '20241220', '20250105', 200, 104, 0, 20800, 1, 'NOK', 200, 0, 'A');
 INSERT INTO UserSetup (FundTransnumber, DealsTransnumber) VALUES (800001, 700003);
 GO
 USE [Invest Service]
 GO
 UPDATE FundSetup SET AmountPrecision = 2;
+UPDATE Address SET FeeDate = '20231231' WHERE ShortCode IN ('INV1', 'INV2');
 INSERT INTO FundSetup (AmountPrecision, RatePrecision) SELECT 2, 4 WHERE NOT EXISTS (SELECT 1 FROM FundSetup);
 INSERT INTO Address (ShortCode, Name, Country, DefaultPortfolio) VALUES ('FUND1', 'Example Equity Fund', 'Norway', 'F1');
 INSERT INTO Address (ShortCode, Name, EMail) VALUES ('FUNDUPDATE', 'Exchange fund updates', 'fundupdate@example.com');
+INSERT INTO Address (ShortCode, Name, EMail) VALUES ('FUNDHISTUPDATE', 'Exchange historic fund updates', 'fundhistupdate@example.com');
 INSERT INTO MailSettings (AccountName, FromName, SMTPHost, Port, TLS, AsHTML, DefaultAccount, UseInstalledMailClient) VALUES ('NAV', 'nav@example.com', '127.0.0.1', 2525, 0, 0, 1, 0);
 INSERT INTO GeneralExportHeader (ExportName, FileName, Separator, SQLString, Module, DateField, IncludeHeader, FileHeader, ExportGroup, Investor)
 VALUES ('NAV rates', 'nav-rates.txt', ';', 'SELECT Symbol, RateDate, Rate FROM History', 'History', 'RateDate', 1, 'SYMBOL;DATE;NAV', 'DNB DEPOT', '');

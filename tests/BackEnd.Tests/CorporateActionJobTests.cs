@@ -38,7 +38,7 @@ public class CorporateActionJobTests
         Assert.Equal(4, run.Rows("Total", "SELECT * FROM ProTransactions WHERE CAID = 2 AND TransnumberBuy = -999").Count);
         Assert.Equal(450.0, Convert.ToDouble(run.Rows("Total", "SELECT Number FROM ProTransactions WHERE Symbol = 'NOK-1' AND TransType = 'Dividend'").Single()["Number"]));
         Assert.All(run.Rows("History", "SELECT Executed FROM CorporateActions"), r => Assert.NotEqual(0L, r["Executed"]));
-        Assert.Matches(@"Holdings after:\n  Investor=INV1, Symbol=EQNR, Asset=100.*\n  Investor=INV2, Symbol=NHY, Asset=500.*\n  Investor=INV2, Symbol=EQNR, Asset=300.*\n  Investor=INV2, Symbol=NHY, Asset=500", output);
+        Assert.Matches(@"Holdings after:\n  Investor=FUND1, Symbol=EQNR, Asset=400.*\n  Investor=INV1, Symbol=EQNR, Asset=100.*\n  Investor=INV2, Symbol=NHY, Asset=500.*\n  Investor=INV2, Symbol=EQNR, Asset=300.*\n  Investor=INV2, Symbol=NHY, Asset=500", output);
     }
 
     [Fact]
@@ -50,7 +50,7 @@ public class CorporateActionJobTests
         Assert.Contains("DeleteCorporateAction split:\n  ExecutedOK=True, DeletedExecutedTransactions=2, AutoSoldTransactions=1, DeletedCARecords=1", output);
         Assert.Contains("Executed=False, Deactivated=True", output);
         Assert.Contains("DeleteCorporateAction 0:\n  No CA ID specified!", output);
-        Assert.Contains("Holdings after the undo:\n  Investor=INV1, Symbol=EQNR, Asset=100, CostValueInstrument=25000\n  Investor=INV2, Symbol=EQNR, Asset=300, CostValueInstrument=73500\n  Investor=INV2, Symbol=NHY, Asset=500, CostValueInstrument=32500\n  (3 items)", output);
+        Assert.Contains("Holdings after the undo:\n  Investor=FUND1, Symbol=EQNR, Asset=400, CostValueInstrument=100000\n  Investor=INV1, Symbol=EQNR, Asset=100, CostValueInstrument=25000\n  Investor=INV2, Symbol=EQNR, Asset=300, CostValueInstrument=73500\n  Investor=INV2, Symbol=NHY, Asset=500, CostValueInstrument=32500\n  (4 items)", output);
         Assert.Empty(run.Rows("Total", "SELECT * FROM ProTransactions WHERE CAID IS NOT NULL"));
         Assert.Single(run.Rows("Total", "SELECT * FROM ProTransLink"));
     }

@@ -42,7 +42,7 @@ public class OrderJobTests
         Assert.Contains("Symbol=EQNR, Side=Buy, Quantity=183, LastPrice=270.500000, Expenses=99.000000, CurrencyCode=NOK, CurrencyRate=1, AmountInstrument=49600.50, AmountBase=50000", output);
         Assert.Contains("Investor=INV1, InvestorName=Ola Investor, MarketValueInvestor=252504.82, MarketValueCash=106780, CurrentAsset=100, InvestmentAccount=NOK-1", output);
         Assert.Contains("Investor=INV2, InvestorName=Kari Investor, MarketValueInvestor=166950", output);
-        Assert.Equal(new object[] { "INV1", "INV2" }, run.Rows("Total", "SELECT Investor FROM OrderAllocation WHERE OrderNumber = 1 ORDER BY Investor").Select(r => r["Investor"]));
+        Assert.Equal(new object[] { "FUND1", "INV1", "INV2" }, run.Rows("Total", "SELECT Investor FROM OrderAllocation WHERE OrderNumber = 1 ORDER BY Investor").Select(r => r["Investor"]));
         Assert.Equal(1.0, Convert.ToDouble(run.Rows("Total", "SELECT Quantity FROM Orders").Single()["Quantity"]));
     }
 }

@@ -22,7 +22,7 @@ public class TradeJobTests
         Assert.Contains("RoundLot 1234.5:\n  1230", output);
         Assert.Contains("AccountBalance NOK-1:\n  75000", output);
         Assert.Contains("AccountBalance USD-1:\n  31780", output); // 2 800 USD at 11.35
-        Assert.Contains("DeleteInstrument EQNR:\n  There exists 3 transactions with Symbol EQNR.", output);
+        Assert.Contains("DeleteInstrument EQNR:\n  There exists 4 transactions with Symbol EQNR.", output);
         Assert.Contains("DeleteInstrument DNB:\n  1records deleted!\nGetInstrument:\n  (null)", output);
         Assert.Single(run.Rows("Total", "SELECT * FROM Instruments WHERE Symbol = 'EQNR'"));
     }
@@ -33,7 +33,7 @@ public class TradeJobTests
         using var run = new LibraryHarness();
         string output = run.Run("T1", "INV1", "2");
 
-        Assert.Contains("  (12 items)", output);
+        Assert.Contains("  (14 items)", output);
         Assert.Contains("GetByIdAsync 2:\n  Transnumber=2, Symbol=AAPL, Investor=INV1", output);
         Assert.Contains("GetTransactionCriteria:\n  Transactions.Investor='INV1' AND Transactions.Number>0", output);
         Assert.Contains("GetTransaction 999999:\n  (null)", output);
@@ -45,22 +45,22 @@ public class TradeJobTests
         using var run = new LibraryHarness();
         string output = run.Run("T2", "NHY", "INV1", "2024-12-16", "100", "260", "60", "280");
 
-        Assert.Contains("GetNextTransnumber:\n  32", output);
+        Assert.Contains("GetNextTransnumber:\n  42", output);
         var trades = run.Rows("Total", "SELECT Transnumber, Number, Rest, SettlementDate, Expenses, RateBuy FROM ProTransactions WHERE Symbol = 'NHY' AND Investor = 'INV1' ORDER BY Transnumber");
-        Assert.Equal(new object[] { 32L, 34L }, trades.Select(t => t["Transnumber"]));
+        Assert.Equal(new object[] { 42L, 44L }, trades.Select(t => t["Transnumber"]));
         Assert.Equal(40.0, Convert.ToDouble(trades[0]["Rest"]));                                        // 100 bought, 60 sold
         Assert.Equal("2024-12-18 00:00:00", trades[0]["SettlementDate"]);
         Assert.Equal("2024-12-27 00:00:00", trades[1]["SettlementDate"]);             // Monday 23rd + 2 days past Christmas
         Assert.Equal(99.0, Convert.ToDouble(trades[0]["Expenses"]));                                    // the broker's minimum
         Assert.Equal(260.0, Convert.ToDouble(trades[1]["RateBuy"]));
-        var link = run.Rows("Total", "SELECT TransnumberBuy, Number FROM ProTransLink WHERE Transnumber = 34").Single();
-        Assert.Equal(32L, link["TransnumberBuy"]);
+        var link = run.Rows("Total", "SELECT TransnumberBuy, Number FROM ProTransLink WHERE Transnumber = 44").Single();
+        Assert.Equal(42L, link["TransnumberBuy"]);
         Assert.Equal(60.0, Convert.ToDouble(link["Number"]));
-        var cash = run.Rows("Total", "SELECT Symbol, Number FROM ProTransactions WHERE SourceTransnumber IN (32, 34) ORDER BY SourceTransnumber");
+        var cash = run.Rows("Total", "SELECT Symbol, Number FROM ProTransactions WHERE SourceTransnumber IN (42, 44) ORDER BY SourceTransnumber");
         Assert.Equal(new[] { -26099.0, 16701.0 }, cash.Select(c => Convert.ToDouble(c["Number"])));  // -(100 x 260 + 99), 60 x 280 - 99
         Assert.All(cash, c => Assert.Equal("NOK-1", c["Symbol"]));
         Assert.Contains("RestOnDateTransaction buy:\n  40", output);
-        Assert.Contains("GetCostTransactions open lots (matched by UpdateSoldOnTransactions):\n  Transnumber=32", output);
+        Assert.Contains("GetCostTransactions open lots (matched by UpdateSoldOnTransactions):\n  Transnumber=42", output);
         Assert.Contains("Transaction with Transnumber 999999 not found!", output);
     }
 

@@ -1,0 +1,99 @@
+using Xunit;
+
+namespace BackEnd.Tests;
+
+/// <summary>
+/// The example fund FUND1 (F1-F4, N1-N3): 400 EQNR and 50 075 in cash, shareholders INV1 (1000 units, 200 redeemed,
+/// settling after the NAV date) and INV2 (500 units), a custody fee settling on 2024-12-31.
+/// </summary>
+public class FundJobTests
+{
+    [Fact]
+    public void F1_FundData_FundsShareClassesDealsAndDealerCharges()
+    {
+        using var run = new LibraryHarness();
+        string output = run.Run("F1", "FUND1", "2024-12-31");
+
+        Assert.Contains("GetFundList:\n  ShortCode=FUND1, FundName=Example Equity Fund, CurrencyCode=NOK", output);
+        Assert.Contains("AccountBalance FUND-NOK:\n  50075", output);
+        Assert.Contains("  (2 items)", output);
+        Assert.Contains("Transnumber=800001, FundCode=FUND1, Paid=False, Amount=-250.000000", output);
+        Assert.Contains("GetDealerCharges DLR:\n  ShortCode=DLR, IncNewCharge=0.500000", output);
+        Assert.Contains("GetFund NONE:\n  (null)", output);
+    }
+
+    [Fact]
+    public void F2_ShareholderDeals_RedemptionMatchedAgainstItsLot()
+    {
+        using var run = new LibraryHarness();
+        string output = run.Run("F2", "FUND1", "INV1", "2024-12-31");
+
+        Assert.Contains("Transnumber=700001, TransType=BUY, DealDate=2024-12-01, UnitNumber=1000.000000, Rate=100.000000, Cost=50.000000, Rest=800.000000", output);
+        Assert.Contains("RestOnDateTransaction 700001:\n  800", output);
+        Assert.Contains("DeleteTransLinkAndUpdateRestInBase:\n  True\nGetCostTransactions connected after the delete:\n  0", output);
+        Assert.Empty(run.Rows("Fund", "SELECT * FROM Sales"));
+    }
+
+    [Fact]
+    public void F3_FeeModels_SavedListedAndRead()
+    {
+        using var run = new LibraryHarness();
+        string output = run.Run("F3", "Management");
+
+        Assert.Contains("SaveFeeModel without a model:\n  False", output);
+        Assert.Contains("GetFeeModelNameList:\n  Management\n  Performance\n  (2 items)", output);
+        Assert.Contains("FeeModelName=Management, FeeType=Management", output);
+        Assert.Contains("FeePercent=0.800000", output);
+    }
+
+    [Fact]
+    public void F4_FeeRun_ManagementSuccessAndFixedFees_ThenTheMoneyLeg()
+    {
+        using var run = new LibraryHarness();
+        string output = run.Run("F4", "2024-12-31");
+
+        Assert.Contains("Investor=INV1, FeeDate=2024-12-31, MarketValue=252504.82, PreviousMarketValue=0, Contribution=0, Profit=0, FeeAmount=2625.048", output);   // 1 % + 100
+        Assert.Contains("Investor=INV2, FeeDate=2024-12-31, MarketValue=166950, PreviousMarketValue=0, Contribution=155750, Profit=11200, FeeAmount=2240", output);  // 20 % of the profit
+        Assert.Contains("Profit=0, FeeAmount=100.000000", output);
+        Assert.Equal(-2625.0482, Convert.ToDouble(run.Rows("Total", "SELECT Number FROM ProTransactions WHERE Symbol = 'NOK-1' AND TransType = 'Management'").Single()["Number"]), 4);
+    }
+
+    [Fact]
+    public void N1_Nav_PortfolioCashAndLiabilitiesOverTheUnits()
+    {
+        using var run = new LibraryHarness();
+        string output = run.Run("N1", "FUND1", "2024-12-31");
+
+        // 400 x 270.50 + 50 075 - 20 800 redemption to pay = 137 475 over 1300 units.
+        Assert.Contains("PortfolioValue=108200, Cash=50075, AccruedMoneyFromLastNAV=0, ReceivableShareholder=0, LiabilitiesShareholder=20800.00", output);
+        Assert.Contains("TotalFundValue=137475.00, NumberOfUnits=1300, ValuePerUnit=105.75, SubscriptionRate=106.8075, RedemptionRate=105.2212", output);
+        Assert.Contains("GetLastNAVDate:\n  2024-12-01", output);
+        Assert.Contains("CalculateNAVAsync of no fund:\n  0", output);
+    }
+
+    [Fact]
+    public void N2_SaveNavAndReadThePreviousOne()
+    {
+        using var run = new LibraryHarness();
+        string output = run.Run("N2", "FUND1", "2024-12-31");
+
+        Assert.Contains("GetPreviousNAV 2024-12-31:\n  FundCode=FUND1, NAVDate=2024-12-30", output);
+        Assert.Contains("TotalFundValue=137225.000000", output);   // the custody fee still to pay on the 30th
+        Assert.Contains("GetPreviousNAV 2025-01-01:\n  FundCode=FUND1, NAVDate=2024-12-31", output);
+        Assert.Equal(2, run.Rows("Fund", "SELECT * FROM NAVCalculation").Count);
+        Assert.Equal(105.75, Convert.ToDouble(run.Rows("History", "SELECT Rate FROM History WHERE Symbol = 'FUND1' AND RateDate = '2024-12-31 00:00:00'").Single()["Rate"]));
+    }
+
+    [Fact]
+    public void N3_PublishNav_ExportFileAndMail()
+    {
+        using var run = new LibraryHarness();
+        string output = run.Run("N3", "FUND1", "2024-12-31");
+
+        Assert.Contains("ExportName=NAV rates, ExportOK=True, ExportedLines=2", output);
+        Assert.Contains("SYMBOL;DATE;NAV\n  FUND1;20241231;105.7500", output);
+        Assert.Contains("MailNAV:\n  Calculated NAV mailed to Exchange!", output);
+        Assert.Contains("To=fundhistupdate@example.com, Subject=FUND1-NAV", output);
+        Assert.Contains("20241231;NO0000000001;106.8075;105.2212;105.75;", output);
+    }
+}
