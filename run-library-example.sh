@@ -1,7 +1,8 @@
 #!/usr/bin/env bash
 # The library example: builds, starts the SQL Server stand-in (stubs/SqlServer) on 127.0.0.1,14331 with the schema
 # and the example rows in a fresh data folder, puts HelpColumns.xml into the example installation
-# (LibraryExample/example, which holds SQLINFO.SYS), runs one job and stops the stand-in.
+# (LibraryExample/example, which holds SQLINFO.SYS), starts the registers' stand-in (stubs/Registers) on 127.0.0.1:14380
+# with the files of LibraryExample/example/registers, runs one job and stops the stand-ins.
 #   ./run-library-example.sh <job id> [arguments]      e.g. ./run-library-example.sh H1 EQNR 2024-12-31 272.4 SEK
 set -euo pipefail
 cd "$(dirname "$0")"
@@ -10,8 +11,10 @@ data=$(mktemp -d)
 dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll --port 14331 --data "$data" \
   003_DatabaseDefinitionCore/Database/BackEnd.sql LibraryExample/example/example-data.sql > "$data/sqlserver.log" 2>&1 &
 sql=$!
-trap 'kill $sql 2>/dev/null || true' EXIT
-until grep -q listening "$data/sqlserver.log"; do sleep 0.5; done
+dotnet stubs/Registers/bin/Debug/net10.0/Registers.dll --port 14380 --files LibraryExample/example/registers > "$data/registers.log" 2>&1 &
+registers=$!
+trap 'kill $sql $registers 2>/dev/null || true' EXIT
+until grep -q listening "$data/sqlserver.log" && grep -q listening "$data/registers.log"; do sleep 0.5; done
 cat "$data/sqlserver.log"
 cp 003_DatabaseDefinitionCore/Database/HelpColumns.xml LibraryExample/example/
 cd LibraryExample

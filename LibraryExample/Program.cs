@@ -32,6 +32,7 @@ namespace LibraryExample
                 return 1;
             }
             SettingsRepository.XMLReadHelpColumns();
+            PointRegistersHere();
             string[] a = args.Skip(1).ToArray();
             switch (args[0].ToUpperInvariant())
             {
@@ -151,6 +152,15 @@ namespace LibraryExample
                     break;
                 case "T2": // symbol investor date number rate saleNumber saleRate
                     Trades(a[0], a[1], Date(a[2]), Number(a[3]), Number(a[4]), Number(a[5]), Number(a[6])).Wait();
+                    break;
+                case "X2": // countryCode lei entityName
+                    LeiLookup(a[0], a[1], a[2]);
+                    break;
+                case "X3": // entityTypeCode countryCode country serviceName name
+                    Custodians(a[0], a[1], a[2], a[3], a[4]);
+                    break;
+                case "X4": // countryCode mic
+                    MicList(a[0], a[1]);
                     break;
                 default:
                     Console.WriteLine("Unknown job " + args[0]);

@@ -10,12 +10,15 @@ namespace BusinessBaseCore.Models
 {
     public class CustodianRepository
     {
+        /// <summary>ESMA's registers; a caller may point it at another server.</summary>
+        public static string ESMARegistersUrl { get; set; } = "https://registers.esma.europa.eu";
+
         public EntityDocs[] GetCustodianList(string entityTypeCode, string entityNameSearch = "", string country = "", string serviceName = "", string authority = "", bool onlyActive = true,
             int maxRows = 1000)
         {
             // The q parameter is already URL-encoded: a block-join parent query, so child activity
             // filters appended below select the parent firms that own matching activities.
-            string url = "https://registers.esma.europa.eu/solr/esma_registers_upreg/select?q=%7B%21parent+which%3D%22type_s%3Aparent%22%7D";
+            string url = ESMARegistersUrl + "/solr/esma_registers_upreg/select?q=%7B%21parent+which%3D%22type_s%3Aparent%22%7D";
 
             // Child (activity) clauses. Each one starts with an encoded "+" and "%2B", which Solr
             // reads as a space and a required-clause plus sign.
@@ -104,7 +107,7 @@ namespace BusinessBaseCore.Models
         /// </summary>
         public ActivityDocs[] GetActivityList(string entityId)
         {
-            string url = "https://registers.esma.europa.eu/publication/registersDetails/loadData";
+            string url = ESMARegistersUrl + "/publication/registersDetails/loadData";
 
             // Create the JSON payload for the request
             string jsonPayload = "{\"start\":0,\"rows\":10000,\"id\":\"<EntityId>\",\"searchType\":\"loadChildValues\",\"core\":\"esma_registers_upreg\",\"entityType\":\"aeActivity\",\"sortFieldDefault\":\"ac_serviceName asc\"}";

@@ -11,6 +11,9 @@ namespace BusinessBaseCore.Models
 {
     public static class LEIRepository
     {
+        /// <summary>GLEIF's LEI-records CSV export; a caller may point it at another server.</summary>
+        public static string GLEIFUrl { get; set; } = "https://api.gleif.org/export/v1/lei-records.csv";
+
         public static List<Address> GetAddressListFromGLEIFCSV(string countryCode, string LEICode, string entityName)
         {
             var objList = GetGLEIFCSVList(countryCode,LEICode,entityName);
@@ -39,7 +42,7 @@ namespace BusinessBaseCore.Models
                             oneAddress.AddressCity = line[header.FindIndex(s => s.Equals("Entity.LegalAddress.PostalCode"))] + " " + line[header.FindIndex(s => s.Equals("Entity.LegalAddress.City"))];
                             oneAddress.LEI = line[header.FindIndex(s => s.Equals("LEI"))];
                             oneAddress.AddressType = "Company";
-                            string retVal = DatabaseHandler.Databases.ServiceBase.GetFieldValue("SELECT TOP 1 StockCode FROM CountryCodes WHERE Country='" + countryCode?.Replace("'", "''") + "'", "StockCode");
+                            string retVal = DatabaseHandler.Databases.ServiceBase.GetFieldValue("SELECT TOP 1 Country FROM CountryCodes WHERE StockCode='" + countryCode?.Replace("'", "''") + "'", "Country");
                             oneAddress.Country = retVal;
                             oneAddress.OpenDate = Parse.ParseDate(line[header.FindIndex(s => s.Equals("Registration.InitialRegistrationDate"))], "yyyy-MM-dd").Date;
                             oneAddress.JuristicPerson = true;
@@ -56,7 +59,7 @@ namespace BusinessBaseCore.Models
         private static List<List<string>>? GetGLEIFCSVList(string countryCode, string LEICode, string entityName)
         {
             string url = "";
-            url = "https://api.gleif.org/export/v1/lei-records.csv?";
+            url = GLEIFUrl + "?";
             if (countryCode != "")
             {
                 url = url + "filter[entity.addresses.country]=" + countryCode;
@@ -78,18 +81,12 @@ namespace BusinessBaseCore.Models
                 var response = restClient.Execute(restRequest);
                 var content = "";
                 if(response!=null)
-                    content = response.Content.Replace("\r\n","~");
-                var rows = content.Split('~');
+                    content = response.Content;
+                // Quoted fields may hold commas and line breaks.
+                using var parser = new Microsoft.VisualBasic.FileIO.TextFieldParser(new System.IO.StringReader(content)) { Delimiters = new[] { "," }, HasFieldsEnclosedInQuotes = true };
                 var retVal = new List<List<string>>();
-                foreach (var row in rows)
-                {
-                    var cols = row.Split(',');
-                    for (int i = 0; i < cols.Length; i++)
-                    {
-                        cols[i] = cols[i].Replace("\"", "");
-                    }
-                    retVal.Add(cols.ToList());
-                }
+                while (!parser.EndOfData)
+                    retVal.Add(parser.ReadFields().ToList());
                 return retVal;
             }
             catch (Exception exception)

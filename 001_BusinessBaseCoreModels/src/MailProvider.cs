@@ -31,9 +31,8 @@ namespace BusinessBaseCore.Models
                     MailToString += String.Format("&body={0}", message);
                 }
                 // Turns the first separator into "?" when there is no subject, so the body still
-                // starts the query. The test looks for "?subject= " with a trailing space, so it
-                // is true for most subjects too.
-                if (!MailToString.Contains("?subject= "))
+                // starts the query.
+                if (!MailToString.Contains("?subject="))
                 {
                     MailToString = MailToString.Replace("&", "?");
                 }

@@ -12,6 +12,9 @@ namespace BusinessBaseCore.Models
     {
         public string ErrorMessage = "";
 
+        /// <summary>ISO's MIC list (ISO 10383) as XML; a caller may point it at another server.</summary>
+        public static string MICListUrl { get; set; } = "https://www.iso20022.org/sites/default/files/ISO10383_MIC/ISO10383_MIC.xml";
+
         public MarketRepository()
         {
         }
@@ -30,7 +33,7 @@ namespace BusinessBaseCore.Models
         public IEnumerable<Market> GetMarketListFromWeb(string countryCode = "", string mic = "")
         {
             IList<Market> retList = new List<Market>();
-            string path = "https://www.iso20022.org/sites/default/files/ISO10383_MIC/ISO10383_MIC.xml";
+            string path = MICListUrl;
             var serializer = new XmlSerializer(typeof(dataroot));
             System.Net.WebClient net = new System.Net.WebClient();
             var xml = System.Text.Encoding.Default.GetString(net.DownloadData(path));

@@ -1,0 +1,44 @@
+using BusinessBaseCore.Models;
+
+namespace LibraryExample
+{
+    public static partial class Program
+    {
+        /// <summary>Where the registers' web services answer: the stand-in that ./run-library-example.sh starts.</summary>
+        public static string RegistersUrl = "http://127.0.0.1:14380";
+
+        private static void PointRegistersHere()
+        {
+            LEIRepository.GLEIFUrl = RegistersUrl + "/export/v1/lei-records.csv";
+            CustodianRepository.ESMARegistersUrl = RegistersUrl;
+            MarketRepository.MICListUrl = RegistersUrl + "/sites/default/files/ISO10383_MIC/ISO10383_MIC.xml";
+        }
+
+        private static void LeiLookup(string countryCode, string lei, string entityName)
+        {
+            Show("GetAddressListFromGLEIFCSV " + countryCode, LEIRepository.GetAddressListFromGLEIFCSV(countryCode, "", ""));
+            Show("GetAddressListFromGLEIFCSV " + countryCode + " " + lei, LEIRepository.GetAddressListFromGLEIFCSV(countryCode, lei, ""));
+            Show("GetAddressListFromGLEIFCSV " + entityName, LEIRepository.GetAddressListFromGLEIFCSV("", "", entityName));
+        }
+
+        private static void Custodians(string entityTypeCode, string countryCode, string country, string serviceName, string name)
+        {
+            var custodians = new CustodianRepository();
+            Show("GetEntityTypes", custodians.GetEntityTypes().Count);
+            Show("GetAuthorities " + country, custodians.GetAuthorities().GetValueOrDefault(country));
+            Show("GetServiceNames", custodians.GetServiceNames().ContainsKey(serviceName));
+            var list = custodians.GetCustodianList(entityTypeCode, "", countryCode, serviceName, custodians.GetAuthorities().GetValueOrDefault(country) ?? "");
+            Show("GetCustodianList " + entityTypeCode + " " + countryCode + " " + serviceName, list);
+            Show("GetCustodianList " + entityTypeCode + " named " + name, custodians.GetCustodianList(entityTypeCode, name));
+            foreach (var custodian in list ?? new EntityDocs[0])
+                Show("GetActivityList " + custodian.id, custodians.GetActivityList(custodian.id));
+        }
+
+        private static void MicList(string countryCode, string mic)
+        {
+            var markets = new MarketRepository();
+            Show("GetMarketListFromWeb " + countryCode, markets.GetMarketListFromWeb(countryCode));
+            Show("GetMarketListFromWeb MIC " + mic, markets.GetMarketListFromWeb("", mic));
+        }
+    }
+}
