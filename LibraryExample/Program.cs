@@ -153,6 +153,9 @@ namespace LibraryExample
                 case "T2": // symbol investor date number rate saleNumber saleRate
                     Trades(a[0], a[1], Date(a[2]), Number(a[3]), Number(a[4]), Number(a[5]), Number(a[6])).Wait();
                     break;
+                case "X1": // startDate endDate cfiCategory
+                    FirdsFiles(Date(a[0]), Date(a[1]), a[2]);
+                    break;
                 case "X2": // countryCode lei entityName
                     LeiLookup(a[0], a[1], a[2]);
                     break;

@@ -11,7 +11,22 @@ namespace LibraryExample
         {
             LEIRepository.GLEIFUrl = RegistersUrl + "/export/v1/lei-records.csv";
             CustodianRepository.ESMARegistersUrl = RegistersUrl;
+            FIRDSRepository.FIRDSFilesUrl = RegistersUrl + "/solr/esma_registers_firds_files/select";
             MarketRepository.MICListUrl = RegistersUrl + "/sites/default/files/ISO10383_MIC/ISO10383_MIC.xml";
+        }
+
+        /// <summary>Downloads the FIRDS files of the window into firds/zip and firds/xml, which it empties first.</summary>
+        private static void FirdsFiles(DateTime startDate, DateTime endDate, string cfiCategory)
+        {
+            if (Directory.Exists("firds"))
+                Directory.Delete("firds", true);
+            var status = new FIRDSEventHandler();
+            status.FIRDSStatus += (sender, e) => Console.WriteLine("  status " + e.Percent + "%: " + e.Status);
+            var firds = new FIRDSRepository();
+            Show("DownloadFIRDSFiles " + cfiCategory, firds.DownloadFIRDSFiles(Path.Combine("firds", "zip"), Path.Combine("firds", "xml"), startDate, endDate, false, true, cfiCategory, new System.ComponentModel.BackgroundWorker(), status));
+            Show("XML files", Directory.Exists(firds.XMLPath) ? Directory.GetFiles(firds.XMLPath).Select(Path.GetFileName).Order().ToList() : null);
+            Show("DownloadFIRDSFiles only delta files", firds.DownloadFIRDSFiles(Path.Combine("firds", "zip"), Path.Combine("firds", "delta"), startDate, endDate, true, false, "", new System.ComponentModel.BackgroundWorker(), status));
+            Show("XML files", Directory.GetFiles(firds.XMLPath).Select(Path.GetFileName).Order().ToList());
         }
 
         private static void LeiLookup(string countryCode, string lei, string entityName)

@@ -199,6 +199,9 @@ namespace BusinessBaseCore.Models
             return instrumentList;
         }
 
+        /// <summary>ESMA's register of FIRDS files; a caller may point it at another server.</summary>
+        public static string FIRDSFilesUrl { get; set; } = "https://registers.esma.europa.eu/solr/esma_registers_firds_files/select";
+
         public string XMLPath { get; set; }
         public string ZIPPath { get; set; }
         public string DownloadFIRDSFiles(string zipPath, string xmlPath, DateTime startDate, DateTime endDate, bool onlyDeltaFiles, bool deleteZipFiles, string CFICategory,BackgroundWorker backgroundWorker, FIRDSEventHandler firdsEventHandler)
@@ -210,7 +213,7 @@ namespace BusinessBaseCore.Models
             {
                 XMLPath = xmlPath;
                 ZIPPath = zipPath;
-                string url = "https://registers.esma.europa.eu/solr/esma_registers_firds_files/select?q=*&fq=publication_date:[<StartDate>T00:00:00Z+TO+<EndDate>T23:59:59Z]&wt=csv&indent=true&start=0&rows=1000";
+                string url = FIRDSFilesUrl + "?q=*&fq=publication_date:[<StartDate>T00:00:00Z+TO+<EndDate>T23:59:59Z]&wt=csv&indent=true&start=0&rows=1000";
                 url = url.Replace("<StartDate>", startDate.ToString("yyyy-MM-dd"));
                 url = url.Replace("<EndDate>", endDate.ToString("yyyy-MM-dd"));
 
@@ -242,7 +245,7 @@ namespace BusinessBaseCore.Models
                 }
                 if ((CFICategory ?? "") != "")
                 {
-                    retList.RemoveAll(t => t.file_type.ToUpper().Contains("FULINS_" + CFICategory));
+                    retList.RemoveAll(t => t.file_type == "FULINS" && !t.file_name.ToUpper().Contains("FULINS_" + CFICategory));
                 }
                 retVal = DownloadAndUnzipFiles(retList.Select(f => f.download_link).ToList(), deleteZipFiles);
             }
@@ -350,7 +353,7 @@ namespace BusinessBaseCore.Models
                         throw new TaskCanceledException();
                     }
                     _firdsEventHandler.ReportStatus("Download file " + url, (int)percent);
-                    string zipFile = ZIPPath + "\\" + Path.GetFileName(url);
+                    string zipFile = Path.Combine(ZIPPath, Path.GetFileName(url));
 
                     if (!File.Exists(Path.GetDirectoryName(zipFile)))
                     {
@@ -372,7 +375,7 @@ namespace BusinessBaseCore.Models
                     {
                         throw new TaskCanceledException();
                     }
-                    firdsEventHandler.ReportStatus(retVal, 100);
+                    _firdsEventHandler.ReportStatus(retVal, 100);
 
                     return retVal;
                 }
@@ -384,7 +387,7 @@ namespace BusinessBaseCore.Models
                     {
                         throw new TaskCanceledException();
                     }
-                    firdsEventHandler.ReportStatus(retVal, 100);
+                    _firdsEventHandler.ReportStatus(retVal, 100);
                     return retVal;
                 }
                 catch (Exception ex)

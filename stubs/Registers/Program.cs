@@ -9,11 +9,16 @@
 // - .../solr/<core>/select (ESMA's registers): the documents of <folder>/<core>.json (an array of objects; a
 //   document's children stand under "_childDocuments_", as Solr nests them) that match every clause of fq
 //   (field:"value", field:(*wildcard*), field:[from TO to], "*" open), and of q: "*" for all, or a block-join
-//   {!parent which="..."}(clauses) for the parents with a child that matches them; rows and start; wt=json or csv;
+//   {!parent which="..."}(clauses) for the parents with a child that matches them; rows and start; wt=json or csv.
+//   A core that is a subfolder of <folder> (esma_registers_firds_files) holds XML files, one document a file, named
+//   as FIRDS names them (<file_type>_[<category>_]<yyyyMMdd>_<n>of<m>.xml): file_name (.zip), file_type,
+//   publication_date and download_link computed from the name; .../<core>/<name>.zip answers that file zipped;
 // - .../registersDetails/loadData (POST {"id","core","start","rows"}): the children of document id in <core>.json,
 //   sorted by ac_serviceName;
 // - any other GET: the file of the folder named by the path's last segment (ISO's MIC list, ISO10383_MIC.xml);
 //   404 when there is none.
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
@@ -24,31 +29,59 @@ namespace RegistersStandIn
 {
     public sealed class RegistersServer : IDisposable
     {
-        private readonly WebApplication app;
+        private readonly TcpListener listener;
         private readonly string folder;
 
+        // A plain HTTP/1.1 server, one request a connection: the ESMA calls send their own Host header, which
+        // HttpListener refuses.
         private RegistersServer(int port, string folder)
         {
             this.folder = folder;
-            var builder = WebApplication.CreateSlimBuilder();
-            builder.Logging.ClearProviders();
-            builder.WebHost.UseUrls($"http://127.0.0.1:{port}");
-            app = builder.Build();
-            app.Run(Serve);
-            app.StartAsync().Wait();
+            listener = new TcpListener(IPAddress.Loopback, port);
+            listener.Start();
         }
 
-        public static RegistersServer Start(int port, string folder) => new RegistersServer(port, folder);
-
-        public void Dispose() => app.StopAsync().Wait();
-
-        private async Task Serve(HttpContext context)
+        public static RegistersServer Start(int port, string folder)
         {
-            string posted = await new StreamReader(context.Request.Body).ReadToEndAsync();
-            var (status, type, body) = Answer(new Uri("http://127.0.0.1" + context.Request.Path.ToUriComponent() + context.Request.QueryString), posted);
-            context.Response.StatusCode = status;
-            context.Response.ContentType = type;
-            await context.Response.Body.WriteAsync(body);
+            var server = new RegistersServer(port, folder);
+            Task.Run(server.Serve);
+            return server;
+        }
+
+        public void Dispose() => listener.Stop();
+
+        private async Task Serve()
+        {
+            while (true)
+            {
+                TcpClient client;
+                try { client = await listener.AcceptTcpClientAsync(); }
+                catch (Exception) { return; }
+                _ = Task.Run(() => Handle(client));
+            }
+        }
+
+        private void Handle(TcpClient client)
+        {
+            using var connection = client;
+            using var stream = client.GetStream();
+            var head = new List<byte>();
+            while (head.Count < 4 || Encoding.ASCII.GetString(head.TakeLast(4).ToArray()) != "\r\n\r\n")
+            {
+                int b = stream.ReadByte();
+                if (b < 0)
+                    return;
+                head.Add((byte)b);
+            }
+            string[] lines = Encoding.ASCII.GetString(head.ToArray()).Split("\r\n");
+            int length = lines.Select(l => l.Split(':', 2)).Where(h => h.Length == 2 && h[0].Trim().Equals("Content-Length", StringComparison.OrdinalIgnoreCase))
+                .Select(h => int.Parse(h[1])).FirstOrDefault();
+            var posted = new byte[length];
+            for (int read = 0, n; read < length && (n = stream.Read(posted, read, length - read)) > 0; read += n) { }
+            var local = (IPEndPoint)client.Client.LocalEndPoint!;
+            var (status, type, body) = Answer(new Uri($"http://127.0.0.1:{local.Port}" + lines[0].Split(' ')[1]), Encoding.UTF8.GetString(posted));
+            stream.Write(Encoding.ASCII.GetBytes($"HTTP/1.1 {status} {(status == 200 ? "OK" : "Not Found")}\r\nContent-Type: {type}\r\nContent-Length: {body.Length}\r\nConnection: close\r\n\r\n"));
+            stream.Write(body);
         }
 
         private (int, string, byte[]) Answer(Uri url, string posted)
@@ -56,7 +89,16 @@ namespace RegistersStandIn
             var query = HttpUtility.ParseQueryString(url.Query);
             string[] segments = url.AbsolutePath.Split('/', StringSplitOptions.RemoveEmptyEntries);
             if (segments.Length > 1 && segments[^1] == "select")
-                return Select(Documents(segments[^2]), query);
+                return Select(Documents(segments[^2], url.GetLeftPart(UriPartial.Authority)), query);
+            string xml = segments.Length > 1 ? Path.Combine(folder, segments[^2], Path.ChangeExtension(segments[^1], ".xml")) : "";
+            if (segments.Length > 1 && segments[^1].EndsWith(".zip") && File.Exists(xml))
+            {
+                var zipped = new MemoryStream();
+                using (var zip = new System.IO.Compression.ZipArchive(zipped, System.IO.Compression.ZipArchiveMode.Create, true))
+                using (var entry = zip.CreateEntry(Path.GetFileName(xml)).Open())
+                    entry.Write(File.ReadAllBytes(xml));
+                return (200, "application/zip", zipped.ToArray());
+            }
             if (segments.Length > 0 && segments[^1] == "loadData")
                 return LoadData(JsonNode.Parse(posted)!);
             string file = Path.Combine(folder, Path.GetFileName(url.AbsolutePath));
@@ -67,7 +109,26 @@ namespace RegistersStandIn
             return (200, file.EndsWith(".xml") ? "application/xml" : "application/octet-stream", File.ReadAllBytes(file));
         }
 
-        private JsonArray Documents(string core) => JsonNode.Parse(File.ReadAllText(Path.Combine(folder, core + ".json")))!.AsArray();
+        private JsonArray Documents(string core, string host = "")
+        {
+            string files = Path.Combine(folder, core);
+            if (!Directory.Exists(files))
+                return JsonNode.Parse(File.ReadAllText(Path.Combine(folder, core + ".json")))!.AsArray();
+            var documents = new JsonArray();
+            foreach (string file in Directory.GetFiles(files, "*.xml").Order())
+            {
+                string name = Path.GetFileNameWithoutExtension(file);
+                string date = name.Split('_').First(p => p.Length == 8 && p.All(char.IsDigit));
+                string published = $"{date[..4]}-{date[4..6]}-{date[6..]}T00:00:00Z";
+                documents.Add(new JsonObject
+                {
+                    ["id"] = name, ["_version_"] = "1", ["file_name"] = name + ".zip", ["file_type"] = name.Split('_')[0],
+                    ["published_instrument_file_id"] = documents.Count + 1, ["publication_date"] = published, ["timestamp"] = published,
+                    ["download_link"] = $"{host}/{core}/{name}.zip",
+                });
+            }
+            return documents;
+        }
 
         private static (int, string, byte[]) Select(JsonArray documents, System.Collections.Specialized.NameValueCollection query)
         {
@@ -149,7 +210,7 @@ namespace RegistersStandIn
             string files = args[Array.IndexOf(args, "--files") + 1];
             using var server = Start(port, files);
             Console.WriteLine($"listening on 127.0.0.1:{port}");
-            server.app.WaitForShutdown();
+            Thread.Sleep(Timeout.Infinite);
         }
     }
 }

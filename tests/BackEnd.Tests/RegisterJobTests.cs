@@ -2,9 +2,20 @@ using Xunit;
 
 namespace BackEnd.Tests;
 
-/// <summary>LEI look-up, the ESMA custodians register and the ISO MIC list (X2-X4), through the registers' stand-in.</summary>
+/// <summary>FIRDS files, LEI look-up, the ESMA custodians register and the ISO MIC list (X1-X4), through the registers' stand-in.</summary>
 public class RegisterJobTests
 {
+    [Fact]
+    public void X1_FirdsFiles_LatestFullFilesOfTheCategoryAndTheLatestDelta()
+    {
+        using var run = new LibraryHarness();
+        string output = run.Run("X1", "2024-11-25", "2024-12-31", "E");
+
+        Assert.Contains("DownloadFIRDSFiles E:\n  Files downloaded!\nXML files:\n  DLTINS_20241209_01of01.xml\n  FULINS_E_20241207_01of01.xml\n  (2 items)", output);
+        Assert.Contains("DownloadFIRDSFiles only delta files:\n  Files downloaded!\nXML files:\n  DLTINS_20241209_01of01.xml\n  (1 items)", output);
+        Assert.Contains("status 100%: Unzip file " + Path.Combine("firds", "zip", "FULINS_E_20241207_01of01.zip"), output);
+    }
+
     [Fact]
     public void X2_LeiLookup_FiltersRecordsAndKeepsQuotedCommas()
     {
