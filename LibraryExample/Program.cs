@@ -153,8 +153,8 @@ namespace LibraryExample
                 case "T2": // symbol investor date number rate saleNumber saleRate
                     Trades(a[0], a[1], Date(a[2]), Number(a[3]), Number(a[4]), Number(a[5]), Number(a[6])).Wait();
                     break;
-                case "X1": // startDate endDate cfiCategory
-                    FirdsFiles(Date(a[0]), Date(a[1]), a[2]);
+                case "X1": // startDate endDate cfiCategory currencyCode exchangeCode
+                    FirdsFiles(Date(a[0]), Date(a[1]), a[2], a[3], a[4]);
                     break;
                 case "X2": // countryCode lei entityName
                     LeiLookup(a[0], a[1], a[2]);

@@ -15,8 +15,8 @@ namespace LibraryExample
             MarketRepository.MICListUrl = RegistersUrl + "/sites/default/files/ISO10383_MIC/ISO10383_MIC.xml";
         }
 
-        /// <summary>Downloads the FIRDS files of the window into firds/zip and firds/xml, which it empties first.</summary>
-        private static void FirdsFiles(DateTime startDate, DateTime endDate, string cfiCategory)
+        /// <summary>Downloads the FIRDS files of the window into firds/zip and firds/xml, which it empties first, and searches them.</summary>
+        private static void FirdsFiles(DateTime startDate, DateTime endDate, string cfiCategory, string currencyCode, string exchangeCode)
         {
             if (Directory.Exists("firds"))
                 Directory.Delete("firds", true);
@@ -27,6 +27,10 @@ namespace LibraryExample
             Show("XML files", Directory.Exists(firds.XMLPath) ? Directory.GetFiles(firds.XMLPath).Select(Path.GetFileName).Order().ToList() : null);
             Show("DownloadFIRDSFiles only delta files", firds.DownloadFIRDSFiles(Path.Combine("firds", "zip"), Path.Combine("firds", "delta"), startDate, endDate, true, false, "", new System.ComponentModel.BackgroundWorker(), status));
             Show("XML files", Directory.GetFiles(firds.XMLPath).Select(Path.GetFileName).Order().ToList());
+            // SQL Server reads the files itself, so it is given their full path.
+            string xmlPath = Path.GetFullPath(Path.Combine("firds", "xml"));
+            Show("GetFIRDSInstruments CFI " + cfiCategory, firds.GetFIRDSInstruments(xmlPath, new FIRDSInstrument { CFICode = cfiCategory }, new System.ComponentModel.BackgroundWorker(), status));
+            Show("GetFIRDSInstruments " + currencyCode + " on " + exchangeCode, firds.GetFIRDSInstruments(xmlPath, new FIRDSInstrument { CurrencyCode = currencyCode, ExchangeCode = exchangeCode }, new System.ComponentModel.BackgroundWorker(), status));
         }
 
         private static void LeiLookup(string countryCode, string lei, string entityName)

@@ -85,7 +85,7 @@ namespace BusinessBaseCore.Models
                 {
                     startLetter = Parse.Left(FIRDSInstrumentCriteria.CFICode, 1);
                 }
-                var files = Directory.EnumerateFiles(pathToXMLFiles, "*.XML", SearchOption.TopDirectoryOnly).Where(s => s.ToUpper().Contains("FULINS_" + startLetter) || s.ToUpper().Contains("DLTINS_")).ToList();
+                var files = Directory.EnumerateFiles(pathToXMLFiles, "*.XML", new EnumerationOptions { MatchCasing = MatchCasing.CaseInsensitive }).Where(s => s.ToUpper().Contains("FULINS_" + startLetter) || s.ToUpper().Contains("DLTINS_")).ToList();
 
                 int i = 0;
                 int n = files.Count();

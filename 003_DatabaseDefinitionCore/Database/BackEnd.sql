@@ -615,6 +615,22 @@ CREATE TABLE [dbo].[FeeModel] (
     [LastExecutionDate] datetime NULL
 )
 GO
+-- FIRDS instruments found in ESMA's files, by the batch that found them (FIRDSRepository.GetFIRDSInstruments).
+CREATE TABLE [dbo].[FIRDSInstruments] (
+    [BatchId] int NOT NULL,
+    [ISIN] nvarchar(30) NULL,
+    [FullName] nvarchar(255) NULL,
+    [ShortName] nvarchar(255) NULL,
+    [CFICode] nvarchar(30) NULL,
+    [CurrencyCode] nvarchar(30) NULL,
+    [Issuer] nvarchar(30) NULL,
+    [ExchangeCode] nvarchar(30) NULL,
+    [CountryCode] nvarchar(2) NULL,
+    [OpenDate] datetime NULL,
+    [ExpiryDate] datetime NULL,
+    [NumberInContract] nvarchar(30) NULL
+)
+GO
 USE [Invest Service]
 GO
 CREATE TABLE [dbo].[Options] (

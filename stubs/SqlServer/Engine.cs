@@ -134,6 +134,10 @@ namespace SqlServerStandIn
                 return null;
             }
 
+            statement = XmlQueries.Rewrite(session.Connection, statement);
+            if (statement == "")
+                return null;
+
             var function = Regex.Match(statement, @"^\s*CREATE\s+FUNCTION\s+(?:(?:\[dbo\]|dbo)\.)?\[?(\w+)\]?\s*\((.*?)\)\s*RETURNS\s+\w+(?:\s*\([^)]*\))?\s+AS\s+(.*)$",
                 RegexOptions.IgnoreCase | RegexOptions.Singleline);
             if (function.Success)

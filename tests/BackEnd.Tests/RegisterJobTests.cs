@@ -6,14 +6,19 @@ namespace BackEnd.Tests;
 public class RegisterJobTests
 {
     [Fact]
-    public void X1_FirdsFiles_LatestFullFilesOfTheCategoryAndTheLatestDelta()
+    public void X1_FirdsFiles_LatestFullFilesOfTheCategoryAndTheLatestDeltaDownloadedAndSearched()
     {
         using var run = new LibraryHarness();
-        string output = run.Run("X1", "2024-11-25", "2024-12-31", "E");
+        string output = run.Run("X1", "2024-11-25", "2024-12-31", "E", "NOK", "XOSL");
 
         Assert.Contains("DownloadFIRDSFiles E:\n  Files downloaded!\nXML files:\n  DLTINS_20241209_01of01.xml\n  FULINS_E_20241207_01of01.xml\n  (2 items)", output);
         Assert.Contains("DownloadFIRDSFiles only delta files:\n  Files downloaded!\nXML files:\n  DLTINS_20241209_01of01.xml\n  (1 items)", output);
         Assert.Contains("status 100%: Unzip file " + Path.Combine("firds", "zip", "FULINS_E_20241207_01of01.zip"), output);
+        Assert.Contains("GetFIRDSInstruments CFI E:\n  ISIN=NO0000000001, FullName=Nordlys Kraft ASA ordinary shares, ShortName=NORDLYS/SH, CFICode=ESVUFR, CurrencyCode=NOK, CountryCode=NO, Issuer=5967007LIEEXZX0EXA01, ExchangeCode=XOSL, OpenDate=2013-05-02", output);
+        Assert.Contains("ISIN=SE0000000003", output);
+        Assert.Contains("GetFIRDSInstruments NOK on XOSL:\n  ISIN=NO0000000001", output);
+        Assert.Contains("  ISIN=NO0000000004, FullName=Nordlys Kraft ASA rights", output);   // the delta file, any CFI
+        Assert.Equal(new[] { "(2 items)", "(2 items)" }, output.Split('\n').SkipWhile(l => !l.StartsWith("GetFIRDSInstruments")).Where(l => l.StartsWith("  (")).Select(l => l.Trim()));
     }
 
     [Fact]
