@@ -134,7 +134,7 @@ namespace SqlServerStandIn
                 return null;
             }
 
-            statement = XmlQueries.Rewrite(session.Connection, statement);
+            statement = XmlQueries.Rewrite(session, statement);
             if (statement == "")
                 return null;
 
@@ -310,6 +310,8 @@ namespace SqlServerStandIn
         public SqliteConnection Connection;
         public bool FormatOnly;
         public Dictionary<string, Dictionary<string, string>> TableTypes = new();
+        /// <summary>The table variables declared (DECLARE @name TABLE), each a TEMP table tv_name.</summary>
+        public HashSet<string> TableVariables = new(StringComparer.OrdinalIgnoreCase);
 
         public void Dispose() => Connection?.Dispose();
     }

@@ -15,8 +15,9 @@ namespace SqlServerStandIn
         private const RegexOptions Options = RegexOptions.IgnoreCase | RegexOptions.Singleline;
 
         /// <summary>The statement in the forms above rewritten; "" when it is done here; the statement itself when it has none of them.</summary>
-        public static string Rewrite(SqliteConnection connection, string statement)
+        public static string Rewrite(Session session, string statement)
         {
+            var connection = session.Connection;
             if (Regex.IsMatch(statement, @"^\s*SET\s+DATEFORMAT\s+\w+\s*$", Options))
                 return "";
             var declare = Regex.Match(statement, @"^\s*DECLARE\s+@(\w+)\s+TABLE\s*\((.*)\)\s*$", Options);
@@ -24,9 +25,10 @@ namespace SqlServerStandIn
             {
                 var columns = Regex.Split(declare.Groups[2].Value, @",(?![^(]*\))").Select(c => c.Trim().Split(' ')[0]);
                 Run(connection, $"DROP TABLE IF EXISTS temp.tv_{declare.Groups[1].Value}; CREATE TEMP TABLE tv_{declare.Groups[1].Value} ({string.Join(", ", columns)})");
+                session.TableVariables.Add(declare.Groups[1].Value);
                 return "";
             }
-            foreach (string table in TableVariables(connection))
+            foreach (string table in session.TableVariables)
                 statement = Regex.Replace(statement, $@"@{table}\b", "temp.tv_" + table, RegexOptions.IgnoreCase);
             statement = Regex.Replace(statement, @"OPENROWSET\s*\(\s*BULK\s+'((?:[^']|'')*)'\s*,\s*SINGLE_\w+\s*\)", m =>
                 "(SELECT '" + File.ReadAllText(m.Groups[1].Value.Replace("''", "'")).Replace("'", "''") + "' AS BulkColumn)", Options);
@@ -68,17 +70,6 @@ namespace SqlServerStandIn
                 element.Attributes().Where(a => a.IsNamespaceDeclaration).Remove();
             }
             return document;
-        }
-
-        private static List<string> TableVariables(SqliteConnection connection)
-        {
-            using var cmd = connection.CreateCommand();
-            cmd.CommandText = "SELECT substr(name, 4) FROM sqlite_temp_master WHERE type = 'table' AND name LIKE 'tv\\_%' ESCAPE '\\'";
-            using var r = cmd.ExecuteReader();
-            var names = new List<string>();
-            while (r.Read())
-                names.Add(r.GetString(0));
-            return names;
         }
 
         private static void Run(SqliteConnection connection, string sql)
