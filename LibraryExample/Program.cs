@@ -165,6 +165,12 @@ namespace LibraryExample
                 case "X4": // countryCode mic
                     MicList(a[0], a[1]);
                     break;
+                case "D1": // symbol
+                    SchemaUpdate(a[0]);
+                    break;
+                case "D2": // table
+                    SchemaReading(a[0]);
+                    break;
                 default:
                     Console.WriteLine("Unknown job " + args[0]);
                     return 2;

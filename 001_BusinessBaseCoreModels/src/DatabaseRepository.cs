@@ -230,32 +230,28 @@ namespace BusinessBaseCore.Models
 
                     if (databaseViews != null)
                     {
-                        DBUpdateCore.UpdateViews viewsUpdate = new UpdateViews(database, currConn, databaseViews);
-                        if (onProgress != null)
-                            viewsUpdate.OnProgress += new UpdateViews.ProgressDelegate(onProgress);
+                        DBUpdateCore.UpdateViews viewsUpdate = new UpdateViews(database, currConn, databaseViews,
+                            onProgress == null ? null : new UpdateViews.ProgressDelegate(onProgress));
                         strError += viewsUpdate.ErrorLog;
                     }
 
                     if (databaseFunctions != null)
                     {
-                        DBUpdateCore.UpdateFunctions functionsUpdate = new UpdateFunctions(currConn, databaseFunctions, lastRepairUpdate);
-                        if (onProgress != null)
-                            functionsUpdate.OnProgress += new UpdateFunctions.ProgressDelegate(onProgress);
+                        DBUpdateCore.UpdateFunctions functionsUpdate = new UpdateFunctions(currConn, databaseFunctions, lastRepairUpdate,
+                            onProgress == null ? null : new UpdateFunctions.ProgressDelegate(onProgress));
                         strError += functionsUpdate.ErrorLog;
                     }
 
                     if (databaseProcedures != null)
                     {
-                        DBUpdateCore.UpdateProcedures proceduresUpdate = new UpdateProcedures(currConn, databaseProcedures);
-                        if (onProgress != null)
-                            proceduresUpdate.OnProgress += new UpdateProcedures.ProgressDelegate(onProgress);
+                        DBUpdateCore.UpdateProcedures proceduresUpdate = new UpdateProcedures(currConn, databaseProcedures,
+                            onProgress == null ? null : new UpdateProcedures.ProgressDelegate(onProgress));
                         strError += proceduresUpdate.ErrorLog;
                     }
                     if (databaseTriggers != null)
                     {
-                        DBUpdateCore.UpdateTriggers triggersUpdate = new UpdateTriggers(currConn, databaseTriggers, lastRepairUpdate);
-                        if (onProgress != null)
-                            triggersUpdate.OnProgress += new UpdateTriggers.ProgressDelegate(onProgress);
+                        DBUpdateCore.UpdateTriggers triggersUpdate = new UpdateTriggers(currConn, databaseTriggers, lastRepairUpdate,
+                            onProgress == null ? null : new UpdateTriggers.ProgressDelegate(onProgress));
                         strError += triggersUpdate.ErrorLog;
                     }
                 }

@@ -258,7 +258,7 @@ namespace DBUpdateCore
 
                         field.DataType = valueDT;
                         field.Nullable = column["IS_NULLABLE"].ToString();
-                        field.Collation = column["COLLATION_CATALOG"].ToString();
+                        field.Collation = column["COLLATION_NAME"].ToString();
 
                         // Size is set only for these four types and stays 0 for all others.
                         if ((field.DataType == SqlDbType.Char) || (field.DataType == SqlDbType.VarChar) ||

@@ -30,8 +30,8 @@ namespace DBUpdateCore
         public delegate void ProgressDelegate(int percent, string status, out bool breakProgress);
         public event ProgressDelegate OnProgress;
         /// <summary>
-        /// Reads the table and view lists once here, so tables created during a run are not in this
-        /// snapshot.
+        /// Reads the table and view lists once here; DoUpdateFields reads the tables again after it
+        /// creates one.
         /// </summary>
         private UpdateTables(DataConnector dbConn)
         {
@@ -217,8 +217,7 @@ namespace DBUpdateCore
             }
             // Build attributes of SQL Create Table
             strSQLCol = "(" + string.Join(",", createColumns) + ")";
-            // Null when the table is absent from the snapshot; the alter branch below then treats
-            // every field as missing.
+            // Null when the table is absent from the snapshot; it is read again once created.
             DBInfo.TableInfo databaseTable = databaseTables.Where(t => t.Name == modelTable.TableName).FirstOrDefault();
             bool tableExist = databaseTable != null;
             if (!tableExist)
@@ -248,6 +247,9 @@ namespace DBUpdateCore
                         // After a failed create the flag stays false, so no alter is attempted on
                         // a table that does not exist.
                         tableExist = true;
+                        // The new table's columns are read, so the alter pass finds them instead of adding them again.
+                        databaseTables = databaseInfo.GetTables(databaseConnection.Connection);
+                        databaseTable = databaseTables.Find(t => t.Name == modelTable.TableName);
                     }
                     catch (SqlException ex)
                     {
@@ -312,10 +314,6 @@ namespace DBUpdateCore
                     {
                         string databaseFieldTypeName = "";
                         string indexName;
-                        // The size is halved here because it is compared against the character
-                        // count in the model. Example: 100 becomes 50 for NVARCHAR(50).
-                        if (databaseField.DataType == SqlDbType.NVarChar) 
-                            databaseField.Size /= 2;
                         databaseFieldTypeName = this.DatabaseToAlterSQL(databaseField);
                         appColString = ModelToAlterSQL(currField);
                         string databaseCollation = databaseField.Collation;
@@ -565,7 +563,7 @@ namespace DBUpdateCore
                             {
                                 // A failed drop of an index that is missing or cannot be dropped
                                 // is not logged, since the create that follows still runs.
-                                if (ex.ErrorCode != -2147217900 && !ex.Message.Contains("Cannot drop the index"))
+                                if (ex.ErrorCode != -2147217900 && !ex.Message.Contains("Cannot drop the index") && !ex.Message.Contains("Could not drop constraint"))
                                     appString += status + System.Environment.NewLine+ex.Message + Environment.NewLine +"SQL:" + SQLToExecute+Environment.NewLine+Environment.NewLine;
                             }
                         }
@@ -643,12 +641,12 @@ namespace DBUpdateCore
                         if (isNullable)
                         {
                             currSQLType = dr["systype"].ToString();
-                            // Only types with a collation keep their length. Example: nvarchar of
-                            // length 40 becomes nvarchar(40) NOT NULL.
+                            // Only types with a collation keep their length; syscolumns gives bytes, so
+                            // nvarchar's is halved. Example: nvarchar of length 80 becomes nvarchar(40) NOT NULL.
                             if (dr["collation"] != null && dr["collation"] != DBNull.Value)
                             {
                                 if (currSQLType == "varchar" || currSQLType == "nvarchar" || currSQLType == "string" || currSQLType == "text")
-                                    currSQLType += "(" + dr["length"].ToString() + ")";
+                                    currSQLType += "(" + (currSQLType == "nvarchar" ? Convert.ToInt32(dr["length"]) / 2 : Convert.ToInt32(dr["length"])) + ")";
                             }
                             else if (currSQLType == "decimal")
                             {

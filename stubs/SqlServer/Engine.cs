@@ -76,17 +76,13 @@ namespace SqlServerStandIn
             var sql = new StringBuilder();
             foreach (var other in Directory.GetFiles(dataFolder, "*.db").Select(Path.GetFileNameWithoutExtension).Where(o => o != name))
                 sql.Append("ATTACH DATABASE '" + FileOf(other).Replace("'", "''") + "' AS \"" + other + "\";");
-            sql.Append("CREATE TEMP VIEW INFORMATION_SCHEMA_COLUMNS AS SELECT '" + name.Replace("'", "''") + "' AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, " +
-                       "m.name AS TABLE_NAME, p.name AS COLUMN_NAME, p.cid + 1 AS ORDINAL_POSITION, p.dflt_value AS COLUMN_DEFAULT, " +
-                       "CASE WHEN p.\"notnull\" THEN 'NO' ELSE 'YES' END AS IS_NULLABLE, " +
-                       "lower(CASE WHEN instr(p.type, '(') > 0 THEN substr(p.type, 1, instr(p.type, '(') - 1) ELSE p.type END) AS DATA_TYPE, " +
-                       "CASE WHEN instr(p.type, 'char') > 0 AND instr(p.type, '(') > 0 THEN CAST(substr(p.type, instr(p.type, '(') + 1) AS INTEGER) END AS CHARACTER_MAXIMUM_LENGTH " +
-                       "FROM main.sqlite_master m JOIN pragma_table_info(m.name) p WHERE m.type IN ('table', 'view');");
-            using (var cmd = conn.CreateCommand())
+            if (sql.Length > 0)
             {
+                using var cmd = conn.CreateCommand();
                 cmd.CommandText = sql.ToString();
                 cmd.ExecuteNonQuery();
             }
+            Catalog.CreateViews(conn, name);
             Functions.Register(conn);
             Views.CreateAcrossCatalogs(session);
             return session;
@@ -134,9 +130,18 @@ namespace SqlServerStandIn
                 return null;
             }
 
-            statement = XmlQueries.Rewrite(session, statement);
+            statement = Catalog.Rewrite(XmlQueries.Rewrite(session, statement));
             if (statement == "")
                 return null;
+            try
+            {
+                if (Catalog.Run(session, statement) is StatementResult done)
+                    return done;
+            }
+            catch (SqliteException ex)
+            {
+                throw Map(ex);
+            }
 
             var function = Regex.Match(statement, @"^\s*CREATE\s+FUNCTION\s+(?:(?:\[dbo\]|dbo)\.)?\[?(\w+)\]?\s*\((.*?)\)\s*RETURNS\s+\w+(?:\s*\([^)]*\))?\s+AS\s+(.*)$",
                 RegexOptions.IgnoreCase | RegexOptions.Singleline);
@@ -267,6 +272,9 @@ namespace SqlServerStandIn
         /// <summary>Fixes what the declared type leaves open from the values: integer width, decimal scale, long text.</summary>
         private static void Settle(ResultColumn column, List<object> values)
         {
+            // Text that SQLite keeps as integers is an expression's number (a TEXT column keeps its values as text).
+            if (column.Type == ColumnType.Text && values.Count > 0 && values.All(v => v is long))
+                column.Type = ColumnType.Int;
             if (column.Type == ColumnType.Int && values.Any(v => v is long l && (l > int.MaxValue || l < int.MinValue)))
                 column.Type = ColumnType.BigInt;
             if (column.Type == ColumnType.Int && values.Any(v => v is double))
@@ -375,7 +383,10 @@ namespace SqlServerStandIn
                 return db.Equals(currentCatalog, StringComparison.OrdinalIgnoreCase) ? "main." : "\"" + db + "\".";
             });
             sql = Regex.Replace(sql, @"(?<![\w\]""])(\[dbo\]|dbo)\.", "", RegexOptions.IgnoreCase);
-            sql = Regex.Replace(sql, @"\bINFORMATION_SCHEMA\.COLUMNS\b", "INFORMATION_SCHEMA_COLUMNS", RegexOptions.IgnoreCase);
+            sql = Regex.Replace(sql, @"\bINFORMATION_SCHEMA\.(COLUMNS|TABLES|VIEWS)\b", "INFORMATION_SCHEMA_$1", RegexOptions.IgnoreCase);
+            sql = Regex.Replace(sql, @"\bsys\.(objects|tables|indexes)\b", "sys_$1", RegexOptions.IgnoreCase);
+            // Every text compares without regard to case (below), whatever collation is named.
+            sql = Regex.Replace(sql, @"\s+COLLATE\s+(?!NOCASE\b|BINARY\b|RTRIM\b)\w+", "", RegexOptions.IgnoreCase);
             sql = Regex.Replace(sql, @"\bGETDATE\s*\(\s*\)", "strftime('%Y-%m-%d %H:%M:%S', 'now', 'localtime')", RegexOptions.IgnoreCase);
             sql = Regex.Replace(sql, @"\bISNULL\s*\(", "IFNULL(", RegexOptions.IgnoreCase);
             sql = Regex.Replace(sql, @"\bLEN\s*\(", "LENGTH(", RegexOptions.IgnoreCase);
@@ -384,7 +395,7 @@ namespace SqlServerStandIn
             sql = Conversions(sql);
             sql = Concatenation(sql);
             sql = CaseInsensitive(sql);
-            if (Regex.IsMatch(sql, @"^\s*CREATE\s+TABLE\b", RegexOptions.IgnoreCase))
+            if (Regex.IsMatch(sql, @"^\s*(CREATE\s+TABLE|ALTER\s+TABLE\s+\S+\s+ADD)\b", RegexOptions.IgnoreCase))
             {
                 sql = Regex.Replace(sql, @"\b(big)?int\s+IDENTITY\s*\(\s*\d+\s*,\s*\d+\s*\)(\s+NOT\s+NULL)?(\s+PRIMARY\s+KEY)?",
                     "INTEGER PRIMARY KEY AUTOINCREMENT", RegexOptions.IgnoreCase);
