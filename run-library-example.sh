@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # The library example: builds, starts the SQL Server stand-in (stubs/SqlServer) on 127.0.0.1,14331 with the schema
-# and the example rows in a fresh data folder, puts HelpColumns.xml into the example installation
+# and the example rows in a fresh data folder, puts HelpColumns.xml and the report files into the example installation
 # (LibraryExample/example, which holds SQLINFO.SYS), starts the registers' stand-in (stubs/Registers) on 127.0.0.1:14380
 # with the files of LibraryExample/example/registers, runs one job and stops the stand-ins.
 #   ./run-library-example.sh <job id> [arguments]      e.g. ./run-library-example.sh H1 EQNR 2024-12-31 272.4 SEK
@@ -16,7 +16,7 @@ registers=$!
 trap 'kill $sql $registers 2>/dev/null || true' EXIT
 until grep -q listening "$data/sqlserver.log" && grep -q listening "$data/registers.log"; do sleep 0.5; done
 cat "$data/sqlserver.log"
-cp 003_DatabaseDefinitionCore/Database/HelpColumns.xml LibraryExample/example/
+cp 003_DatabaseDefinitionCore/Database/HelpColumns.xml 001_BusinessBaseCoreModels/Reports/*.xml LibraryExample/example/
 cd LibraryExample
 dotnet bin/Debug/net10.0/LibraryExample.dll "$@" < /dev/null
 echo

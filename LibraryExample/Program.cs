@@ -165,6 +165,18 @@ namespace LibraryExample
                 case "X4": // countryCode mic
                     MicList(a[0], a[1]);
                     break;
+                case "R1":
+                    ReportCatalogue();
+                    break;
+                case "R2": // investor
+                    ReportSetUp(a[0]);
+                    break;
+                case "R3": // investor fromDate toDate
+                    ReportRun(a[0], Date(a[1]), Date(a[2]));
+                    break;
+                case "R4": // investor toDate
+                    ReportRender(a[0], Date(a[1]));
+                    break;
                 case "D1": // symbol
                     SchemaUpdate(a[0]);
                     break;

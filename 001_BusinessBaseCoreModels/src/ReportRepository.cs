@@ -45,19 +45,19 @@ namespace BusinessBaseCore.Models
         {
            BaseReportList = new List<BaseReport>();
 
-            string FilePathAndName = @Environment.CurrentDirectory + "\\ReportDefinition.xml";
+            string FilePathAndName = Path.Combine(Environment.CurrentDirectory, "ReportDefinition.xml");
             if (!File.Exists(FilePathAndName))
-                FilePathAndName = @DatabaseHandler.InvestorJoinPath + "\\ReportDefinition" + module + ".xml";
+                FilePathAndName = Path.Combine(DatabaseHandler.InvestorJoinPath, "ReportDefinition" + module + ".xml");
             if (!File.Exists(FilePathAndName))
-                FilePathAndName = @Environment.CurrentDirectory + "\\InvestorJoin\\ReportDefinition.xml";
+                FilePathAndName = Path.Combine(Environment.CurrentDirectory, "InvestorJoin", "ReportDefinition.xml");
             if (!File.Exists(FilePathAndName))
-                FilePathAndName = @DatabaseHandler.InvestorJoinPath + "\\InvestorJoin\\ReportDefinition" + module + ".xml";
+                FilePathAndName = Path.Combine(DatabaseHandler.InvestorJoinPath, "InvestorJoin", "ReportDefinition" + module + ".xml");
             if (!File.Exists(FilePathAndName))
-                FilePathAndName = @DatabaseHandler.InvestorJoinPath + "\\InvestorJoin\\ReportDefinition" + module + ".xml";
+                FilePathAndName = Path.Combine(DatabaseHandler.InvestorJoinPath, "InvestorJoin", "ReportDefinition" + module + ".xml");
             if (!File.Exists(FilePathAndName))
-                FilePathAndName = @Environment.CurrentDirectory + "\\App_Data\\ReportDefinition.xml";
+                FilePathAndName = Path.Combine(Environment.CurrentDirectory, "App_Data", "ReportDefinition.xml");
             if (!File.Exists(FilePathAndName))
-                FilePathAndName = @DatabaseHandler.InvestorJoinPath + "\\App_Data\\ReportDefinition" + module + ".xml";
+                FilePathAndName = Path.Combine(DatabaseHandler.InvestorJoinPath, "App_Data", "ReportDefinition" + module + ".xml");
             if (!File.Exists(FilePathAndName))
             {
                 StaticLog.Log("Can't find ReportDefinition.xml!", Logger.LogLevel.Error, "ReadReportsFromFile");
@@ -113,15 +113,15 @@ namespace BusinessBaseCore.Models
             BaseReportColumnList = new List<ReportColumn>();
 
 
-            string FilePathAndName = DatabaseHandler.InvestorJoinPath + "\\ReportColumns" + module + ".xml";
+            string FilePathAndName = Path.Combine(DatabaseHandler.InvestorJoinPath, "ReportColumns" + module + ".xml");
             if (!File.Exists(FilePathAndName))
-                FilePathAndName = DatabaseHandler.InvestorJoinPath + @"\App_Data\ReportColumns" + module + ".xml";
+                FilePathAndName = Path.Combine(DatabaseHandler.InvestorJoinPath, "App_Data", "ReportColumns" + module + ".xml");
             if (!File.Exists(FilePathAndName))
-                FilePathAndName = DatabaseHandler.InvestorJoinPath + @"\InvestorJoin\ReportColumns" + module + ".xml";
+                FilePathAndName = Path.Combine(DatabaseHandler.InvestorJoinPath, "InvestorJoin", "ReportColumns" + module + ".xml");
             if (!File.Exists(FilePathAndName))
-                FilePathAndName = Environment.CurrentDirectory + @"\ReportColumns" + module + ".xml";
+                FilePathAndName = Path.Combine(Environment.CurrentDirectory, "ReportColumns" + module + ".xml");
             if (!File.Exists(FilePathAndName))
-                FilePathAndName = Environment.CurrentDirectory + @"\App_Data\ReportColumns" + module + ".xml";
+                FilePathAndName = Path.Combine(Environment.CurrentDirectory, "App_Data", "ReportColumns" + module + ".xml");
             if (!File.Exists(FilePathAndName))
             {
                 CurrentReport.LastError = "Can't find ReportColumns" + module + ".xml!";
@@ -250,7 +250,7 @@ namespace BusinessBaseCore.Models
                     {
                         CurrentReport.SortField[i] = SQLParser.T(dr["SortField" + i.ToString()]);
                         CurrentReport.SortField[i] = CurrentReport.SortField[i].Replace("¤", ",");
-                        CurrentReport.Decending[i] = SQLParser.B(dr["Decending" + i.ToString()]);
+                        CurrentReport.Decending[i] = SQLParser.B(dr["Descending" + i.ToString()]);
                         CurrentReport.InsertSum[i] = SQLParser.B(dr["InsertSum" + i.ToString()]);
                         CurrentReport.SumProperties[i] = SQLParser.T(dr["SumProperties" + i.ToString()]);
                         CurrentReport.InsertHeader[i] = SQLParser.B(dr["InsertHeader" + i.ToString()]);
@@ -306,7 +306,7 @@ namespace BusinessBaseCore.Models
                     if (HasColumn(dr, "SortColumnDescending"))
                         CurrentReport.SortColumnDescending = SQLParser.B(dr["SortColumnDescending"]);
                     else
-                        CurrentReport.SortColumn = "";
+                        CurrentReport.SortColumnDescending = false;
                     if (HasColumn(dr, "StartTotalField"))
                         CurrentReport.StartTotalField = SQLParser.T(dr["StartTotalField"]);
                     else
@@ -746,6 +746,7 @@ namespace BusinessBaseCore.Models
             Parent.ReportColumnCollection.ColFormulaProperties = Parent.ColFormulaProperties.LeftBut(1).Split('~');
             Parent.ReportColumnCollection.ReportColumns.Clear();
             Parent.ReportColumnCollection.Columns = Parent.ReportColumnCollection.ColNames.Length;
+            Parent.Columns = Parent.ReportColumnCollection.Columns;
             for (int i = 0; i < Parent.ReportColumnCollection.ColNames.Length; i++)
             {
                 ReportColumn RepCol = new ReportColumn();
@@ -1270,7 +1271,7 @@ namespace BusinessBaseCore.Models
                                     ColFunc = "(" + SumFormula + "+0.0000001)*" + ColFunc;
                             }
 
-                            bool bAggregate2 = ReportFunctions.GetFunctionList().Any(s => ColFunc.Contains(s));
+                            bool bAggregate2 = ReportFunctions.GetFunctionList().Any(s => ColFunc.Contains(s.Substring(0, s.IndexOf('(') + 1)));
                             if ((bAggregate == false) && (ColFunc.ToUpper().Contains("SELECT ") == false) && (bAggregate2==false))
                             {
                                 bool bAlreadyInGroup = false;
@@ -1458,7 +1459,7 @@ namespace BusinessBaseCore.Models
 
         public Reporting.ObjectModelCore.Report GetRDLReport(DataTable dt, ReportRepository repRep)
         {
-            return GetRDLReport(dt, repRep);
+            return new Reporting.ObjectModelCore.Report(repRep.CurrentReport.ReportName, dt, repRep.ReportHeaderTable);
         }
         public bool SaveCurrentReport()
         {

@@ -23,14 +23,14 @@ namespace BusinessBaseCore.Models
     }
 
     /// <summary>
-    /// Fields start empty rather than null.
+    /// Named as ReportSetup's columns, which fill them; they start empty rather than null.
     /// </summary>
     public class ReportListInfo
     {
-        public string Module = "";
-        public string Name = "";
-        public string Set = "";
-        public string Language = "";
+        public string Module { get; set; } = "";
+        public string ReportName { get; set; } = "";
+        public string ReportSet { get; set; } = "";
+        public string Language { get; set; } = "";
     }
 
 }

@@ -251,7 +251,7 @@ namespace DatabaseDefinitionCore {
 					}
 
 					if (strUttr.Contains("«LastQuarterLastDate»")) {
-						DateTime dteDate = new DateTime(repConst.ReportEndDate.Year, (repConst.ReportEndDate.Month - 1) / 3 * 3 + 1, 31);
+						DateTime dteDate = new DateTime(repConst.ReportEndDate.Year, (repConst.ReportEndDate.Month - 1) / 3 * 3 + 1, 1).AddDays(-1);
 						strUttr = SQLParser.ReplaceEx(strUttr, "«LastQuarterLastDate»", CommonUtilsCore.Parse.ParseToDatabaseDate(dteDate));
 						BlnLoop = true;
 					}

@@ -107,15 +107,14 @@ namespace DatabaseDefinitionCore
         /// <returns>A parsed string</returns>
         public string ParseSQL(DataConnector DC, IReportSettings IGSC, string SQLExpr)
         {
-            // Order matters here: global help columns are expanded before the Access-to-SQL Server
-            // rewrite, and report settings are applied to the already converted text.
+            // Order matters here: global help columns are expanded first, then the report settings
+            // and helper calls, and last the Access-to-SQL Server rewrite, which also converts the
+            // Access forms that the helper calls expand to.
             string sSQLExpr = SQLExpr;
             if (HelpColumnUtils.HelpColumns != null)
             {
                 sSQLExpr = HelpColumnUtils.ReplaceGlobalColumns(SQLExpr, HelpColumnUtils.HelpColumns);
             }
-
-            sSQLExpr = SQLReplace(sSQLExpr);
 
             // Missing settings are replaced by a default ReportSettings, so the parser always
             // receives an instance.
@@ -126,6 +125,8 @@ namespace DatabaseDefinitionCore
 
             ReportParser pr = new ReportParser(DC);
             sSQLExpr = pr.SettInnSQL(sSQLExpr, IGSC);
+
+            sSQLExpr = SQLReplace(sSQLExpr);
             // ========== Finished Parsing ---------
 
             return sSQLExpr;
@@ -257,7 +258,7 @@ namespace DatabaseDefinitionCore
             SQLExpr = RegExReplace(SQLExpr, "\\bInt\\b\\((.*)\\)", "Round($1,0)");
                                     
             // Replace IIF functions
-            while (InStr(SQLExpr, "IIF(",true) > 0)
+            while (InStr(SQLExpr, "IIF(",true) >= 0)
             {
                 if (InStr(SQLExpr, "IIF(", true) > 0)
                 {
@@ -1044,7 +1045,7 @@ namespace DatabaseDefinitionCore
 
             bool fin = false;
             p1 = InStr(UtrStr, FunkStr, true);
-            if (p1 == 0)
+            if (p1 < 0)
             {
                 return "";
             }
