@@ -67,7 +67,8 @@ namespace LibraryExample
             Show("fn_RatingAgencyName of MDY and of XX", total.OpenDataTable("SELECT dbo.fn_RatingAgencyName('MDY') AS MDY, dbo.fn_RatingAgencyName('XX') AS XX"));
 
             Show("RunUpdate again", Update());
-            Show("catalog objects changed by the second run", Catalog(total).Split('\n').Except(after.Split('\n')).Concat(after.Split('\n').Except(Catalog(total).Split('\n'))));
+            var again = Catalog(total).Split('\n');
+            Show("catalog objects changed by the second run", again.Except(after.Split('\n')).Concat(after.Split('\n').Except(again)));
 
             Show("CreateView AgencyCountries", DatabaseRepository.CreateView("AgencyCountries",
                 "SELECT Country, COUNT(*) AS Agencies FROM RatingAgencies GROUP BY Country", "Total", "Total"));

@@ -297,7 +297,7 @@ namespace SqlServerStandIn
             return cmd.ExecuteScalar();
         }
 
-        private static void Run(SqliteConnection conn, string sql)
+        internal static void Run(SqliteConnection conn, string sql)
         {
             using var cmd = conn.CreateCommand();
             cmd.CommandText = sql;

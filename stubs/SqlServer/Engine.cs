@@ -148,8 +148,7 @@ namespace SqlServerStandIn
             if (function.Success)
             {
                 using var define = session.Connection.CreateCommand();
-                define.CommandText = "CREATE TABLE IF NOT EXISTS main.__functions (name TEXT PRIMARY KEY COLLATE NOCASE, params TEXT, body TEXT);" +
-                                     "INSERT OR REPLACE INTO main.__functions VALUES ($name, $params, $body)";
+                define.CommandText = "INSERT OR REPLACE INTO main.__functions VALUES ($name, $params, $body)";
                 define.Parameters.AddWithValue("$name", function.Groups[1].Value);
                 define.Parameters.AddWithValue("$params", string.Join(",", Regex.Matches(function.Groups[2].Value, @"@\w+").Select(m => m.Value)));
                 define.Parameters.AddWithValue("$body", function.Groups[3].Value);

@@ -24,7 +24,7 @@ namespace SqlServerStandIn
             if (declare.Success)
             {
                 var columns = Regex.Split(declare.Groups[2].Value, @",(?![^(]*\))").Select(c => c.Trim().Split(' ')[0]);
-                Run(connection, $"DROP TABLE IF EXISTS temp.tv_{declare.Groups[1].Value}; CREATE TEMP TABLE tv_{declare.Groups[1].Value} ({string.Join(", ", columns)})");
+                Catalog.Run(connection, $"DROP TABLE IF EXISTS temp.tv_{declare.Groups[1].Value}; CREATE TEMP TABLE tv_{declare.Groups[1].Value} ({string.Join(", ", columns)})");
                 session.TableVariables.Add(declare.Groups[1].Value);
                 return "";
             }
@@ -39,7 +39,7 @@ namespace SqlServerStandIn
             if (!apply.Success)
                 return statement;
             string nodes = "nodes_" + apply.Groups[6].Value;
-            Run(connection, $"DROP TABLE IF EXISTS temp.{nodes}; CREATE TEMP TABLE {nodes} ({apply.Groups[6].Value})");
+            Catalog.Run(connection, $"DROP TABLE IF EXISTS temp.{nodes}; CREATE TEMP TABLE {nodes} ({apply.Groups[6].Value})");
             using (var read = connection.CreateCommand())
             {
                 read.CommandText = $"SELECT {apply.Groups[3].Value} FROM {apply.Groups[1].Value}";
@@ -70,13 +70,6 @@ namespace SqlServerStandIn
                 element.Attributes().Where(a => a.IsNamespaceDeclaration).Remove();
             }
             return document;
-        }
-
-        private static void Run(SqliteConnection connection, string sql)
-        {
-            using var cmd = connection.CreateCommand();
-            cmd.CommandText = sql;
-            cmd.ExecuteNonQuery();
         }
     }
 }
