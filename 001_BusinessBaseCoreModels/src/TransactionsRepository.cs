@@ -864,7 +864,7 @@ namespace BusinessBaseCore.Models
                     item.SoldResultLocal -= item.SoldCostPriceLocal;
 
                     item.SoldAgio = (((item.SoldNumber * (item.Rate ?? 0) / item.RateFactor) * (item.Number ?? 0)) * ((saleTransaction.CurrencyRate ?? 0) - (item.CurrencyRateBuy ?? 0))) / CurrencyRepository.CurrencyDivide(saleTransaction.CurrencyTrade);
-                    item.Rest = item.Number - item.SoldNumber;
+                    item.Rest = item.AvailableNumber - item.SoldNumber;
 
                     SoldNumber += item.SoldNumber;
                     SoldCostTrans += item.SoldCostPriceTrans;
@@ -879,6 +879,7 @@ namespace BusinessBaseCore.Models
             }
 
             saleTransaction.ClosedNumber = -SoldNumber;
+            saleTransaction.OpenedNumber = SoldNumber - SaleNumber;
             saleTransaction.RateBuy = (decimal?)((SoldCostTrans - SoldExpensesTrans) / SoldNumber);
             saleTransaction.CurrencyRateBuy = (decimal?)((SoldCostLocal - SoldExpensesLocal) / (SoldCostTrans - SoldExpensesTrans));
             saleTransaction.ExpensesBuy = (decimal?)SoldExpensesTrans;

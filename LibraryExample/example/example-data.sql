@@ -23,8 +23,8 @@ VALUES (1, 'EQNR', 'INV1', 'P1', 'BRK', '20241002', 100, 100, 250, 0, 'NOK', 1, 
 INSERT INTO ProTransactions (Transnumber, Symbol, Investor, Portfolio, Broker, TradeDate, Number, Rest, Rate, Expenses, CurrencyTrade, CurrencyRate, CurrencyRateBuy, TransType, Type, TransnumberBuy)
 VALUES (2, 'AAPL', 'INV1', 'P1', 'BRK', '20241002', 10, 6, 220, 0, 'USD', 10.5, 10.5, 'Buy', 'Buy', 0);
 -- A sale of 4 AAPL matched against the buy, and a dividend on EQNR.
-INSERT INTO ProTransactions (Transnumber, Symbol, Investor, Portfolio, Broker, TradeDate, Number, Rest, Rate, RateBuy, Expenses, ExpensesBuy, CurrencyTrade, CurrencyRate, CurrencyRateBuy, TransType, Type, TransnumberBuy, ClosedNumber)
-VALUES (7, 'AAPL', 'INV1', 'P1', 'BRK', '20241115', -4, -4, 240, 220, 0, 0, 'USD', 11, 10.5, 'Sale', 'Sale', -1000, -4);
+INSERT INTO ProTransactions (Transnumber, Symbol, Investor, Portfolio, Broker, TradeDate, Number, Rest, Rate, RateBuy, Expenses, ExpensesBuy, CurrencyTrade, CurrencyRate, CurrencyRateBuy, TransType, Type, TransnumberBuy, ClosedNumber, OpenedNumber)
+VALUES (7, 'AAPL', 'INV1', 'P1', 'BRK', '20241115', -4, -4, 240, 220, 0, 0, 'USD', 11, 10.5, 'Sale', 'Sale', -1000, -4, 0);
 INSERT INTO ProTransLink (Transnumber, TransnumberBuy, TradeDate, Number, TransLinkType) VALUES (7, 2, '20241002', 4, 'FIFO-INV-INT');
 INSERT INTO ProTransactions (Transnumber, Symbol, Investor, Portfolio, TradeDate, Number, Rate, CurrencyTrade, CurrencyRate, CurrencyRateBuy, TransType, Type, TransnumberBuy)
 VALUES (8, 'EQNR', 'INV1', 'P1', '20241120', 100, 3.5, 'NOK', 1, 1, 'Dividend', 'Sale', -999);

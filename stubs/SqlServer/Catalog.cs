@@ -25,8 +25,8 @@ namespace SqlServerStandIn
                 "CREATE TEMP VIEW catalog_columns AS SELECT *, type IN ('nvarchar', 'nchar', 'ntext', 'varchar', 'char', 'text') AS is_text FROM (" +
                 " SELECT m.name AS table_name, p.cid + 1 AS colid, p.name AS name, p.dflt_value AS dflt," +
                 " CASE WHEN p.\"notnull\" OR (p.pk AND upper(p.type) = 'INTEGER') THEN 0 ELSE 1 END AS nullable," +
-                " CASE lower(trim(substr(p.type, 1, instr(p.type || '(', '(') - 1))) WHEN 'integer' THEN 'int' WHEN '' THEN 'nvarchar'" +
-                "  ELSE lower(trim(substr(p.type, 1, instr(p.type || '(', '(') - 1))) END AS type," +
+                " CASE replace(lower(trim(substr(p.type, 1, instr(p.type || '(', '(') - 1))), ' real', '') WHEN 'integer' THEN 'int' WHEN '' THEN 'nvarchar'" +
+                "  ELSE replace(lower(trim(substr(p.type, 1, instr(p.type || '(', '(') - 1))), ' real', '') END AS type," +
                 " CAST(nullif(substr(p.type, instr(p.type || '(', '(') + 1), '') AS INTEGER) AS size," +
                 " CAST(nullif(substr(p.type, instr(p.type || ',', ',') + 1), '') AS INTEGER) AS scale" +
                 " FROM main.sqlite_master m JOIN pragma_table_info(m.name, 'main') p" +

@@ -253,7 +253,7 @@ namespace SqlServerStandIn
             var scale = Regex.Match(type, @"\(\s*\d+\s*,\s*(\d+)\s*\)");
             if (scale.Success)
                 column.Scale = byte.Parse(scale.Groups[1].Value);
-            string baseType = Regex.Replace(type, @"\(.*$", "").Trim();
+            string baseType = Regex.Replace(type, @"\(.*$", "").Replace(" real", "").Trim();
             column.Type = baseType switch
             {
                 "int" or "smallint" or "tinyint" => ColumnType.Int,
@@ -401,6 +401,8 @@ namespace SqlServerStandIn
                 sql = Regex.Replace(sql, @"\(\s*max\s*\)", "", RegexOptions.IgnoreCase);
                 // Text compares without regard to case, as under SQL Server's CI collations.
                 sql = Regex.Replace(sql, @"(?<![\[\w""])(n?varchar|n?char|n?text)\b(?![\]""])(\s*\(\s*(\d+|max)\s*\))?", "$0 COLLATE NOCASE", RegexOptions.IgnoreCase);
+                // A decimal column keeps REAL affinity (the word "real" in its type), so a whole number in it divides as a decimal.
+                sql = Regex.Replace(sql, @"(?<![\[\w""])(decimal|numeric|money|smallmoney)\b(?![\]""])", "$1 real", RegexOptions.IgnoreCase);
             }
 
             return Regex.Replace(sql, "\u0001(\\d+)\u0002", m => literals[int.Parse(m.Groups[1].Value)]);

@@ -41,6 +41,27 @@ public class CorporateActionJobTests
         Assert.Matches(@"Holdings after:\n  Investor=FUND1, Symbol=EQNR, Asset=400.*\n  Investor=INV1, Symbol=EQNR, Asset=100.*\n  Investor=INV2, Symbol=NHY, Asset=500.*\n  Investor=INV2, Symbol=EQNR, Asset=300.*\n  Investor=INV2, Symbol=NHY, Asset=500", output);
     }
 
+    /// <summary>INV2 sold 50 NHY after the split's date, matched against the lot of 500.</summary>
+    private const string LaterSale =
+        "USE [Invest Total]\nGO\nUPDATE ProTransactions SET Rest = 450 WHERE Transnumber = 21;" +
+        "INSERT INTO ProTransactions (Transnumber, Symbol, Investor, Portfolio, Broker, TradeDate, Number, Rest, Rate, RateBuy, Expenses, ExpensesBuy, CurrencyTrade, CurrencyRate, CurrencyRateBuy, TransType, Type, TransnumberBuy, ClosedNumber, OpenedNumber)" +
+        " VALUES (90, 'NHY', 'INV2', 'P2', 'BRK', '20241220', -50, -50, 72, 65, 0, 0, 'NOK', 1, 1, 'Sale', 'Sale', -1000, -50, 0);" +
+        "INSERT INTO ProTransLink (Transnumber, TransnumberBuy, TradeDate, Number, TransLinkType) VALUES (90, 21, '20241001', 50, 'FIFO-INV-INT');";
+
+    [Fact]
+    public void CA2_ExecuteBeforeALaterSale_MatchesTheSaleAgainAndPaysOnTheHoldingLeftAfterEarlierSales()
+    {
+        using var run = new LibraryHarness(LaterSale);
+        string output = run.Run("CA2", "NHY", "AAPL", "2024-12-10");
+
+        Assert.Contains("Investor=INV1, FromSymbol=AAPL, OldAsset=6, OldRate=4.5, ToSymbol=AAPL, NewAsset=6, NewRate=4.5, CashPayment=27.0", output); // 10 bought, 4 sold
+        Assert.DoesNotContain("No CA ID specified!", output);
+        Assert.All(run.Rows("History", "SELECT Executed FROM CorporateActions"), r => Assert.NotEqual(0L, r["Executed"]));
+        var link = run.Rows("Total", "SELECT TransnumberBuy, Number FROM ProTransLink WHERE Transnumber = 90").Single();
+        Assert.Equal(50.0, Convert.ToDouble(link["Number"]));
+        Assert.NotEqual(21L, link["TransnumberBuy"]);
+    }
+
     [Fact]
     public void CA3_UndoCorporateActions_RestoresTheHoldings()
     {

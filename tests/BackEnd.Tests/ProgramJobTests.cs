@@ -102,7 +102,7 @@ INSERT INTO History (Symbol, RateDate, Rate, Source, Module) VALUES ('EQNR', '{S
         Assert.Equal(new Dictionary<string, double> { [Day(3)] = 241.20, [Day(2)] = 243.05, [Day(1)] = 242.10, [Day(0)] = 242.10 }, run.History("AAPL"));
         Assert.Empty(run.History("NHY"));
         // The daily closes carry no volume; only today's quote does.
-        Assert.Equal(new object[] { 45300000L, DBNull.Value }, run.Rows("History", "SELECT DISTINCT Volume FROM History WHERE Symbol = 'AAPL' ORDER BY Volume DESC").Select(r => r["Volume"]));
+        Assert.Equal(new object[] { 45300000.0, DBNull.Value }, run.Rows("History", "SELECT DISTINCT Volume FROM History WHERE Symbol = 'AAPL' ORDER BY Volume DESC").Select(r => r["Volume"]));
         Assert.Contains("XYZ (XYZ.OL) not found in Yahoo!", output);
         Assert.Contains("INSTRUMENTS UPDATED LAST PRICE:2", output);
         Assert.Contains("HISTORIC PRICES UPDATED:6", output);

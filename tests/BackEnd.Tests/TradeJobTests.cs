@@ -65,6 +65,20 @@ public class TradeJobTests
     }
 
     [Fact]
+    public void T2_SaleOfALotWithAnEarlierSale_TakesWhatIsLeftOfItAndNotTheEarlierSale()
+    {
+        using var run = new LibraryHarness();
+        run.Run("T2", "AAPL", "INV1", "2024-12-02", "5", "240", "8", "250");
+
+        var trades = run.Rows("Total", "SELECT Transnumber, Rest, OpenedNumber, ClosedNumber, RateBuy FROM ProTransactions WHERE Transnumber IN (2, 42, 44) ORDER BY Transnumber");
+        Assert.Equal(new[] { 0.0, 3.0 }, trades.Take(2).Select(t => Convert.ToDouble(t["Rest"])));   // 6 of lot 2 left after sale 7, then 2 of 5
+        Assert.Equal(-8.0, Convert.ToDouble(trades[2]["ClosedNumber"]));
+        Assert.Equal(0.0, Convert.ToDouble(trades[2]["OpenedNumber"]));
+        Assert.Equal(225.0, Convert.ToDouble(trades[2]["RateBuy"]));                                   // (6 x 220 + 2 x 240) / 8
+        Assert.Equal(new object[] { 2L, 42L }, run.Rows("Total", "SELECT TransnumberBuy FROM ProTransLink WHERE Transnumber = 44 ORDER BY TransnumberBuy").Select(l => l["TransnumberBuy"]));
+    }
+
+    [Fact]
     public void T3_DeleteTrade_WithItsMoneyLeg()
     {
         using var run = new LibraryHarness();
@@ -127,15 +141,22 @@ public class TradeJobTests
         Assert.Contains("AccruedInterest without investor or account:\n  (0 items)", output);
     }
 
+    /// <summary>A buy of 100 VOLV at 250 SEK (98 NOK per 100 SEK), stored as SaveTransaction stores a buy: RateBuy 0.</summary>
+    private const string SekBuy = "USE [Invest Total]\nGO\n" +
+        "INSERT INTO Instruments (Symbol, SymbolName, CurrencyCode, Module, CalculationFactor) VALUES ('VOLV', 'Volvo', 'SEK', 'Stocks', 1);" +
+        "INSERT INTO ProTransactions (Transnumber, Symbol, Investor, Portfolio, TradeDate, Number, Rest, Rate, RateBuy, Expenses, CurrencyTrade, CurrencyRate, CurrencyRateBuy, TransType, Type, TransnumberBuy)" +
+        " VALUES (90, 'VOLV', 'INV1', 'P1', '20241202', 100, 100, 250, 0, 0, 'SEK', 98, 98, 'Buy', 'Buy', 0);";
+
     [Fact]
     public void PO1_Positions_ValuedAtHistoryAndCurrencyRates()
     {
-        using var run = new LibraryHarness();
+        using var run = new LibraryHarness(SekBuy);
         string output = run.Run("PO1", "INV1", "2024-12-31");
 
         Assert.Contains("Symbol=AAPL, CurrencyCode=USD, Asset=6, MarketRate=252.2, MarketCurrencyRate=11.35, MarketValueInstrument=1513.2, MarketValueBase=17174.82, CostValueInstrument=1320, CostValueBase=13860", output);
         Assert.Contains("Symbol=EQNR, CurrencyCode=NOK, Asset=100, MarketRate=270.5, MarketCurrencyRate=1, MarketValueInstrument=27050", output);
         Assert.Contains("CurrencyCode=USD, Asset=2806", output);
+        Assert.Contains("Symbol=VOLV, CurrencyCode=SEK, Asset=100, MarketRate=250, MarketCurrencyRate=103.2, MarketValueInstrument=25000, MarketValueBase=25800, CostValueInstrument=25000, CostValueBase=24500", output);
     }
 
     [Fact]
