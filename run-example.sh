@@ -13,7 +13,7 @@ sql=$!
 dotnet stubs/MarketData/bin/Debug/net10.0/MarketData.dll --port 18080 --prices 006_MarketDataProviderCore2/example/prices.csv > "$data/marketdata.log" 2>&1 &
 market=$!
 trap 'kill $sql $market 2>/dev/null || true' EXIT
-until grep -q listening "$data/sqlserver.log" && grep -q listening "$data/marketdata.log"; do sleep 0.5; done
+until grep -qs listening "$data/sqlserver.log" && grep -qs listening "$data/marketdata.log"; do sleep 0.5; done
 cat "$data/sqlserver.log" "$data/marketdata.log"
 cd 006_MarketDataProviderCore2
 dotnet bin/Debug/net10.0/MarketDataProvider.dll example "$@" < /dev/null

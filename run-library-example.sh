@@ -14,7 +14,7 @@ sql=$!
 dotnet stubs/Registers/bin/Debug/net10.0/Registers.dll --port 14380 --files LibraryExample/example/registers > "$data/registers.log" 2>&1 &
 registers=$!
 trap 'kill $sql $registers 2>/dev/null || true' EXIT
-until grep -q listening "$data/sqlserver.log" && grep -q listening "$data/registers.log"; do sleep 0.5; done
+until grep -qs listening "$data/sqlserver.log" && grep -qs listening "$data/registers.log"; do sleep 0.5; done
 cat "$data/sqlserver.log"
 cp 003_DatabaseDefinitionCore/Database/HelpColumns.xml 001_BusinessBaseCoreModels/Reports/*.xml LibraryExample/example/
 cd LibraryExample

@@ -5,7 +5,7 @@ namespace LibraryExample
 {
     public static partial class Program
     {
-        private static object Event(CashFlowItem c) => new
+        private static object Event(CashFlowItem c) => c == null ? null : new
         {
             c.Symbol, c.EventDate, c.InterestRate, c.InterestPay, c.NewInterest, c.DaysFromLast, c.Interest, c.Instalment, c.ActPayment, c.Balance
         };

@@ -19,6 +19,7 @@ namespace LibraryExample
             Show("FundTransactions GetTransactions", fundTransactions.GetTransactions($"FundCode='{fund}'"));
             Show("FundTransactions GetTransaction 800001", fundTransactions.GetTransaction(800001));
             Show("GetDealerCharges DLR", new DealerRepository().GetDealerCharges("DLR"));
+            Show("GetDealerCharges NONE", new DealerRepository().GetDealerCharges("NONE"));
             Show("GetFund NONE", new FundsRepository().GetFund("NONE"));
         }
 
@@ -30,7 +31,7 @@ namespace LibraryExample
         private static void ShareholderDeals(string fund, string investor, DateTime date)
         {
             var deals = new ShareholderTransactionsRepository();
-            Show("GetTransactions " + investor, deals.GetTransactions($"FundCode='{fund}' AND Investor='{investor}'").Select(Deal));
+            Show("GetTransactions " + investor, deals.GetTransactions($"FundCode='{fund}' AND Investor='{investor}'")?.Select(Deal));
             var sale = deals.GetTransaction(700003);
             sale.CurrencyTrade = new FundsRepository().GetFund(fund).CurrencyCode;     // shown with the deal, from its fund
             Show("GetTransaction 700003 (the redemption)", Deal(sale));

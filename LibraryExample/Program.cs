@@ -244,7 +244,7 @@ namespace LibraryExample
             }
         }
 
-        private static string Fields(object item) => item is string or ValueType ? Text(item) :
+        private static string Fields(object item) => item is null or string or ValueType ? Text(item) :
             string.Join(", ", item.GetType().GetProperties().Where(p => p.GetIndexParameters().Length == 0)
                 .Select(p => (p.Name, Value: p.GetValue(item))).Where(p => p.Value != null && p.Value is not DBNull && !(p.Value is string s && s == ""))
                 .Select(p => p.Name + "=" + Text(p.Value)));

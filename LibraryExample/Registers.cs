@@ -26,7 +26,7 @@ namespace LibraryExample
             Show("DownloadFIRDSFiles " + cfiCategory, firds.DownloadFIRDSFiles(Path.Combine("firds", "zip"), Path.Combine("firds", "xml"), startDate, endDate, false, true, cfiCategory, new System.ComponentModel.BackgroundWorker(), status));
             Show("XML files", Directory.Exists(firds.XMLPath) ? Directory.GetFiles(firds.XMLPath).Select(Path.GetFileName).Order().ToList() : null);
             Show("DownloadFIRDSFiles only delta files", firds.DownloadFIRDSFiles(Path.Combine("firds", "zip"), Path.Combine("firds", "delta"), startDate, endDate, true, false, "", new System.ComponentModel.BackgroundWorker(), status));
-            Show("XML files", Directory.GetFiles(firds.XMLPath).Select(Path.GetFileName).Order().ToList());
+            Show("XML files", Directory.Exists(firds.XMLPath) ? Directory.GetFiles(firds.XMLPath).Select(Path.GetFileName).Order().ToList() : null);
             // SQL Server reads the files itself, so it is given their full path.
             string xmlPath = Path.GetFullPath(Path.Combine("firds", "xml"));
             Show("GetFIRDSInstruments CFI " + cfiCategory, firds.GetFIRDSInstruments(xmlPath, new FIRDSInstrument { CFICode = cfiCategory }, new System.ComponentModel.BackgroundWorker(), status));

@@ -92,9 +92,12 @@ namespace LibraryExample
             Show("GetMarketListFromDatabase", markets.GetMarketListFromDatabase("Country='NORWAY'"));
             var market = markets.GetMarket(mic);
             Show("GetMarket " + mic, market);
-            market.Description = description;
-            Show("UpdateMarket", markets.UpdateMarket(market));
-            Show("GetMarket " + mic, markets.GetMarket(mic));
+            if (market != null)
+            {
+                market.Description = description;
+                Show("UpdateMarket", markets.UpdateMarket(market));
+                Show("GetMarket " + mic, markets.GetMarket(mic));
+            }
             Show("UpdateMarket without MIC", markets.UpdateMarket(new Market()));
             Show("DeleteMarket " + mic, markets.DeleteMarket(mic));
             Show("GetMarket " + mic, markets.GetMarket(mic));

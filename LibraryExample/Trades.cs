@@ -157,7 +157,7 @@ namespace LibraryExample
 
         private static object Balance(Position p) => new { p.Investor, p.Symbol, p.CurrencyCode, p.Asset, p.MarketCurrencyRate, p.MarketValueInstrument, p.MarketValueBase, p.InterestAccruedEndInstrument };
 
-        private static object Holding(Position p) => new
+        private static object Holding(Position p) => p == null ? null : new
         {
             p.Investor, p.Portfolio, p.Symbol, p.CurrencyCode, p.Asset, p.MarketRate, p.MarketCurrencyRate, p.MarketValueInstrument, p.MarketValueBase,
             p.CostValueInstrument, p.CostValueBase, p.UnrealizedInstrument, p.UnrealizedBase, p.RealizedInstrument, p.DividendAndInterestInstrument,

@@ -4,6 +4,7 @@ using System.Linq;
 using Dapper.Contrib.Extensions;
 using Dapper;
 using CommonUtilsCore;
+using DatabaseDefinitionCore;
 using System.Collections.Generic;
 
 
@@ -192,7 +193,7 @@ namespace BusinessBaseCore.Models
         }
         /// <summary>
         /// Fails with a message when nothing is loaded. Otherwise updates the existing rows and
-        /// adds no new ones.
+        /// adds the new ones.
         /// </summary>
         public bool SaveCashFlow()
         {
@@ -207,10 +208,7 @@ namespace BusinessBaseCore.Models
             List<string> saveKeys = new List<string>();
             saveKeys.Add("Symbol");
             saveKeys.Add("EventDate");
-            using (IDbConnection cnMaster = CreateConnection())
-            {
-                return cnMaster.Update(CashFlow);
-            }
+            return DatabaseHandler.Databases.TotalBase.UpdateListToDatabase(CashFlow, saveKeys, "BondsEvent") > 0;
         }
         public IList<PaymentPlanItem> GetPaymentPlan(string symbol)
         {
@@ -559,12 +557,12 @@ namespace BusinessBaseCore.Models
             DateTime fromDate = CurrentBond.OpenDate ?? DateTime.Now.Date;
             if (cfi is not null) fromDate = cfi.EventDate;
             acd.DaysInYear = GetDaysInYear(toDate, calculateBuySaleInterest ? CurrentBond.BuyInterestCalculate : CurrentBond.InterestCalculate);
-            acd.DaysFromLast = FindNumberOfDays(fromDate, toDate, calculateBuySaleInterest ? CurrentBond.BuyInterestCalculate : CurrentBond.InterestCalculate);
+            acd.DaysFromLast = FindNumberOfDays(fromDate, toDate, calculateBuySaleInterest ? CurrentBond.BuyInterestCalculateMonthDays : CurrentBond.InterestCalculateMonthDays);
             acd.AccruedFromLast = (acd.Balance * acd.InterestRate / 100) * acd.DaysFromLast / acd.DaysInYear;
             cfi = GetCashFlowItem(CurrentBond.Symbol, acd.AccruedDate, true, false, true);
             if (cfi is not null)
             {
-                int daysToNext = FindNumberOfDays(toDate, cfi.EventDate, calculateBuySaleInterest ? CurrentBond.BuyInterestCalculate : CurrentBond.InterestCalculate);
+                int daysToNext = FindNumberOfDays(toDate, cfi.EventDate, calculateBuySaleInterest ? CurrentBond.BuyInterestCalculateMonthDays : CurrentBond.InterestCalculateMonthDays);
                 // For buy/sale interest inside the ex-interest window before the next payment, the
                 // result turns negative for the days up to that payment. The window does not apply
                 // when the payment falls on expiry.

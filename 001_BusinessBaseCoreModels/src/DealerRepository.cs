@@ -18,7 +18,7 @@ namespace BusinessBaseCore.Models
             dealers = DatabaseHandler.Databases.FundBase.CreateListFromDatabaseTable<DealerCharge>("Dealer", "*", sqlWhere, "", "", "Dealer");
             if (dealers == null)
                 return null;
-            return dealers.First();
+            return dealers.FirstOrDefault();
         }
     }
 }

@@ -149,7 +149,7 @@ public class RebalancingRepository
             // carries the base amount.
             if (newOrder.LastPrice != 0)
             {
-                newOrder.Quantity = instrRep.RoundLot(newOrder.Symbol, valueToChange / newOrder.LastPrice.GetValueOrDefault());
+                newOrder.Quantity = instrRep.RoundLot(newOrder.Symbol, valueToChange / p.MarketCurrencyRate / newOrder.LastPrice.GetValueOrDefault());
             }
             else
             {
@@ -167,7 +167,7 @@ public class RebalancingRepository
                 // Quantity is recalculated net of expenses so the total including costs stays near
                 // valueToChange. LastPrice is only zero when the expenses call got quantity 0, so
                 // this division assumes expenses are 0 whenever the price is 0.
-                newOrder.Quantity = instrRep.RoundLot(newOrder.Symbol, (valueToChange - expenses) / newOrder.LastPrice.GetValueOrDefault());
+                newOrder.Quantity = instrRep.RoundLot(newOrder.Symbol, (valueToChange / p.MarketCurrencyRate - expenses) / newOrder.LastPrice.GetValueOrDefault());
             }
 
             newOrder.Module = p.Module;

@@ -16,10 +16,10 @@ public class BondJobTests
 
         Assert.Contains("EventDate=2024-07-15, InterestRate=5, InterestPay=True, NewInterest=False, DaysFromLast=0, Interest=24.93", output);   // 1000 x 5 % x 182/365
         Assert.Contains("SaveCashFlow:\n  True", output);
-        Assert.Equal(1000.0, Convert.ToDouble(run.Rows("Total", "SELECT Instalment FROM BondsEvent WHERE EventDate = '2027-01-15 00:00:00'").Single()["Instalment"]));
+        Assert.Single(run.Rows("Total", "SELECT * FROM BondsEvent WHERE Symbol = 'NOR27' AND EventDate = '2024-01-15 00:00:00'"));    // the opening, not among the example's events
         Assert.Contains("EventDate=2025-01-15, InterestRate=5, InterestPay=True, NewInterest=False, DaysFromLast=184, Interest=2520.54", output);   // 100 000 x 5 % x 184/365
         Assert.Contains("Instalment=100000.000000, ActPayment=102520.54", output);
-        Assert.Contains("GetCashFlow of every bond in the year:\n  Symbol=NOR27, EventDate=2024-07-15", output);
+        Assert.Contains("GetCashFlow of every bond in the year:\n  Symbol=NOR27, EventDate=2024-01-15", output);
         Assert.Contains("NextTerm:\n  2025-01-15", output);
         Assert.Contains("GetNextIPCDate:\n  2027-01-15", output);
         Assert.Equal(2, run.Rows("Total", "SELECT * FROM PaymentPlan WHERE Symbol = 'NOR27'").Count);
@@ -38,6 +38,18 @@ public class BondJobTests
         Assert.Contains("GetDurationAndConvexity:\n  1.92295", output);
         Assert.Contains("FindNumberOfDays 360:\n  30\nFindNumberOfDays 365:\n  29", output);
         Assert.Contains("GetYield of an unknown bond:\n  0", output);
+    }
+
+    [Fact]
+    public void CF2_AccruedInterestOfA30360Bond_CountsThirtyDayMonths()
+    {
+        using var run = new LibraryHarness("USE [Invest Total]\nGO\nINSERT INTO Instruments (Symbol, SymbolName, CurrencyCode, Module, CalculationFactor, OpenDate, ExpiryDate, FirstInterest," +
+            " NominalAmount, TypeAccount, TermOfBalance, TermOfInterest, OriginalInterest, InterestCalculate, BuyInterestCalculate, ClosePrice, DaysInterestPay)" +
+            " VALUES ('MY29', 'A 30/360 bond', 'NOK', 'Bonds', 1, '20240601', '20290601', '20250601', 1000, 'Bullet loan', 1, 1, 6, '360/360', '360/360', 100, 0);");
+        string output = run.Run("CF2", "MY29", "2025-03-31", "100");
+
+        Assert.Contains("GetAccruedInterestPerShare:\n  0.049833", output);                  // 6 % x 299/360
+        Assert.Contains("GetAccruedInterestPerShare for a trade:\n  0.049833", output);
     }
 
     [Fact]

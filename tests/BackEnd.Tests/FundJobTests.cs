@@ -19,6 +19,7 @@ public class FundJobTests
         Assert.Contains("  (2 items)", output);
         Assert.Contains("Transnumber=800001, FundCode=FUND1, Paid=False, Amount=-250.000000", output);
         Assert.Contains("GetDealerCharges DLR:\n  ShortCode=DLR, IncNewCharge=0.500000", output);
+        Assert.Contains("GetDealerCharges NONE:\n  (null)", output);
         Assert.Contains("GetFund NONE:\n  (null)", output);
     }
 

@@ -6,6 +6,19 @@ namespace BackEnd.Tests;
 public class LibraryJobTests
 {
     [Fact]
+    public void Example_PrintsTheLibrarysAnswersToHarmlessMistakesAndGoesOn()
+    {
+        using var run = new LibraryHarness();
+
+        Assert.Contains("GetMarket XNONE:\n  (null)\nUpdateMarket without MIC:", run.Run("S5", "XNONE", "Nothing"));
+        Assert.Contains("GetFIRDSInstruments EUR on XOSL:\n  (0 items)", run.Run("X1", "2030-01-01", "2030-01-02", "E", "EUR", "XOSL"));
+        Assert.Contains("GetPosition EQNR:\n  (null)", run.Run("PO1", "INV9", "2024-12-31"));
+        Assert.Contains("GetCashFlowItem (the last interest payment):\n  (null)\nGetCurrentInterest:", run.Run("CF1", "NOR27", "2024-01-20"));
+        Assert.Contains("GetTransactions INV9:\n  (null)", run.Run("F2", "FUND1", "INV9", "2024-12-31"));
+        Assert.Contains("GetFeeModel :\n  (null)", run.Run("F3", ""));
+    }
+
+    [Fact]
     public void H1_HistoricPrices_SavedReadRatedListedAndDeleted()
     {
         using var run = new LibraryHarness();

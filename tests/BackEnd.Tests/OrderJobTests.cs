@@ -24,9 +24,9 @@ public class OrderJobTests
         using var run = new LibraryHarness();
         string output = run.Run("RB1", "INV1", "INV2");
 
-        // INV1 is worth 252 504.82 NOK; the model wants 30 % AAPL, which holds 17 174.82.
+        // INV1 is worth 252 504.82 NOK; the model wants 30 % AAPL, which holds 17 174.82: 5 160.93 USD more, 20 at 252.2.
         Assert.Contains("Symbol=EQNR, CurrencyCode=NOK, Asset=100, MarketRate=270.500000, MarketCurrencyRate=1, MarketValueBase=27050.000000", output);
-        Assert.Matches(@"Investor=INV1, Portfolio=P1, Symbol=AAPL, Side=Buy, Quantity=232, .* AmountInstrument=5160\.93\d*, AmountBase=58576\.626", output);
+        Assert.Matches(@"Investor=INV1, Portfolio=P1, Symbol=AAPL, Side=Buy, Quantity=20, .* AmountInstrument=5160\.93\d*, AmountBase=58576\.626", output);
         Assert.Contains("Investor=INV2, Portfolio=P2, Symbol=EQNR, Side=Sale, Quantity=-300", output);
         Assert.Contains("Investor=INV2, Portfolio=P2, Symbol=NOR27, Side=Sale, Quantity=-50000, LastPrice=1.015000", output);
         Assert.Contains("Position list for rebalancing is empty!", output);

@@ -40,16 +40,20 @@ public class ReportJobTests
     [Fact]
     public void R3_Run_PositionsAndTradesComputedFromTheExampleRows()
     {
-        using var run = new LibraryHarness();
+        using var run = new LibraryHarness(TradeJobTests.SekBuy +
+            "INSERT INTO ProTransactions (Transnumber, Symbol, Investor, Portfolio, TradeDate, Number, Rest, Rate, Expenses, CurrencyTrade, CurrencyRate, CurrencyRateBuy, TransType, Type, TransnumberBuy)" +
+            " VALUES (91, 'NOR27', 'INV1', 'P1', '20241203', 20000, 20000, 100.5, 0, 'NOK', 1, 1, 'Buy', 'Buy', 0);");
         string output = run.Run("R3", "INV1", "2024-10-01", "2024-12-31");
 
         Assert.Contains("  Investor=INV1, Symbol=AAPL, Name=Apple, Holding=6, Price=252.200000, Value=1513.", output);
         Assert.Contains("  Investor=INV1, Symbol=EQNR, Name=Equinor, Holding=100, Price=270.500000, Value=27050\n", output);
-        Assert.Contains("  Investor=INV1, Symbol=NOR27, Name=Norwegian bond 2027, Holding=100000, Price=101.500000, Value=101500\n", output);
+        Assert.Contains("  Investor=INV1, Symbol=NOR27, Name=Norwegian bond 2027, Holding=120000, Price=101.500000, Value=121800\n", output);
         Assert.Contains(",(SELECT TOP 1 Rate FROM History WHERE RateDate <= '20241231' AND Symbol=Transactions.Symbol ORDER BY RateDate DESC) As [Price],", output);
         Assert.Contains("(CASE WHEN Currency2.[Code]='NOK' THEN 1 ELSE (SELECT TOP 1 Rate FROM History WHERE RateDate <= '20241231'", output);
         Assert.Contains("  Trade date=2024-10-02, Symbol=AAPL, Type=Buy, Number=10.000000, Rate=220.000000, Currency=USD, Currency rate=11.35, Amount NOK=24970\n", output);
         Assert.Contains("  Trade date=2024-11-15, Symbol=AAPL, Type=Sale, Number=-4.000000, Rate=240.000000, Currency=USD, Currency rate=11.35, Amount NOK=-10896\n", output);
+        Assert.Contains("Symbol=VOLV, Type=Buy, Number=100.000000, Rate=250.000000, Currency=SEK, Currency rate=103.2, Amount NOK=25800\n", output);   // SEK per 100
+        Assert.Contains("Symbol=NOR27, Type=Buy, Number=20000.000000, Rate=100.500000, Currency=NOK, Currency rate=1, Amount NOK=20100\n", output);   // percent of nominal
         Assert.Contains("ReportHeaderTable Trades:\n  ReportTitle=Trades, ReportSet=Default Trades, ", output);
         Assert.Contains("StartDate=01.10.2024, EndDate=31.12.2024, Module=Total", output);
     }

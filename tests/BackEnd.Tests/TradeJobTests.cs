@@ -142,7 +142,7 @@ public class TradeJobTests
     }
 
     /// <summary>A buy of 100 VOLV at 250 SEK (98 NOK per 100 SEK), stored as SaveTransaction stores a buy: RateBuy 0.</summary>
-    private const string SekBuy = "USE [Invest Total]\nGO\n" +
+    internal const string SekBuy = "USE [Invest Total]\nGO\n" +
         "INSERT INTO Instruments (Symbol, SymbolName, CurrencyCode, Module, CalculationFactor) VALUES ('VOLV', 'Volvo', 'SEK', 'Stocks', 1);" +
         "INSERT INTO ProTransactions (Transnumber, Symbol, Investor, Portfolio, TradeDate, Number, Rest, Rate, RateBuy, Expenses, CurrencyTrade, CurrencyRate, CurrencyRateBuy, TransType, Type, TransnumberBuy)" +
         " VALUES (90, 'VOLV', 'INV1', 'P1', '20241202', 100, 100, 250, 0, 0, 'SEK', 98, 98, 'Buy', 'Buy', 0);";
