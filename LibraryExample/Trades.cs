@@ -56,7 +56,9 @@ namespace LibraryExample
             Show("CreateAndUpdateAsync sale", await trades.CreateAndUpdateAsync(sale, null));
             Show("GetSettlementDate of the sale", new CountryRepository().GetSettlementDate(module, saleDate, symbol));
             Show("GetTransaction buy", Brief(trades.GetTransaction(buy.Transnumber ?? 0)));
-            Show("GetTransaction sale", Brief(trades.GetTransaction(sale.Transnumber ?? 0)));
+            var savedSale = trades.GetTransaction(sale.Transnumber ?? 0);
+            Show("GetTransaction sale", Brief(savedSale));
+            if (savedSale == null) return;
             Show("GetCostTransactions connected to the sale", (await trades.GetCostTransactions(sale, module, true, false)).Select(Brief));
             Show("RestOnDateTransaction buy", trades.RestOnDateTransaction(number, buy.Transnumber, saleDate, null));
             Show("RestOnDateSymbol", trades.RestOnDateSymbol(investor, symbol, saleDate, ""));

@@ -105,11 +105,11 @@ namespace BusinessBaseCore.Models
 
             // Takes the rate in force at the last interest payment on or before fromDate. Without
             // such a payment, the rate comes from the bond's original interest and the period
-            // starts at the open date.
+            // starts at the open date, whether or not the opening row is stored.
             decimal interestRate = 0; ;
             if (cfi is not null)
                 interestRate = GetCurrentInterest(symbol, cfi.EventDate, true);
-            else if (CashFlow is not null && CurrentBond is not null && CashFlow.FirstOrDefault(c => c.EventDate == CurrentBond.OpenDate) is null)
+            else if (CashFlow is not null && CurrentBond is not null)
             {
                 cfi = new CashFlowItem();
                 cfi.EventDate = CurrentBond.OpenDate ?? DateTime.Now.Date;
@@ -284,7 +284,7 @@ namespace BusinessBaseCore.Models
         #endregion
 
         /// <summary>
-        /// Rebuilds CashFlow from the bond's terms: an opening row at OpenDate, one row per
+        /// Rebuilds CashFlow from the bond's terms: an opening row at OpenDate with the original interest, one row per
         /// interest term up to expiry, and a final row at expiry if the terms do not land on it. It
         /// then fills interest and instalments for serial, annuity, bullet or deposit accounts. It
         /// saves nothing and always returns an empty string.
@@ -296,6 +296,7 @@ namespace BusinessBaseCore.Models
             cf.EventDate = (DateTime)(bond.OpenDate ?? DateTime.Now.Date);
             cf.Interest = decimal.Zero;
             cf.Instalment = decimal.Zero;
+            cf.InterestRate = (decimal)bond.OriginalInterest.GetValueOrDefault();
             var openingItem = cf;
             CashFlow.Add(openingItem);
             DateTime fromInterest = bond.FirstInterest ?? new DateTime(2020, 1, 1);

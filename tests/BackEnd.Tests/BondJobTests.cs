@@ -26,6 +26,22 @@ public class BondJobTests
     }
 
     [Fact]
+    public void CF1_FromTheOpenDateOfABondWithItsOpeningRowStored_StartsAtTheOriginalInterest()
+    {
+        using var run = new LibraryHarness(My29);
+        string output = run.Run("CF1", "MY29", "2024-06-01");
+
+        Assert.Contains("GetCashFlow 2024-06-01 to expiry, 100 000 nominal:\n  Symbol=MY29, EventDate=2024-06-01, InterestRate=6, InterestPay=False", output);
+        Assert.Contains("EventDate=2025-06-01, InterestRate=6, InterestPay=True, NewInterest=False, DaysFromLast=360, Interest=6000", output);
+        Assert.Contains("GetCurrentInterest:\n  6.0", output);      // the stored opening row's rate
+    }
+
+    /// <summary>A 6 % bullet bond counting 30/360, open 2024-06-01, paying yearly from 2025-06-01 to 2029-06-01.</summary>
+    private const string My29 = "USE [Invest Total]\nGO\nINSERT INTO Instruments (Symbol, SymbolName, CurrencyCode, Module, CalculationFactor, OpenDate, ExpiryDate, FirstInterest," +
+        " NominalAmount, TypeAccount, TermOfBalance, TermOfInterest, OriginalInterest, InterestCalculate, BuyInterestCalculate, ClosePrice, DaysInterestPay)" +
+        " VALUES ('MY29', 'A 30/360 bond', 'NOK', 'Bonds', 1, '20240601', '20290601', '20250601', 1000, 'Bullet loan', 1, 1, 6, '360/360', '360/360', 100, 0);";
+
+    [Fact]
     public void CF2_BondAnalytics_AccruedYieldValueDuration()
     {
         using var run = new LibraryHarness();
@@ -43,9 +59,7 @@ public class BondJobTests
     [Fact]
     public void CF2_AccruedInterestOfA30360Bond_CountsThirtyDayMonths()
     {
-        using var run = new LibraryHarness("USE [Invest Total]\nGO\nINSERT INTO Instruments (Symbol, SymbolName, CurrencyCode, Module, CalculationFactor, OpenDate, ExpiryDate, FirstInterest," +
-            " NominalAmount, TypeAccount, TermOfBalance, TermOfInterest, OriginalInterest, InterestCalculate, BuyInterestCalculate, ClosePrice, DaysInterestPay)" +
-            " VALUES ('MY29', 'A 30/360 bond', 'NOK', 'Bonds', 1, '20240601', '20290601', '20250601', 1000, 'Bullet loan', 1, 1, 6, '360/360', '360/360', 100, 0);");
+        using var run = new LibraryHarness(My29);
         string output = run.Run("CF2", "MY29", "2025-03-31", "100");
 
         Assert.Contains("GetAccruedInterestPerShare:\n  0.049833", output);                  // 6 % x 299/360

@@ -16,6 +16,7 @@ public class LibraryJobTests
         Assert.Contains("GetCashFlowItem (the last interest payment):\n  (null)\nGetCurrentInterest:", run.Run("CF1", "NOR27", "2024-01-20"));
         Assert.Contains("GetTransactions INV9:\n  (null)", run.Run("F2", "FUND1", "INV9", "2024-12-31"));
         Assert.Contains("GetFeeModel :\n  (null)", run.Run("F3", ""));
+        Assert.EndsWith("GetTransaction sale:\n  (null)\n", run.Run("T2", "XYZ", "INV1", "2024-12-16", "100", "260", "60", "280"));
     }
 
     [Fact]
