@@ -245,7 +245,7 @@ namespace BusinessBaseCore.Models
                     }
                 }
 
-                tableFields.Add(fieldName, value);
+                tableFields.Add(pdc[i].Name, value);
 
             }
 
@@ -398,7 +398,7 @@ namespace BusinessBaseCore.Models
             else if (fieldType == typeof(double))
                 dbType = DbType.Double;
             else if (fieldType == typeof(DateTime))
-                dbType = DbType.Date;
+                dbType = DbType.DateTime;
             else if (fieldType == typeof(DBNull))
                 dbType = DbType.String;
 
