@@ -1058,7 +1058,7 @@ namespace BusinessBaseCore.Models
                 criteria = Parse.LeftBut(criteria, 5);
             }
             VoucherNumber voucher = new VoucherNumber();
-            SqlDataReader voucherReader = DatabaseHandler.Databases.LedgerBase.OpenDataReader("SELECT * FROM Voucher WHERE " + criteria + " ORDER BY Module DESC");
+            using SqlDataReader voucherReader = DatabaseHandler.Databases.LedgerBase.OpenDataReader("SELECT * FROM Voucher WHERE " + criteria + " ORDER BY Module DESC");
             if (voucherReader.Read())
             {
                 nextVoucher = Parse.ParseInt(voucherReader["VoucherLast"].ToString()) + 1;
@@ -1427,12 +1427,14 @@ namespace BusinessBaseCore.Models
                             if (gl.Transnumber != transNumberView | voucher == -1)
                             {
                                 voucher = GetNextVoucher(module, gl.Investor, gl.Portfolio);
+                                transNumberView = gl.Transnumber ?? 0;
                             }
 
                             gl.Voucher = voucher;
                             gl.Public = false;
                             gl.Status = TranslationRepository.Translate("Corr. ") + gl.Status;
                             gl.Amount = -gl.Amount;
+                            gl.CurrencyAmount = -gl.CurrencyAmount;
                             if (!gl.Status.Contains("(fjernet)") & !gl.Status.Contains("(removed)"))
                             {
                                 gl.Status = gl.Status + " " + TranslationRepository.Translate("(removed)");
@@ -1449,7 +1451,7 @@ namespace BusinessBaseCore.Models
                     if (gl.Transnumber != null)
                     {
                         string sqlText = "SELECT GeneralLedgerVoucher,GeneralLedgerVoucher2 FROM " + dbTable + " WHERE Transnumber=" + gl.Transnumber.ToString();
-                        SqlDataReader reader = myConnection.OpenDataReader(sqlText);
+                        using SqlDataReader reader = myConnection.OpenDataReader(sqlText);
                         while (reader.Read())
                         {
                             int? v1 = Parse.ParseInt(reader["GeneralLedgerVoucher"].ToString());
