@@ -383,7 +383,7 @@ namespace BusinessBaseCore.Models
             Attribute1.Add("LSD", "Underlying Asset : Cert. of deposit");
             Attribute1.Add("LSW", "Underlying Asset : Warrants");
             Attribute1.Add("LSK", "Underlying Asset : Money Market instruments");
-            Attribute1.Add("LSM ", "Underlying Asset : Others (Misc.)");
+            Attribute1.Add("LSM", "Underlying Asset : Others (Misc.)");
             // The same third letter names different attributes across reference-instrument groups.
             // "TCM", "TRM" and "TIM" are all "Others (Misc.)", but each under a different
             // attribute name (Type, Type and Asset class).
@@ -726,8 +726,7 @@ namespace BusinessBaseCore.Models
             Attribute3.Add("EU  D", "Assets : Derivatives");
             Attribute3.Add("EM  X", "Not Appl./Undefined");
             // The redemption set (F, G, C, D, A, B, T, L, P, Q, R, E) is spread over keys for each
-            // debt group. For "DB" the shown keys stop at "Q", so "DB  R" and "DB  E" have no
-            // entry.
+            // debt group. "DB" lists all twelve letters, as "DG", "DA" and "DN" do.
             Attribute3.Add("DB  F", "Redemption/Reimbursement : Fixed Maturity");
             Attribute3.Add("DB  G", "Redemption/Reimbursement : Fixed Maturity with Call Feature");
             Attribute3.Add("DB  C", "Redemption/Reimbursement : Fixed Maturity with Put Feature");
@@ -738,8 +737,8 @@ namespace BusinessBaseCore.Models
             Attribute3.Add("DB  L", "Redemption/Reimbursement : Amortization Plan with Put and Call");
             Attribute3.Add("DB  P", "Redemption/Reimbursement : Perpetual");
             Attribute3.Add("DB  Q", "Redemption/Reimbursement :  Perpetual with Call Feature");
-            Attribute3.Add("DC  R", "Redemption/Reimbursement :  Perpetual with Put Feature");
-            Attribute3.Add("DW  E", "Redemption/Reimbursement :  Extendible");
+            Attribute3.Add("DB  R", "Redemption/Reimbursement :  Perpetual with Put Feature");
+            Attribute3.Add("DB  E", "Redemption/Reimbursement :  Extendible");
             Attribute3.Add("DS  F", "Repayment : Fixed Cash Repayment (Only Protected Capital Level)");
             Attribute3.Add("DS  V", "Repayment : Variable Cash Repayment");
             Attribute3.Add("DS  M", "Repayment : Others (Misc.)");
