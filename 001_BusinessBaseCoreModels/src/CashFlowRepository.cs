@@ -126,6 +126,7 @@ namespace BusinessBaseCore.Models
                 // row counts from lastInterestDate.
                 decimal days = (decimal)FindNumberOfDays(lastInterestDate, cf.EventDate, CurrentBond.InterestCalculateMonthDays.ToString());
                 cf.DaysFromLast = (int)days;
+                decimal storedRate = cf.InterestRate;
                 cf.InterestRate = interestRate;
 
                 // With a 366-day year setting, each event earns a fixed share of the annual
@@ -150,11 +151,11 @@ namespace BusinessBaseCore.Models
                     cf.Interest = currentInterest;
                     currentInterest = decimal.Zero;
                 }
-                // A new rate applies from the next period on. A zero rate leaves the old rate in
-                // use and flags the row as unknown.
+                // A new rate applies from the next period on. A zero rate, or the unknown rate −1,
+                // leaves the old rate in use and flags the row as unknown.
                 if (cf.NewInterest)
                 {
-                    if (cf.InterestRate != decimal.Zero) interestRate = cf.InterestRate;
+                    if (storedRate > decimal.Zero) interestRate = storedRate;
                     else cf.UnknownInterest = true;
                 }
                 cf.Balance = closingBalance;
@@ -167,7 +168,7 @@ namespace BusinessBaseCore.Models
             if (CashFlow.Count > 0)
             {
                 decimal RestInstalment = Parse.ParseDecimal(GetFieldValue(Modules.Total, "SELECT Sum(Instalment) RestInstalment FROM BondsEvent WHERE Symbol='" + symbol.Replace("'", "''") + "' AND EventDate>" + Parse.ParseToDatabaseDate(endDate), "RestInstalment"));
-                decimal diffInstalment = (nominalAmount * RestInstalment) / (decimal)CurrentBond.NominalAmount;
+                decimal diffInstalment = CurrentBond.NominalAmount != 0 ? (nominalAmount * RestInstalment) / (decimal)CurrentBond.NominalAmount : decimal.Zero;
                 CashFlow[CashFlow.Count - 1].Instalment += diffInstalment;
                 CashFlow[CashFlow.Count - 1].ActPayment += diffInstalment;
             }
@@ -274,7 +275,7 @@ namespace BusinessBaseCore.Models
                 cnMaster.Open();
                 using (IDbTransaction transaction = cnMaster.BeginTransaction())
                 {
-                    cnMaster.Delete(PaymentPlan, transaction);
+                    cnMaster.Execute("DELETE FROM PaymentPlan WHERE Symbol IN @Symbols", new { Symbols = PaymentPlan.Select(p => p.Symbol).Distinct().ToList() }, transaction);
                     var result = cnMaster.Insert(PaymentPlan, transaction);
                     transaction.Commit();
                     return result > 0;
