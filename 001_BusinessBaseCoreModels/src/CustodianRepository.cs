@@ -59,9 +59,9 @@ namespace BusinessBaseCore.Models
             }
             if (entityNameSearch != "")
             {
-                // Wildcards on both sides match the name anywhere. The value is inserted without
-                // encoding, so spaces or reserved characters in it reach the query unchanged.
-                fq_Filter += "+%2Bae_entityName%3A(*" + entityNameSearch + "*)";
+                // Wildcards on both sides match the name anywhere. The value is URL-encoded, so
+                // reserved characters in it cannot alter the query string.
+                fq_Filter += "+%2Bae_entityName%3A(*" + Uri.EscapeDataString(entityNameSearch) + "*)";
             }
             if (CommonUtilsCore.Parse.Left(fq_Filter, 4) == "+%2B")
             {
@@ -89,7 +89,7 @@ namespace BusinessBaseCore.Models
             if (string.IsNullOrEmpty(response.ErrorMessage))
             {
                 EntityResponseCollection collection = JsonConvert.DeserializeObject<EntityResponseCollection>(response.Content);
-                if (collection.response == null)
+                if (collection == null || collection.response == null)
                 {
                     return null;
                 }
@@ -125,9 +125,9 @@ namespace BusinessBaseCore.Models
             request.AddJsonBody(jsonPayload, "application/json");
             RestResponse response = client.Post(request);
             // This path has no ErrorMessage check. A failed call with no body makes collection
-            // null, and the next line then throws.
+            // null, and null is then returned.
             ActivityResponseCollection collection = JsonConvert.DeserializeObject<ActivityResponseCollection>(response.Content);
-            if (collection.response == null)
+            if (collection == null || collection.response == null)
             {
                 return null;
             }
