@@ -40,13 +40,10 @@ namespace BusinessBaseCore.Models
             DataConnector currConn = DatabaseRepository.GetConnectionForModule(module);
             string sql = "SELECT TOP 1 * FROM " + mainTable;
             DataTable queryTable = currConn.OpenDataTable(sql);
-            foreach (DataRow dataRow in queryTable.Rows)
+            foreach (DataColumn column in queryTable.Columns)
             {
-                foreach (DataColumn column in dataRow.Table.Columns)
-                {
-                    if (column.DataType == typeof(DateTime) || !onlyDateFields)
-                        fields.Add(column.ColumnName);
-                }
+                if (column.DataType == typeof(DateTime) || !onlyDateFields)
+                    fields.Add(column.ColumnName);
             }
             fields.Sort();
             return fields;
@@ -195,7 +192,7 @@ namespace BusinessBaseCore.Models
             int start = sql.IndexOf(" ", fromPos) + 1;
             int end = sql.IndexOf(" ", start);
             if (end < 0)
-                end = sql.Length - 1;
+                end = sql.Length;
             string table = "";
             if (end > start)
                 table = sql.Substring(start, end - start);
@@ -313,10 +310,10 @@ namespace BusinessBaseCore.Models
                 string extraVal = "";
                 if (extraField != "")
                     extraVal = " : " + dataRow[extraField].ToString();
-                var returnValue = Convert.ChangeType(dataRow[returnField], Nullable.GetUnderlyingType(dataRow[returnField].GetType()) ?? dataRow[returnField].GetType());
+                var returnValue = dataRow[returnField];
                 if (returnValue == DBNull.Value && typeof(T) == typeof(string))
                     returnValue = "";
-                ret.Add((T)returnValue);
+                ret.Add(returnValue is T typedValue ? typedValue : returnValue == DBNull.Value ? default(T)! : (T)Convert.ChangeType(returnValue, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T)));
             }
             return ret;
         }
@@ -368,6 +365,8 @@ namespace BusinessBaseCore.Models
             string sSql = "SELECT DISTINCT " + valueField;
             if (displayField != "")
                 sSql += "," + displayField;
+            else
+                displayField = valueField;
             sSql += " FROM " + databaseTable;
             if ((whereSql ?? "") != "")
                 sSql += " WHERE " + whereSql;
