@@ -21,7 +21,7 @@ namespace BusinessBaseCore.Models
             if (fundText == null)
                 return null;
             string safeText = fundText.Replace("'", "''");
-            string whereClause = "(ShortCode='" + safeText + "' OR ShortCode Like '%" + safeText + "%' OR FundName='" + safeText + "' OR FundName Like '%" + safeText + "%' OR CompanyNumber='" + safeText + "' OR CompanyNumber Like '%" + safeText + "%')";
+            string whereClause = "(Funds.ShortCode='" + safeText + "' OR Funds.ShortCode Like '%" + safeText + "%' OR Address.Name='" + safeText + "' OR Address.Name Like '%" + safeText + "%' OR CompanyNumber='" + safeText + "' OR CompanyNumber Like '%" + safeText + "%')";
             if (fundText == "")
             {
                 whereClause = "";
