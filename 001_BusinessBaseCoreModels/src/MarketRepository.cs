@@ -25,7 +25,7 @@ namespace BusinessBaseCore.Models
 
             List<Market> collList = new List<Market>();
             string searchText = marketText.Replace("'", "''");
-            string criteria = "(MIC='" + searchText + "' OR ShortCode Like '%" + searchText + "%' OR Description='" + searchText + "' OR Description Like '%" + searchText + "%' OR OperatingMIC='" + searchText + "' OR OperatingMIC Like '%" + searchText + "%')";
+            string criteria = "(MIC='" + searchText + "' OR MIC Like '%" + searchText + "%' OR Description='" + searchText + "' OR Description Like '%" + searchText + "%' OR OperatingMIC='" + searchText + "' OR OperatingMIC Like '%" + searchText + "%')";
             if (marketText == "") criteria = "";
             return DatabaseHandler.Databases.TotalBase.CreateListFromDatabaseTable<Market>("Markets", "*", criteria, "", "Description", "Markets");
         }
