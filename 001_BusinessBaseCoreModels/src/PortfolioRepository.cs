@@ -50,8 +50,8 @@ namespace BusinessBaseCore.Models {
 
             using (IDbConnection lcnDB = CreateConnection(Modules.Service)) {
                 try {
-                    long tranId = lcnDB.Insert<Portfolio>(portfolio);
-                    return tranId > 0;
+                    lcnDB.Insert<Portfolio>(portfolio);
+                    return true;
                 }
                 catch (Exception ex) {
                     ErrorMessage = ex.Message;
