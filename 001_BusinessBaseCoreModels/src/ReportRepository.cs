@@ -520,6 +520,8 @@ namespace BusinessBaseCore.Models
                     CurrentReport.MsgBody = SQLParser.T(drli["MsgBody"]);
                     CurrentReport.MailFormat = (int)SQLParser.Tall(drli["MailFormat"]);
                 }
+                else
+                    return false;
                 return true;
             }
             catch (Exception e)
@@ -1008,7 +1010,7 @@ namespace BusinessBaseCore.Models
             {
                 RestrictionsStr += SimpleCriteria;
             }
-            if (SettingsRepository.VisibleInvestorSQL.Length > 0 && CurrentReport.ReportBase.Fields.ToUpper().IndexOf("ADDRESS.*") > 0)
+            if (SettingsRepository.VisibleInvestorSQL.Length > 0 && CurrentReport.ReportBase.Fields.ToUpper().IndexOf("ADDRESS.*") >= 0)
             {
                 InvestorSQL = SettingsRepository.VisibleInvestorSQL;
                 if (InvestorSQL.ToUpper().Contains("AS ADDRESSCREDITOR"))
