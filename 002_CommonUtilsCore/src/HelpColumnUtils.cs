@@ -140,7 +140,10 @@ public static class HelpColumnUtils
                 bSecondOK = true;
 
             if (bFirstOK && bSecondOK)
+            {
                 sTemp = Parse.Left(sTemp, iIndex) + ReplaceWith + sTemp.Substring(iNextIndex);
+                iNextIndex = iIndex + ReplaceWith.Length;
+            }
 
             // Find next HelpCol
             iIndex = sTemp.IndexOf(Word, iNextIndex);
