@@ -20,7 +20,7 @@ namespace CommonUtilsCore
     {
         public static bool IsNumericOrComma(this string str)
         {
-            var regex = new Regex(@"([1-9]|,)");
+            var regex = new Regex(@"^[0-9,]+$");
             foreach (Match match in regex.Matches(str))
             {
                 var val = match.Value;
@@ -58,14 +58,17 @@ namespace CommonUtilsCore
                 return 1;
             }
             int result = valueIfNull;
-            int.TryParse(val.Replace(" ", ""), out result);
+            if (!int.TryParse(val.Replace(" ", ""), out result))
+            {
+                result = valueIfNull;
+            }
             return result;
         }
 
         public static int? ParseIntOrNull(string val)
         {
             int result = 0;
-            int.TryParse(val.Replace(" ", ""), out result);
+            int.TryParse((val ?? "").Replace(" ", ""), out result);
             if (val == "" || val == null)
             {
                 return null;
@@ -364,7 +367,7 @@ namespace CommonUtilsCore
             formatDato = formatDato.Replace("m", "M");
             formatDato = formatDato.Replace("N", "m");
             string dDato = ParseDateToString(dateString, formatDato);
-            if (dDato != "")
+            if ((dateString ?? "") != "")
             {
                 return ParseDate(dDato, formatDato);
             }
@@ -412,7 +415,7 @@ namespace CommonUtilsCore
             CultureInfo ci = CultureInfo.InvariantCulture;
             if (tid.LastIndexOf(" ") >= 0)
             {
-                datoTid = dato.Substring(0, datoTid.LastIndexOf(" ")) + " " + tid.Substring(datoTid.LastIndexOf(" ") + 1);
+                datoTid = (dato.LastIndexOf(" ") >= 0 ? dato.Substring(0, dato.LastIndexOf(" ")) : dato) + " " + tid.Substring(tid.LastIndexOf(" ") + 1);
             }
 
             // DateTime.Parse uses the current culture and throws on text it cannot read.
@@ -461,6 +464,18 @@ namespace CommonUtilsCore
             {
                 return result.ToString();
             }
+        }
+
+        private static string ParseToDatabaseLongOrNull(string val)
+        {
+            long result = 0;
+            long.TryParse(val.Replace(" ", ""), out result);
+            if (val == "")
+            {
+                return "null";
+            }
+
+            return result.ToString();
         }
 
         public static string ParseToDatabaseBool(string val)
@@ -613,7 +628,7 @@ namespace CommonUtilsCore
                 }
                 else if (objDataColumn.DataType == typeof(System.Int64))
                 {
-                    returValue = ParseToDatabaseIntOrNull((string)parseValue);
+                    returValue = ParseToDatabaseLongOrNull((string)parseValue);
                 }
                 else if (objDataColumn.DataType == typeof(System.Double))
                 {
@@ -647,7 +662,7 @@ namespace CommonUtilsCore
                 }
                 else if (obj.GetType() == typeof(System.Int64))
                 {
-                    returValue = ParseToDatabaseIntOrNull(parseValue.ToString());
+                    returValue = ParseToDatabaseLongOrNull(parseValue.ToString());
                 }
                 else if (obj.GetType() == typeof(System.Boolean) || parseValue.GetType() == typeof(System.Boolean))
                 {
@@ -696,7 +711,7 @@ namespace CommonUtilsCore
             }
             else if (obj.GetType() == typeof(System.Int64))
             {
-                return ParseInt(parseValue);
+                return ParseLong(parseValue ?? "");
             }
             else if (obj.GetType() == typeof(System.Double))
             {
@@ -712,7 +727,7 @@ namespace CommonUtilsCore
             }
             else
             {
-                return ParseToDatabaseStringOrNull(parseValue);
+                return parseValue;
             }
         }
 
@@ -721,6 +736,10 @@ namespace CommonUtilsCore
             CultureInfo ci = CultureInfo.InvariantCulture;
             // Dates and numbers use the invariant culture, and these Parse calls throw on
             // unreadable text instead of returning 0.
+            if (obj == null)
+            {
+                return null;
+            }
             if (obj.GetType() == typeof(System.DateTime))
             {
                 if (IsSQLServer)
@@ -738,15 +757,15 @@ namespace CommonUtilsCore
             }
             else if (obj.GetType() == typeof(System.Int64))
             {
-                return ParseInt(obj.ToString());
+                return ParseLong(obj.ToString());
             }
             else if (obj.GetType() == typeof(System.Double))
             {
-                return double.Parse(obj.ToString(), ci);
+                return double.Parse(Convert.ToString(obj, ci), ci);
             }
             else if (obj.GetType() == typeof(System.Decimal))
             {
-                return decimal.Parse(obj.ToString(), ci);
+                return decimal.Parse(Convert.ToString(obj, ci), ci);
             }
             else
             {
@@ -1042,6 +1061,7 @@ namespace CommonUtilsCore
                     endQualifier = "\"";
                 }
 
+                pos = containsAtPosition;
                 containsAtPosition = expression.IndexOf(endQualifier, pos + 1);
 
             }
