@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
+using System.Globalization;
 using System.Linq;
 using CommonUtilsCore;
 
@@ -52,7 +53,7 @@ namespace CommonUtilsCore
 
 			// Empty entries are dropped, so doubled or trailing separators do not survive the
 			// rewrite.
-			IList<string> arrSource = sTag.Split(new[] { seperator }, StringSplitOptions.RemoveEmptyEntries).ToList();
+			IList<string> arrSource = (sTag ?? "").Split(new[] { seperator }, StringSplitOptions.RemoveEmptyEntries).ToList();
 			// Only the first entry for the key is replaced; the value is written as given, without
 			// quotes.
 			string item = arrSource.FirstOrDefault(v => v.StartsWith(sProperty + assignmentOperator));
@@ -83,10 +84,14 @@ namespace CommonUtilsCore
 			{
 				// &HFFFFFF& is white... for example
 				legacyColor = legacyColor.Substring(1);
-				// "&HFFFFFF&" becomes "#FFFFFF" once both the prefix and the trailing '&' are
+				// "&HFFFFFF&" is read as a BGR integer once both the prefix and the trailing '&' are
 				// removed.
 				if(legacyColor.StartsWith("H"))
 					legacyColor = legacyColor.Substring(1);
+				if (legacyColor.EndsWith("&"))
+					legacyColor = Parse.LeftBut(legacyColor, 1);
+				if (int.TryParse(legacyColor, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out int bgr))
+					return ColorTranslator.FromWin32(bgr);
 				if (legacyColor.StartsWith("#") == false)
 					legacyColor = "#" + legacyColor;
 			}
