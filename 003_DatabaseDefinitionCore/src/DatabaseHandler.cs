@@ -101,7 +101,7 @@ namespace DatabaseDefinitionCore
                     // prefix and name stay as they were.
                     dci.DatabaseProvider = "SQLOLEDB";
                     Databases.ServiceBase = new DataConnector(dci, DefaultSQLParser, ref StaticLog);
-                    if (Databases.ServiceBase.ErrorMessage != "")
+                    if ((Databases.ServiceBase.ErrorMessage ?? "") != "")
                     {
                         strMessage = "Can't find a proper installed SQL Server provider for databases!";
                         StaticLog.Log(strMessage, LogLevel.Minimal, "InitializeDatabase");
