@@ -68,9 +68,9 @@ namespace DatabaseDefinitionCore
         /// Every public string constant in this class is picked up by reflection and shown as a
         /// function, so a helper string added here as public const would appear in the list too.
         /// </summary>
-        public const string NextAccountInterestPayment = "NextAccountPayment(«Interest»),Account)";
-        public const string NextAccountBalancePayment = "NextAccountPayment(«Balance»),Account)";
-        public const string NextAccountPayment = "NextAccountPayment(«Payment»),Account)";
+        public const string NextAccountInterestPayment = "NextAccountPayment(«Interest»)";
+        public const string NextAccountBalancePayment = "NextAccountPayment(«Balance»)";
+        public const string NextAccountPayment = "NextAccountPayment(«Payment»)";
 
         public const string PaidInterestInAccountOnDate = "PaidInterestInAccountOnDate(«ReportEndDate»,Account)";
 
