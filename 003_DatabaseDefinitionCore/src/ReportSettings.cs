@@ -52,9 +52,9 @@ namespace DatabaseDefinitionCore
         {
             string toReturn = pathToParse;
             toReturn = toReturn.Replace("<dd>", ReportEndDate.ToString("dd"));
-            // Format "d" alone is the culture's short date pattern, not the day number, so with a
-            // slash-separated culture it can put directory separators into the path.
-            toReturn = toReturn.Replace("<d>", ReportEndDate.ToString("d"));
+            // Format "%d" is the day number without a leading zero, not the culture's short date
+            // pattern.
+            toReturn = toReturn.Replace("<d>", ReportEndDate.ToString("%d"));
             // Day offsets wrap across month ends: for an end date of 1 March, "<dd-1>" becomes
             // "28" or "29".
             toReturn = toReturn.Replace("<dd+1>", ReportEndDate.AddDays(1).ToString("dd"));
@@ -64,7 +64,7 @@ namespace DatabaseDefinitionCore
             toReturn = toReturn.Replace("<dd-4>", ReportEndDate.AddDays(-4).ToString("dd"));
 
             toReturn = toReturn.Replace("<mm>", ReportEndDate.ToString("MM"));
-            toReturn = toReturn.Replace("<m>", ReportEndDate.ToString("M"));
+            toReturn = toReturn.Replace("<m>", ReportEndDate.ToString("%M"));
             toReturn = toReturn.Replace("<mmm>", ReportEndDate.ToString("MMM"));
             toReturn = toReturn.Replace("<mmmm>", ReportEndDate.ToString("MMMM"));
 
@@ -75,16 +75,15 @@ namespace DatabaseDefinitionCore
             toReturn = toReturn.Replace("<hh>", ReportEndDate.ToString("HH"));
             toReturn = toReturn.Replace("<h>", ReportEndDate.ToString("HH"));
             toReturn = toReturn.Replace("<nn>", ReportEndDate.ToString("mm"));
-            toReturn = toReturn.Replace("<n>", ReportEndDate.ToString("m"));
+            toReturn = toReturn.Replace("<n>", ReportEndDate.ToString("%m"));
             toReturn = toReturn.Replace("<ss>", ReportEndDate.ToString("ss"));
-            // Format "s" alone is the sortable date-time pattern, which contains colons, not the
-            // seconds number.
-            toReturn = toReturn.Replace("<s>", ReportEndDate.ToString("s"));
+            // Format "%s" is the seconds number, not the sortable date-time pattern.
+            toReturn = toReturn.Replace("<s>", ReportEndDate.ToString("%s"));
             toReturn = toReturn.Replace("<ff>", ReportEndDate.ToString("ff"));
-            toReturn = toReturn.Replace("<f>", ReportEndDate.ToString("f"));
+            toReturn = toReturn.Replace("<f>", ReportEndDate.ToString("%f"));
 
             toReturn = toReturn.Replace("<DD>", ReportEndDate.ToString("dd"));
-            toReturn = toReturn.Replace("<D>", ReportEndDate.ToString("d"));
+            toReturn = toReturn.Replace("<D>", ReportEndDate.ToString("%d"));
             toReturn = toReturn.Replace("<DD+1>", ReportEndDate.AddDays(1).ToString("dd"));
             toReturn = toReturn.Replace("<DD-1>", ReportEndDate.AddDays(-1).ToString("dd"));
             toReturn = toReturn.Replace("<DD-2>", ReportEndDate.AddDays(-2).ToString("dd"));
@@ -92,7 +91,7 @@ namespace DatabaseDefinitionCore
             toReturn = toReturn.Replace("<DD-4>", ReportEndDate.AddDays(-4).ToString("dd"));
 
             toReturn = toReturn.Replace("<MM>", ReportEndDate.ToString("MM"));
-            toReturn = toReturn.Replace("<M>", ReportEndDate.ToString("M"));
+            toReturn = toReturn.Replace("<M>", ReportEndDate.ToString("%M"));
             toReturn = toReturn.Replace("<MMM>", ReportEndDate.ToString("MMM"));
             toReturn = toReturn.Replace("<MMMM>", ReportEndDate.ToString("MMMM"));
 
@@ -102,11 +101,11 @@ namespace DatabaseDefinitionCore
             toReturn = toReturn.Replace("<HH>", ReportEndDate.ToString("HH"));
             toReturn = toReturn.Replace("<H>", ReportEndDate.ToString("HH"));
             toReturn = toReturn.Replace("<NN>", ReportEndDate.ToString("mm"));
-            toReturn = toReturn.Replace("<N>", ReportEndDate.ToString("m"));
+            toReturn = toReturn.Replace("<N>", ReportEndDate.ToString("%m"));
             toReturn = toReturn.Replace("<SS>", ReportEndDate.ToString("ss"));
-            toReturn = toReturn.Replace("<S>", ReportEndDate.ToString("s"));
+            toReturn = toReturn.Replace("<S>", ReportEndDate.ToString("%s"));
             toReturn = toReturn.Replace("<FF>", ReportEndDate.ToString("ff"));
-            toReturn = toReturn.Replace("<F>", ReportEndDate.ToString("f"));
+            toReturn = toReturn.Replace("<F>", ReportEndDate.ToString("%f"));
 
             // Group placeholder is replaced only when a group is set; otherwise it can still be
             // filled from the Address row below.
