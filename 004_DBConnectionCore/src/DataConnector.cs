@@ -511,7 +511,7 @@ namespace DBConnectionCore
 					{
 						if (!string.IsNullOrEmpty(dataset.Tables[0].Columns[strRetField].ToString()))
 						{
-							return dataset.Tables[0].AsEnumerable().Select(r => r.Field<string>(strRetField)).ToList();
+							return dataset.Tables[0].AsEnumerable().Select(r => r.IsNull(strRetField) ? null : r[strRetField].ToString()).ToList();
 						}
 					}
 				}
@@ -861,7 +861,9 @@ namespace DBConnectionCore
 			//delete view first
 			if (odr.Read())
 			{
-				if (odr["RetVal"].ToString() == "TRUE")
+				string retVal = odr["RetVal"].ToString();
+				odr.Close();
+				if (retVal == "TRUE")
 				{
 					strQuery = "DROP VIEW dbo." + new SqlCommandBuilder().QuoteIdentifier(viewName);
 
@@ -881,6 +883,7 @@ namespace DBConnectionCore
 					}
 				}
 			}
+			odr.Close();
 			return true;
         }
 
@@ -1133,7 +1136,7 @@ namespace DBConnectionCore
 			else if (fieldType == typeof(double))
 				retVal = SqlDbType.Float;
 			else if (fieldType == typeof(System.DateTime))
-				retVal = SqlDbType.Date;
+				retVal = SqlDbType.DateTime2;
 			else if (fieldType == typeof(System.DBNull))
 				retVal = SqlDbType.VarChar;
 
@@ -1183,7 +1186,15 @@ namespace DBConnectionCore
 				DataTable schemaTable = Connection.GetSchema("Tables");
 				foreach (DataRow row in schemaTable.Rows)
 				{
-					retList.Add(row[0].ToString());
+					retList.Add(row["TABLE_NAME"].ToString());
+				}
+			}
+			else
+			{
+				DataTable schemaTable = Connection.GetSchema("Tables", new string[] { null, null, null, "BASE TABLE" });
+				foreach (DataRow row in schemaTable.Rows)
+				{
+					retList.Add(row["TABLE_NAME"].ToString());
 				}
 			}
 			return retList;
@@ -1220,10 +1231,10 @@ namespace DBConnectionCore
 			}
 			else
 			{
-				DataTable schemaTable = Connection.GetSchema("Columns");
+				DataTable schemaTable = Connection.GetSchema("Columns", new string[] { null, null, tableName });
 				foreach (DataRow row in schemaTable.Rows)
 				{
-					retList.Add(row[0].ToString());
+					retList.Add(row["COLUMN_NAME"].ToString());
 				}
 			}
 
@@ -1581,7 +1592,7 @@ namespace DBConnectionCore
 						{
 							Field = "[" + Field + "]";
 						}
-						if (keyColumns.Contains(Field))
+						if (keyColumns.Contains(Field) || keyColumns.Contains(row.Table.Columns[i].ToString()))
 						{
 							Query += string.Format(" AND {0}={1}", Field, strValue);
 						}
@@ -1701,6 +1712,18 @@ namespace DBConnectionCore
 			if (dataTable == null || dataTable.Rows.Count == 0)
 			{
 				return 0;
+			}
+
+			if (dataTable.Rows.Count > 1)
+			{
+				int rowsNum = 0;
+				foreach (DataRow row in dataTable.Rows)
+				{
+					DataTable singleRowTable = dataTable.Clone();
+					singleRowTable.ImportRow(row);
+					rowsNum += UpdateRowsToBase(singleRowTable, mainTable, updateColumns, uniqueKeyColumns);
+				}
+				return rowsNum;
 			}
 
 			#region try
