@@ -258,17 +258,18 @@ namespace DBUpdateCore
                             monitorSql.Add(sql);
                         }
                         string parentPrefix = "";
+                        string viewSql = databaseView.ViewSql;
                         if (databaseView.SourceModule != databaseView.DestinationModule)
                         {
                             // For example, with prefix "App" and source "Sales", " FROM Orders"
                             // becomes " FROM [AppSales].dbo.Orders". Only an upper-case FROM with
                             // a space on each side is rewritten.
                             parentPrefix = "[" + DatabaseConnection.DatabasePrefix + databaseView.SourceModule + "].dbo.";
-                            // This rewrites ViewSql on the passed object itself. Running the same
-                            // DatabaseView again adds the prefix a second time.
-                            databaseView.ViewSql = databaseView.ViewSql.Replace(" FROM ", " FROM " + parentPrefix);
+                            // This rewrites a local copy of ViewSql. The passed object keeps its
+                            // original text.
+                            viewSql = viewSql.Replace(" FROM ", " FROM " + parentPrefix);
                         }
-                        sql = "CREATE VIEW dbo." + databaseView.ViewName + " AS (" + databaseView.ViewSql + ")";
+                        sql = "CREATE VIEW dbo." + databaseView.ViewName + " AS (" + viewSql + ")";
                         monitorSql.Add(sql);
                     }
                 }
