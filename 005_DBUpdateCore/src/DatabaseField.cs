@@ -51,7 +51,7 @@ namespace DBUpdateCore
                 if (fieldAlterSQL.Contains("(")
                     && fieldAlterSQL.Contains(")")
                     && fieldAlterSQL.IndexOf("(") < fieldAlterSQL.IndexOf(")") - 1)
-                    FieldSize = int.Parse(fieldAlterSQL.Substring(fieldAlterSQL.IndexOf("(") + 1, fieldAlterSQL.IndexOf(")") - fieldAlterSQL.IndexOf("(") - 1));
+                    FieldSize = int.Parse(fieldAlterSQL.Substring(fieldAlterSQL.IndexOf("(") + 1, fieldAlterSQL.IndexOf(")") - fieldAlterSQL.IndexOf("(") - 1).Split(',')[0]);
                 else
                     FieldSize = 0;
                 if (fieldAlterSQL.Contains("("))
