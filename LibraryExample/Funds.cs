@@ -11,6 +11,7 @@ namespace LibraryExample
         {
             var funds = new FundsRepository();
             Show("GetFundList", funds.GetFundList("").Select(f => new { f.ShortCode, f.FundName, f.CurrencyCode, f.Rate }));
+            Show("GetFundList Equity", funds.GetFundList("Equity").Select(f => f.ShortCode));
             Show("GetFund " + fund, funds.GetFund(fund) is Fund f ? new { f.ShortCode, f.CurrencyCode, f.Rate, f.Dealer, f.InvestmentAccount } : null);
             Show("UpdateStaticFieldsAndGetFund " + fund, funds.UpdateStaticFieldsAndGetFund(fund, date)?.Rate);
             Show("AccountBalance FUND-NOK", funds.AccountBalance("FUND-NOK", date));

@@ -36,6 +36,15 @@ public class BondJobTests
         Assert.Contains("GetCurrentInterest:\n  6.0", output);      // the stored opening row's rate
     }
 
+    [Fact]
+    public void CF1_SavePaymentPlan_ReplacesTheStoredPlan()
+    {
+        using var run = new LibraryHarness("USE [Invest Total]\nGO\nINSERT INTO PaymentPlan (Symbol, PaymentDate, Instalment, InterestPay) VALUES ('NOR27', '20250115', 500, 1);");
+        run.Run("CF1", "NOR27", "2024-12-31");
+
+        Assert.Empty(run.Rows("Total", "SELECT * FROM PaymentPlan WHERE Symbol = 'NOR27' AND PaymentDate = '2025-01-15 00:00:00'"));
+    }
+
     /// <summary>A 6 % bullet bond counting 30/360, open 2024-06-01, paying yearly from 2025-06-01 to 2029-06-01.</summary>
     private const string My29 = "USE [Invest Total]\nGO\nINSERT INTO Instruments (Symbol, SymbolName, CurrencyCode, Module, CalculationFactor, OpenDate, ExpiryDate, FirstInterest," +
         " NominalAmount, TypeAccount, TermOfBalance, TermOfInterest, OriginalInterest, InterestCalculate, BuyInterestCalculate, ClosePrice, DaysInterestPay)" +
@@ -54,6 +63,16 @@ public class BondJobTests
         Assert.Contains("GetDurationAndConvexity:\n  1.92295", output);
         Assert.Contains("FindNumberOfDays 360:\n  30\nFindNumberOfDays 365:\n  29", output);
         Assert.Contains("GetYield of an unknown bond:\n  0", output);
+    }
+
+    [Fact]
+    public void CF2_StoredRateChanges_ApplyFromTheNextPeriodAndAnUnknownRateKeepsTheRateInForce()
+    {
+        using var run = new LibraryHarness(My29 + "\nINSERT INTO BondsEvent (Symbol, EventDate, Instalment, InterestRate, InterestPay, NewInterest) VALUES" +
+            " ('MY29', '20250601', 0, 8, 1, 1), ('MY29', '20260601', 0, -1, 1, 1), ('MY29', '20270601', 1000, 0, 1, 0);");
+        string output = run.Run("CF2", "MY29", "2024-06-01", "100");
+
+        Assert.Contains("PV at 0 %:\n  1220.0", output);     // 60 at 6 %, 80 and 80 at the new 8 % (the -1 row keeps it), and 1000
     }
 
     [Fact]

@@ -15,6 +15,7 @@ public class FundJobTests
         string output = run.Run("F1", "FUND1", "2024-12-31");
 
         Assert.Contains("GetFundList:\n  ShortCode=FUND1, FundName=Example Equity Fund, CurrencyCode=NOK", output);
+        Assert.Contains("GetFundList Equity:\n  FUND1", output);   // found by its name in Address
         Assert.Contains("AccountBalance FUND-NOK:\n  50075", output);
         Assert.Contains("  (2 items)", output);
         Assert.Contains("Transnumber=800001, FundCode=FUND1, Paid=False, Amount=-250.000000", output);
