@@ -411,7 +411,6 @@ CREATE TABLE [dbo].[PeriodicPerformance] (
 )
 GO
 CREATE TABLE [dbo].[Markets] (
-    [ShortCode] nvarchar(255) NULL,
     [AutoID] int IDENTITY(1,1) PRIMARY KEY,
     [MIC] nvarchar(255) NULL,
     [OperatingMIC] nvarchar(255) NULL,
