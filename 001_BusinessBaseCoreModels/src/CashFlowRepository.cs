@@ -101,7 +101,7 @@ namespace BusinessBaseCore.Models
 
             // A zero nominal falls back to 1000 units, the same default the schedule generator
             // uses.
-            if (nominalAmount == decimal.Zero && nominalAmount == decimal.Zero) nominalAmount = 1000;
+            if (nominalAmount == decimal.Zero) nominalAmount = 1000;
 
             // Takes the rate in force at the last interest payment on or before fromDate. Without
             // such a payment, the rate comes from the bond's original interest and the period
