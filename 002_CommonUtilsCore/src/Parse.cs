@@ -468,14 +468,7 @@ namespace CommonUtilsCore
 
         private static string ParseToDatabaseLongOrNull(string val)
         {
-            long result = 0;
-            long.TryParse(val.Replace(" ", ""), out result);
-            if (val == "")
-            {
-                return "null";
-            }
-
-            return result.ToString();
+            return val == "" ? "null" : ParseLong(val).ToString();
         }
 
         public static string ParseToDatabaseBool(string val)
