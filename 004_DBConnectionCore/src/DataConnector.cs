@@ -1181,21 +1181,10 @@ namespace DBConnectionCore
 				Connection.Open();
 			}
 
-			if (!SQLServer)
+			DataTable schemaTable = SQLServer ? Connection.GetSchema("Tables", new string[] { null, null, null, "BASE TABLE" }) : Connection.GetSchema("Tables");
+			foreach (DataRow row in schemaTable.Rows)
 			{
-				DataTable schemaTable = Connection.GetSchema("Tables");
-				foreach (DataRow row in schemaTable.Rows)
-				{
-					retList.Add(row["TABLE_NAME"].ToString());
-				}
-			}
-			else
-			{
-				DataTable schemaTable = Connection.GetSchema("Tables", new string[] { null, null, null, "BASE TABLE" });
-				foreach (DataRow row in schemaTable.Rows)
-				{
-					retList.Add(row["TABLE_NAME"].ToString());
-				}
+				retList.Add(row["TABLE_NAME"].ToString());
 			}
 			return retList;
         }
