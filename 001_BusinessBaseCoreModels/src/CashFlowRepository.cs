@@ -505,12 +505,12 @@ namespace BusinessBaseCore.Models
         //**************************************
         private int GetDaysInYear(DateTime calcDate, string interestCalculate)
         {
-            // Only the first three characters are read as the base. 360 is returned as it is. Any
-            // other base gives 366 when February of calcDate's year has 29 days, else 365. An
-            // empty setting gives 365.
+            // Only the last three characters, the year part of "F30/360", are read as the base.
+            // 360 is returned as it is. Any other base gives 366 when February of calcDate's year
+            // has 29 days, else 365. An empty setting gives 365.
             if ((interestCalculate ?? "") == "") return 365;
             int days = 28;
-            int baseDays = int.Parse(CommonUtilsCore.Parse.Left(interestCalculate, 3));
+            int baseDays = int.Parse(CommonUtilsCore.Parse.Right(interestCalculate, 3));
             DateTime fromDate = new DateTime(calcDate.Year, 3, 1);
             fromDate = fromDate.Subtract(new TimeSpan(1, 0, 0, 0));
             fromDate = fromDate.Date;

@@ -376,7 +376,7 @@ namespace BusinessBaseCore.Models
         private int GetDaysInYear(DateTime calcDate, string interestCalculate)
         {
             int daysInMonth = 28;
-            int predefindDaysInYear = int.Parse(interestCalculate.Left(3));
+            int predefindDaysInYear = int.Parse(interestCalculate.Right(3));
             //https://stackoverflow.com/questions/1179382/how-to-get-the-number-of-days-in-a-specific-month-of-a-specific-year
             //Calculate how many days in the month of february this year
             var febuary = new DateTime(calcDate.Year, 3, 1);

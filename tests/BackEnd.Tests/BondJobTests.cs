@@ -78,11 +78,13 @@ public class BondJobTests
     [Fact]
     public void CF2_AccruedInterestOfA30360Bond_CountsThirtyDayMonths()
     {
-        using var run = new LibraryHarness(My29);
+        using var run = new LibraryHarness(My29 + "\n" + My29.Replace("MY29", "MF29").Replace("'360/360', '360/360'", "'F30/360', 'F30/360'") +
+            "\nINSERT INTO BondsEvent (Symbol, EventDate, Instalment, InterestRate, InterestPay, NewInterest) VALUES ('MF29', '20250601', 0, 6, 1, 0), ('MF29', '20260601', 1000, 6, 1, 0);");
         string output = run.Run("CF2", "MY29", "2025-03-31", "100");
 
         Assert.Contains("GetAccruedInterestPerShare:\n  0.049833", output);                  // 6 % x 299/360
         Assert.Contains("GetAccruedInterestPerShare for a trade:\n  0.049833", output);
+        Assert.Contains("GetAccruedInterestPerShare:\n  0.0505", run.Run("CF2", "MF29", "2025-03-31", "100"));   // F30/360: 6 % x 303/360
     }
 
     [Fact]

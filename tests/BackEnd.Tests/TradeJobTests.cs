@@ -141,6 +141,14 @@ public class TradeJobTests
         Assert.Contains("AccruedInterest without investor or account:\n  (0 items)", output);
     }
 
+    [Fact]
+    public void C3_AccruedInterestOfAnF30Account_ReadsTheYearPartOfItsDayCount()
+    {
+        using var run = new LibraryHarness("USE [Invest Total]\nGO\nUPDATE Instruments SET InterestCalculate = 'F30/360' WHERE Symbol = 'USD-1';");
+
+        Assert.Contains("InterestAccruedEndInstrument=7.261", run.Run("C3", "INV1", "2024-10-01", "2024-12-31"));
+    }
+
     /// <summary>A buy of 100 VOLV at 250 SEK (98 NOK per 100 SEK), stored as SaveTransaction stores a buy: RateBuy 0.</summary>
     internal const string SekBuy = "USE [Invest Total]\nGO\n" +
         "INSERT INTO Instruments (Symbol, SymbolName, CurrencyCode, Module, CalculationFactor) VALUES ('VOLV', 'Volvo', 'SEK', 'Stocks', 1);" +
