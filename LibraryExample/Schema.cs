@@ -23,6 +23,7 @@ namespace LibraryExample
                     new("Description", DBFieldType.Text, 50, changed),
                     new("Country", DBFieldType.Text, 2, changed),
                     new("Added", DBFieldType.DateTime, 0, changed),
+                    new("Weight", DBFieldType.Decimal, 0, changed, "", true),
                 }, new List<DatabaseIndex>
                 {
                     new("ShortCode", DBIndexAttribute.Primary | DBIndexAttribute.Unique, changed),
@@ -58,11 +59,11 @@ namespace LibraryExample
             Show("RunUpdate", Update());
             string after = Catalog(total);
             Show("catalog objects added", after.Split('\n').Except(before.Split('\n')));
-            total.Connection.Execute("INSERT INTO RatingAgencies (ShortCode, Country) VALUES (@ShortCode, @Country)", new { ShortCode = "SP", Country = "US" });
-            total.Connection.Execute("INSERT INTO RatingAgencies (ShortCode, Description, Country) VALUES (@ShortCode, @Description, @Country)",
-                new { ShortCode = "MDY", Description = "Moody's", Country = "US" });
+            total.Connection.Execute("INSERT INTO RatingAgencies (ShortCode, Country, Weight) VALUES (@ShortCode, @Country, @Weight)", new { ShortCode = "SP", Country = "US", Weight = 0.5m });
+            total.Connection.Execute("INSERT INTO RatingAgencies (ShortCode, Description, Country, Weight) VALUES (@ShortCode, @Description, @Country, @Weight)",
+                new { ShortCode = "MDY", Description = "Moody's", Country = "US", Weight = 0.25m });
             total.Connection.Execute("UPDATE Instruments SET RatingSource = @Agency WHERE Symbol = @Symbol", new { Agency = "MDY", Symbol = symbol });
-            Show("RatingAgencies (the trigger fills a missing Description)", total.OpenDataTable("SELECT ShortCode, Description, Country FROM RatingAgencies ORDER BY ShortCode"));
+            Show("RatingAgencies (the trigger fills a missing Description)", total.OpenDataTable("SELECT ShortCode, Description, Country, Weight FROM RatingAgencies ORDER BY ShortCode"));
             Show("RatedInstruments (the view)", total.OpenDataTable("SELECT * FROM RatedInstruments"));
             Show("fn_RatingAgencyName of MDY and of XX", total.OpenDataTable("SELECT dbo.fn_RatingAgencyName('MDY') AS MDY, dbo.fn_RatingAgencyName('XX') AS XX"));
 

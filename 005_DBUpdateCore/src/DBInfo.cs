@@ -40,6 +40,8 @@ namespace DBUpdateCore
             public SqlDbType DataType { get; set; }
             public string Nullable { get; set; }
             public int Size { get; set; }
+            public int Precision { get; set; }
+            public int Scale { get; set; }
             public int Flags { get; set; }
             public string Collation { get; set; }
             public bool IsAutoNumber { get; set; }
@@ -265,6 +267,11 @@ namespace DBUpdateCore
                             (field.DataType == SqlDbType.NVarChar) || (field.DataType == SqlDbType.Text))
                         {
                             field.Size = Convert.ToInt32(column["CHARACTER_MAXIMUM_LENGTH"]);
+                        }
+                        if (field.DataType == SqlDbType.Decimal)
+                        {
+                            field.Precision = Convert.ToInt32(column["NUMERIC_PRECISION"]);
+                            field.Scale = Convert.ToInt32(column["NUMERIC_SCALE"]);
                         }
                         // Every column that maps to BigInt is flagged, whether it is a real bigint
                         // or an AutoID int.

@@ -325,7 +325,7 @@ namespace DBUpdateCore
 
                         // Text columns are also rebuilt when their collation differs from the
                         // connection's, even if type and size match.
-                        if (databaseFieldTypeName != appColString || (databaseCollation != databaseConnection.Collation  && (currField.FieldType==DBFieldType.Text)))
+                        if (databaseFieldTypeName + (currField.NotNullable && databaseField.Nullable == "NO" ? " NOT NULL" : "") != appColString || (databaseCollation != databaseConnection.Collation  && (currField.FieldType==DBFieldType.Text)))
                         {
                             // Check if field is in an index and must be dropped first
                             foreach (DBInfo.IndexInfo currIndex in databaseTable.Indexes)
@@ -728,7 +728,7 @@ namespace DBUpdateCore
                 typeOfIndex = "FLOAT";
             else if (currField.FieldType == DBFieldType.Decimal)
                 typeOfIndex = "DECIMAL";
-            else if (currField.FieldType == DBFieldType.Decimal)
+            if (currField.FieldType == DBFieldType.Decimal)
                 stringSize = "(20,8)";
 
             if (currField.FieldType == DBFieldType.Memo || currField.FieldType == DBFieldType.Text)
@@ -765,6 +765,8 @@ namespace DBUpdateCore
                 if (databaseField.Size == -1)
                     sqlSize = "(MAX)";
             }
+            if (databaseField.DataType == SqlDbType.Decimal)
+                sqlSize = "(" + databaseField.Precision + "," + databaseField.Scale + ")";
             return sqlType + sqlSize;
         }
     }

@@ -12,12 +12,12 @@ public class SchemaJobTests
         string output = run.Run("D1", "EQNR");
 
         Assert.Contains("RunUpdate:\n  \n", output);
-        Assert.Contains("RatingAgencies: AutoID BigInt NOT NULL, ShortCode NVarChar(10) NOT NULL, Description NVarChar(50), Country NVarChar(2), Added DateTime; " +
+        Assert.Contains("RatingAgencies: AutoID BigInt NOT NULL, ShortCode NVarChar(10) NOT NULL, Description NVarChar(50), Country NVarChar(2), Added DateTime, Weight Decimal NOT NULL; " +
                         "index Country (Country); index PK_RatingAgencies (ShortCode) primary unique\n", output);
         Assert.Matches(@"\n  Instruments: Symbol .*, RatingSource NVarChar\(10\)", output);
         Assert.Contains("  FN fn_RatingAgencyName\n", output);
         Assert.Contains("  TR trg_RatingAgencies_Description\n", output);
-        Assert.Contains("ShortCode=SP, Description=SP, Country=US", output);
+        Assert.Contains("ShortCode=MDY, Description=Moody's, Country=US, Weight=0.25000000\n  ShortCode=SP, Description=SP, Country=US, Weight=0.50000000", output);
         Assert.Contains("Symbol=EQNR, SymbolName=Equinor, ShortCode=MDY, Description=Moody's", output);
         Assert.Contains("MDY=Moody's, XX=XX", output);
         Assert.Contains("RunUpdate again:\n  \ncatalog objects changed by the second run:\n  (0 items)", output);
