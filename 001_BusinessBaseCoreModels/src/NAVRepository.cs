@@ -320,10 +320,10 @@ namespace BusinessBaseCore.Models
                     if (SettingsRepository.FundSetup.SetTransactionRateAfterNAV && i > 0)
                     {
                         SetStatus("UpdateTransactionsToday", startValue + onePercentMore * currProgress++);
-                        // On pass i this uses ValuePerUnit and IncludedNAVInterest from pass i-1,
-                        // so CalculateUnitsAndRate and CalculateFundInterest must stay at the end
-                        // of the loop body.
-                        UpdateTransactionsToday(fundCode, navDate, NAV.ValuePerUnit, NAV.IncludedNAVInterest);
+                        // On pass i this uses ValuePerUnit and InterestDividendPerUnit from pass
+                        // i-1, so CalculateUnitsAndRate and CalculateFundInterest must stay at the
+                        // end of the loop body.
+                        UpdateTransactionsToday(fundCode, navDate, NAV.ValuePerUnit, NAV.InterestDividendPerUnit);
                     }
                     SetStatus("CalculateCash", startValue + onePercentMore * currProgress++);
                     CalculateCash(fundCode, navDate);
@@ -1242,7 +1242,7 @@ namespace BusinessBaseCore.Models
 
                     //Update shareholder transactions
                     item.Rate = newNAVRate;
-                    if (item.FixedUnits)
+                    if (!item.FixedUnits)
                     {
                         if (item.Value.GetValueOrDefault() != 0)
                             item.UnitNumber = decimal.Round(item.Value.GetValueOrDefault() / (item.Rate ?? 0.000001m), (int)(FundInfo.DecimalPart ?? 6));
@@ -1276,10 +1276,9 @@ namespace BusinessBaseCore.Models
                         else
                         {
                             // With a fixed cash total, the cost absorbs the difference, and the
-                            // charges are rescaled by the new cost against the old cost. Both
-                            // branches use the same formula.
+                            // charges are rescaled by the new cost against the old cost.
                             if (item.TransType == TransTypes.SELL)
-                                item.Cost = decimal.Round((item.TotalAmount ?? 0) - (item.BankCost ?? 0) - (item.Value ?? 0), 2);
+                                item.Cost = decimal.Round((item.Value ?? 0) - (item.TotalAmount ?? 0) - (item.BankCost ?? 0), 2);
                             else
                                 item.Cost = decimal.Round((item.TotalAmount ?? 0) - (item.BankCost ?? 0) - (item.Value ?? 0), 2);
 
@@ -1295,9 +1294,9 @@ namespace BusinessBaseCore.Models
                     item.Correction = decimal.Round(((item.TotalAmount ?? 0) -
                         ((item.Cost ?? 0)*signCost) -
                         (item.BankCost ?? 0) - (item.Value ?? 0)), 2);
-                    // This stores the fund's total included interest from the previous pass, not a
-                    // per-unit figure.
-                    item.IncInterest = newNAVInterest;
+                    // The interest included in the rate, per unit from the previous pass, for the
+                    // transaction's units.
+                    item.IncInterest = decimal.Round(newNAVInterest * (item.UnitNumber ?? 0), 2);
 
                     //Update to database
                     var primaryKeyList = new List<string>();

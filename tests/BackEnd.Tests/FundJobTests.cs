@@ -74,6 +74,26 @@ public class FundJobTests
     }
 
     [Fact]
+    public void N1_SameDayDealsRepricedAtTheNewRate_WhenTheRateIsSetAfterTheNav()
+    {
+        using var run = new LibraryHarness("USE [Invest Fund]\nGO\nINSERT INTO Transactions (Transnumber, FundCode, TransType, Investor, Dealer, DealDate, SettlementDate, UnitNumber, Rate, Value," +
+            " Cost, BankCost, TotalAmount, CurrencyRate, CurrencyTrade, Rest, Portfolio, FixedUnits, FixedCost, FixedAmount) VALUES" +
+            " (700010, 'FUND1', 'BUY', 'INV2', 'DLR', '20241231', '20250103', 100, 100, 10000, 50, 0, 10050, 1, 'NOK', 100, 'A', 1, 0, 0)," +
+            " (700011, 'FUND1', 'SELL', 'INV1', 'DLR', '20241231', '20250103', 50, 100, 5000, 20, 0, 4980, 1, 'NOK', 50, 'A', 1, 0, 1)," +
+            " (700012, 'FUND1', 'BUY', 'INV1', 'DLR', '20241231', '20250103', 20, 100, 2000, 10, 0, 2010, 1, 'NOK', 20, 'A', 0, 0, 0);");
+        run.Run("N1", "FUND1", "2024-12-31");                                        // loads the fund setup, which is kept once read
+        BusinessBaseCore.Models.SettingsRepository.FundSetup.SetTransactionRateAfterNAV = true;
+        try { run.Run("N1", "FUND1", "2024-12-31"); }
+        finally { BusinessBaseCore.Models.SettingsRepository.FundSetup.SetTransactionRateAfterNAV = false; }
+
+        var deals = run.Rows("Fund", "SELECT UnitNumber, Value, Cost, IncInterest FROM Transactions WHERE Transnumber >= 700010 ORDER BY Transnumber")
+            .Select(r => string.Join(" ", r.Values.Select(v => Convert.ToDouble(v).ToString(System.Globalization.CultureInfo.InvariantCulture)))).ToList();
+        Assert.Equal("100 10604.61 53.02 -19", deals[0]);       // units fixed: the value follows the rate 106.0461; interest -0.19 a unit
+        Assert.Equal("50 5302.3 322.3 -9.5", deals[1]);         // a sell with a fixed cash amount: the cost is the value less the cash
+        Assert.Equal("18.859722 2000 10 -3.58", deals[2]);      // the value fixed: the units follow the rate
+    }
+
+    [Fact]
     public void N2_SaveNavAndReadThePreviousOne()
     {
         using var run = new LibraryHarness();
