@@ -653,7 +653,7 @@ namespace MarketDataProviderCore
                     {
                         if (DatabaseHandler.AllowedModules.Total)
                             retval = retval + DatabaseHandler.Databases.TotalBase.UpdateTable("Instruments", "LinkType=''", "LinkType='" + linkTypeText + "'");
-                        retval = retval + DatabaseHandler.Databases.TotalBase.UpdateTable("Currency2", "LinkType=''", "LinkType='" + linkTypeText + "'");
+                        retval = retval + DatabaseHandler.Databases.ServiceBase.UpdateTable("Currency2", "LinkType=''", "LinkType='" + linkTypeText + "'");
                     }
                 }
                 else
