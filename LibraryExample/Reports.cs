@@ -47,6 +47,7 @@ namespace LibraryExample
             Show("SetColumnValues ColCaption", report.ColCaption);
             reports.ReadColumnValues(report);
             report.ReportTitleProperties = "Caption='Positions of " + investor + "';Left=31,978;Top=1,133;";
+            report.ReportTableProperties = "Left=1,683;Top=40;Height=50;Width=97,257;";
             reports.UpdateHeaderFields();
             Show("UpdateHeaderFields", report.HeaderFields.Where(h => h.Value is not "").Select(h => h.Name + "=" + Text(h.Value)));
             reports.UpdateAddressFields();
@@ -65,7 +66,7 @@ namespace LibraryExample
             Show("GetReport " + report.ReportSet, again.GetReport(Modules.Total, "Positions", report.ReportSet, Languages.English) + " " + again.CurrentReport.LastError);
             var saved = again.CurrentReport;
             Show("saved set-up", $"{saved.Columns} columns {saved.ColName} captions {saved.ColCaption} investor {saved.InvestorCode}, favourite {saved.AddToFavorites}, " +
-                                 $"descending {saved.Decending[2]}, sort column {saved.SortColumn}, title {saved.HeaderFields.First(h => h.Name == "ReportTitle").Value}");
+                                 $"descending {saved.Decending[2]}, sort column {saved.SortColumn}, title {saved.HeaderFields.First(h => h.Name == "ReportTitle").Value}, table {saved.ReportTableProperties}");
         }
 
         private static ReportRepository RunReport(string name, string investor, DateTime from, DateTime to)

@@ -834,8 +834,8 @@ namespace BusinessBaseCore.Models
                 CurrentReport.Address6Properties = "Caption='<Address : Attention Person>';Left=1,683;Top=26,627;Height=2,408;Width=29,313;Alignment=0;FontName='Arial';FontBold=0;FontItalic=0;FontSize=8;FontUnderline=0;FontStrikethru=0;ForeColor=&H80000008&;Visible=-1;";
             if (CurrentReport.ReportTableProperties == null || CurrentReport.ReportTableProperties == "" || CurrentReport.ReportTableProperties.Contains("Left=") == false)
                 CurrentReport.ReportTableProperties = "Left=1,683;Top=31,159;Height=65;Width=97,257;Alignment=0;FontName='Arial';FontBold=-1;FontItalic=0;FontSize=8;FontUnderline=0;FontStrikethru=0;Visible=-1;BackColor=&H8000000F&;";
-            if (CurrentReport.GraphProperties == null || CurrentReport.GraphProperties == "" || CurrentReport.ReportTableProperties.Contains("Left=") == false)
-                CurrentReport.ReportTableProperties = "Left=1,683;Top=31,159;Height=65;Width=97,257;Alignment=0;FontName='Arial';FontBold=-1;FontItalic=0;FontSize=8;FontUnderline=0;FontStrikethru=0;Visible=-1;BackColor=&H8000000F&;";
+            if (CurrentReport.GraphProperties == null || CurrentReport.GraphProperties == "" || CurrentReport.GraphProperties.Contains("Left=") == false)
+                CurrentReport.GraphProperties = "Left=1,683;Top=31,159;Height=65;Width=97,257;Alignment=0;FontName='Arial';FontBold=-1;FontItalic=0;FontSize=8;FontUnderline=0;FontStrikethru=0;Visible=-1;BackColor=&H8000000F&;";
             if (CurrentReport.PageNoProperties == null || CurrentReport.PageNoProperties == "" || CurrentReport.PageNoProperties.Contains("Left=") == false)
                 CurrentReport.PageNoProperties = "Caption='=CStr(Globals!PageNumber)&\"/\"&CStr(Globals!TotalPages)';Left=1,683;Top=97;Height=2,408;Width=10;Alignment=1;FontName='Arial';FontBold=0;FontItalic=0;FontSize=8;FontUnderline=0;FontStrikethru=0;ForeColor=&H80000008&;Visible=-1;";
 

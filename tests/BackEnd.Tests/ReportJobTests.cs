@@ -34,7 +34,7 @@ public class ReportJobTests
         Assert.Contains("UpdateSimpleCriteria:\n   AND Investor='INV1'", output);
         Assert.Contains("SaveCurrentReport:\n  True\nSetFavoritesFlag:\n  True", output);
         Assert.Contains("saved set-up:\n  5 columns Investor;Symbol;Holding;Price;Value; captions Investor;Symbol;Units;Price;Value; investor INV1, favourite True, " +
-                        "descending True, sort column Value, title Positions of INV1", output);
+                        "descending True, sort column Value, title Positions of INV1, table Left=1,683;Top=40;Height=50;Width=97,257;\n", output);
     }
 
     [Fact]
