@@ -423,7 +423,7 @@ namespace BusinessBaseCore.Models
                 failedWhere = "GetNextIPCDate";
                 //Risk & test
                 DateTime? nextIPCPayDate = instr.ExpiryDate;
-                if ((instr.YieldDurationCalc ?? YieldDurationCalculations.ToMaturity) != YieldDurationCalculations.ToMaturity)
+                if ((instr.YieldDurationCalc ?? YieldDurationCalculations.ToMaturity) == YieldDurationCalculations.ToMaturity)
                     nextIPCPayDate = instr.ExpiryDate; 
                 else
                     nextIPCPayDate = cashFlowRep.GetNextIPCDate(symbol, startDate);

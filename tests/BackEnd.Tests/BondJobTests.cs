@@ -99,4 +99,12 @@ public class BondJobTests
         Assert.Contains("Yield=4.5, TotalPrice=103373.89", output);
         Assert.Contains("Price=101.0651", output);
     }
+
+    [Fact]
+    public void CF3_InterestRiskToMaturity_RunsToExpiryPastACallDate()
+    {
+        using var run = new LibraryHarness("USE [Invest Total]\nGO\nUPDATE BondsEvent SET CallPrice = 100 WHERE Symbol = 'NOR27' AND EventDate = '20260115';");
+
+        Assert.Contains("ModifiedDuration=1.88273", run.Run("CF3", "2024-12-31"));      // NOR27 is YTM: as without the call date
+    }
 }
