@@ -288,12 +288,8 @@ namespace BusinessBaseCore.Models
 			eusGLSROIBTStatus = 4201,
 			[Description("SROIBT")]
 			eusGLSROIBTVoucher = 4202,
-			/// <summary>
-			/// Shares the value 4202 with eusGLSROIBTVoucher, so both names read and write the same
-			/// stored row.
-			/// </summary>
 			[Description("SROIBT")]
-			eusGLSROIBTConvertAll = 4202,
+			eusGLSROIBTConvertAll = 4210,
 			[Description("SROIBT")]
 			eusGLSROIBTInvestor = 4203,
 			[Description("SROIBT")]
