@@ -62,15 +62,15 @@ namespace BusinessBaseCore.Models
             url = GLEIFUrl + "?";
             if (countryCode != "")
             {
-                url = url + "filter[entity.addresses.country]=" + countryCode;
+                url = url + "filter[entity.addresses.country]=" + Uri.EscapeDataString(countryCode);
             }
             if (LEICode != "")
             {
-                url = url + "&filter[lei]=" + LEICode;
+                url = url + "&filter[lei]=" + Uri.EscapeDataString(LEICode);
             }
             if (entityName != "")
             {
-                url = url + "&filter[entity.legalName]=" + entityName;
+                url = url + "&filter[entity.legalName]=" + Uri.EscapeDataString(entityName);
             }
             url = url.Replace("?&", "?");
 

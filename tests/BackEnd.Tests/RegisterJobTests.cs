@@ -32,6 +32,7 @@ public class RegisterJobTests
         Assert.Contains("GetAddressListFromGLEIFCSV NO 5967007LIEEXZX0EXA02:\n  AutoID=0, ShortCode=987654321", output);
         Assert.Contains("LEI=549300EXAMPLESE00003", output);
         Assert.Contains("  (2 items)\nGetAddressListFromGLEIFCSV NO 5967007LIEEXZX0EXA02:", output);
+        Assert.Contains("GetAddressListFromGLEIFCSV Berg & Sønn ApS:\n  AutoID=0, ShortCode=30001111", run.Run("X2", "DK", "", "Berg & Sønn ApS"));
     }
 
     [Fact]
