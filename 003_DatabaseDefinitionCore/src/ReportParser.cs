@@ -289,9 +289,9 @@ namespace DatabaseDefinitionCore {
 						BlnLoop = true;
 					}
 
-					if (strUttr.Contains("«ThisWeekFirstDate»")) {
+					if (strUttr.Contains("«ThisWeekLastDate»")) {
 						DateTime dteDate = repConst.ReportEndDate.Subtract(new TimeSpan(x - 5, 0, 0, 0));
-						strUttr = SQLParser.ReplaceEx(strUttr, "«ThisWeekFirstDate»", CommonUtilsCore.Parse.ParseToDatabaseDate(dteDate));
+						strUttr = SQLParser.ReplaceEx(strUttr, "«ThisWeekLastDate»", CommonUtilsCore.Parse.ParseToDatabaseDate(dteDate));
 						BlnLoop = true;
 					}
 

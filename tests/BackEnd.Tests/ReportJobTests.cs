@@ -77,6 +77,7 @@ public class ReportJobTests
         Assert.Equal("(CASE WHEN Currency2.[Code]='NOK' THEN 1 ELSE (SELECT TOP 1 Rate FROM History WHERE RateDate <= '20240515' AND Symbol=Currency2.[Code] ORDER BY RateDate DESC) END)",
             parsed("HistoricCurrencyRate(«ReportEndDate»)"));
         Assert.Equal("'20240331'", parsed("«LastQuarterLastDate»"));
+        Assert.Equal("'20240517'", parsed("«ThisWeekLastDate»"));       // the Friday of the week of Wednesday 15 May
         Assert.Equal("'20230930'", new SQLParser(null).ParseSQL(null, new ReportSettings { ReportEndDate = new DateTime(2023, 12, 1) }, "«LastQuarterLastDate»"));
     }
 }
