@@ -72,8 +72,8 @@ namespace BusinessBaseCore.Models
                     return "SMTPHost on the mail account " + mailSettings.AccountName + " can't be empty! Correct the Mail Account in Mail Settings.";
                 }
 
-                MailMessage message = new MailMessage();
-                SmtpClient smtpClient = new SmtpClient();
+                using MailMessage message = new MailMessage();
+                using SmtpClient smtpClient = new SmtpClient();
 
                 // FromName is used as the sender address; FromDisplayName is not used here.
                 message.From = new MailAddress(mailSettings.FromName);
@@ -129,7 +129,7 @@ namespace BusinessBaseCore.Models
             {
                 var strRegex = emailAddress;
 
-                Regex re = new Regex(@"\w+@[a-zA-Z_]+?\.[a-zA-Z]{2,3}");
+                Regex re = new Regex(@"^[\w.+-]+@[a-zA-Z0-9-]+(\.[a-zA-Z0-9-]+)*\.[a-zA-Z]{2,}$");
 
                 if (re.IsMatch(strRegex))
                 {

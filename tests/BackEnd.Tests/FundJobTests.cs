@@ -116,6 +116,8 @@ public class FundJobTests
         Assert.Contains("SYMBOL;DATE;NAV\n  FUND1;20241231;105.7500", output);
         Assert.Contains("MailNAV:\n  Calculated NAV mailed to Exchange!", output);
         Assert.Contains("To=fundhistupdate@example.com, Subject=FUND1-NAV", output);
+        Assert.True(BusinessBaseCore.Models.MailProvider.ValidateEmailAddress("fund.nav@oslo-bors2.example.no"));
+        Assert.False(BusinessBaseCore.Models.MailProvider.ValidateEmailAddress("nav@example.com, other"));
         Assert.Contains("20241231;NO0000000001;106.8075;105.2212;105.75;", output);
     }
 }
