@@ -33,6 +33,9 @@ namespace LibraryExample
             Show("GetModelPortfolio " + first, Weights(models.GetModelPortfolio(first)));
             Show("GetModelPortfolio 2", Weights(models.GetModelPortfolio(2)));
             Show("GetModelPortfolio without a name", models.GetModelPortfolio(""));
+            var headerOnly = Model("Header only", 1);
+            headerOnly.ModelPortfolioDetails = null;
+            Show("SaveModelPortfolio of a model without details", models.SaveModelPortfolio(headerOnly));
         }
 
         private static object OrderLine(Order o) => new

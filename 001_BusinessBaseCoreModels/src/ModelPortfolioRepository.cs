@@ -108,7 +108,7 @@ namespace BusinessBaseCore.Models
             if (retVal > 0)
             {
                 string symbolList = "";
-                foreach (ModelPortfolioDetails mPortfolioDetails in modelPortfolio.ModelPortfolioDetails)
+                foreach (ModelPortfolioDetails mPortfolioDetails in modelPortfolio.ModelPortfolioDetails ?? new List<ModelPortfolioDetails>())
                 {
                     mPortfolioDetails.ModelPortfolioId = modelPortfolio.ModelPortfolioHeader.ModelPortfolioId;
                     symbolList = symbolList + "'" + mPortfolioDetails.Symbol?.Replace("'", "''") + "',";

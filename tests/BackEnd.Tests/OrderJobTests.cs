@@ -14,7 +14,7 @@ public class OrderJobTests
         Assert.Contains("ModelPortfolioId=1, ModelPortfolioName=Balanced, RiskFactor=3, Details=AAPL 70% Apple USD; EQNR 40% Equinor NOK\n  ModelPortfolioId=2", output);
         Assert.Contains("GetModelPortfolioList of risk 4 at most:\n  ModelPortfolioId=1, ModelPortfolioName=Balanced, RiskFactor=3, Details=AAPL 70% Apple USD; EQNR 40% Equinor NOK\n  (1 items)", output);
         Assert.Contains("GetModelPortfolioNameList:\n  Balanced\n  Growth", output);
-        Assert.Contains("GetModelPortfolio without a name:\n  (null)", output);
+        Assert.Contains("GetModelPortfolio without a name:\n  (null)\nSaveModelPortfolio of a model without details:\n  True", output);
         Assert.Empty(run.Rows("Total", "SELECT * FROM ModelPortfolioDetails WHERE Symbol = 'NOK-1'"));
     }
 
