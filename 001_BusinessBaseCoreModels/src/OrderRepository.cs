@@ -141,6 +141,11 @@ namespace BusinessBaseCore.Models
 
         public List<OrderAllocation> AllocatePositions(List<OrderAllocation> posList, Order currOrder, Instruments selectedInstrument)
         {
+            decimal? OldQty = currOrder.Quantity;
+            decimal? OldExp = currOrder.Expenses;
+            bool OldFixedExp = currOrder.FixedExpenses;
+            decimal? OldAmtInstrument = currOrder.AmountInstrument;
+            decimal? OldAmtBase = currOrder.AmountBase;
             try
             {
                 string currInvestorGroup = "";
@@ -149,11 +154,6 @@ namespace BusinessBaseCore.Models
 
                 aggrMVInvestorGroup = 0;
                 aggrAssetInvestorGroup = 0;
-                decimal? OldQty = currOrder.Quantity;
-                decimal? OldExp = currOrder.Expenses;
-                bool OldFixedExp = currOrder.FixedExpenses;
-                decimal? OldAmtInstrument = currOrder.AmountInstrument;
-                decimal? OldAmtBase = currOrder.AmountBase;
                 int noOrders = 1;
 
                 if (posList != null && posList.Count > 0)
@@ -429,18 +429,20 @@ namespace BusinessBaseCore.Models
                     }
                 }
 
-                currOrder.Quantity = OldQty;
-                currOrder.FixedExpenses = OldFixedExp;
-                currOrder.Expenses = OldExp;
-                currOrder.AmountInstrument = OldAmtInstrument;
-                currOrder.AmountBase = OldAmtBase;
-
                 return posList;
             }
             catch (Exception E)
             {
                 StaticLog.Log(E, E.Message, location: "AllocatePositions");
                 return posList;
+            }
+            finally
+            {
+                currOrder.Quantity = OldQty;
+                currOrder.FixedExpenses = OldFixedExp;
+                currOrder.Expenses = OldExp;
+                currOrder.AmountInstrument = OldAmtInstrument;
+                currOrder.AmountBase = OldAmtBase;
             }
 
         }
