@@ -213,10 +213,10 @@ namespace MarketDataProviderCore
         {
             get
             {
-                // Divides as decimal, so 3 of 4 gives 0.75, a fraction and not a percent. When
-                // ProgressMax is 0 this throws DivideByZeroException. The getter always
-                // recomputes, so a value set through the setter is overwritten on the next read.
-                progressPercent = (decimal)ProgressValue / ProgressMax;
+                // Divides as decimal, so 3 of 4 gives 0.75, a fraction and not a percent. While
+                // ProgressMax is 0 it gives 0. The getter always recomputes, so a value set
+                // through the setter is overwritten on the next read.
+                progressPercent = ProgressMax == 0 ? 0 : (decimal)ProgressValue / ProgressMax;
                 return progressPercent;
             }
             set { progressPercent = value; }
