@@ -727,9 +727,10 @@ namespace DBUpdateCore
             else if (currField.FieldType == DBFieldType.Float)
                 typeOfIndex = "FLOAT";
             else if (currField.FieldType == DBFieldType.Decimal)
+            {
                 typeOfIndex = "DECIMAL";
-            if (currField.FieldType == DBFieldType.Decimal)
                 stringSize = "(20,8)";
+            }
 
             if (currField.FieldType == DBFieldType.Memo || currField.FieldType == DBFieldType.Text)
             {
