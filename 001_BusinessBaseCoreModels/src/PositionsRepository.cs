@@ -56,6 +56,10 @@ namespace BusinessBaseCore.Models
                 {
                     return null;
                 }
+                if (groupFields == "")
+                {
+                    groupFields = "Transactions.Symbol";
+                }
 
                 string sqlQuery = GetPositionSql(positionCriteria, advancedCriteria, groupFields, getAssetFields, getCostFields, getMarketValueFields, getMarketValueWithAccruedFields, getUnrealizedFields, getUnpaidFields, getInterestFields, getContributionFields);
 
@@ -124,7 +128,7 @@ namespace BusinessBaseCore.Models
             if (getMarketValueWithAccruedFields)
             {
                 sqlQuery += "Sum(tMarketValue+tMarketInterestAccrued) PortfolioValueInstrument," +
-                            "Sum(tMarketCurrencyRate/Currency2.Divide*tMarketValue+tMarketInterestAccrued) PortfolioValueBase,";
+                            "Sum(tMarketCurrencyRate/Currency2.Divide*(tMarketValue+tMarketInterestAccrued)) PortfolioValueBase,";
             }
 
             if (getUnrealizedFields)
@@ -143,7 +147,7 @@ namespace BusinessBaseCore.Models
             if (getContributionFields)
             {
                 sqlQuery += "Sum(CASE WHEN Transactions.TradeDate>=«ReportStartDate» AND Transactions.TradeDate<=«ReportEndDate» AND Transactions.TransnumberBuy<>-999 AND COALESCE(Transactions.IncludeInProfit,0)=0 THEN tTransAmount+tTransExpenses ELSE 0 END) ContributionInstrument," +
-                    "Sum(CASE WHEN Transactions.TradeDate>=«ReportStartDate» AND Transactions.TradeDate<=«ReportEndDate» AND Transactions.TransnumberBuy<>-999 AND COALESCE(Transactions.IncludeInProfit,0)=0 THEN tTransAmount+tTransExpenses*Transactions.CurrencyRate/Currency2.Divide ELSE 0 END) ContributionBase,";
+                    "Sum(CASE WHEN Transactions.TradeDate>=«ReportStartDate» AND Transactions.TradeDate<=«ReportEndDate» AND Transactions.TransnumberBuy<>-999 AND COALESCE(Transactions.IncludeInProfit,0)=0 THEN (tTransAmount+tTransExpenses)*Transactions.CurrencyRate/Currency2.Divide ELSE 0 END) ContributionBase,";
             }
 
             // Remove the last comma.

@@ -184,7 +184,8 @@ namespace BusinessBaseCore.Models
             }
 
             string sql = " SELECT Transactions.*,Currency2.Divide CurrencyDivide FROM Transactions INNER JOIN Currency2 ON Transactions.CurrencyTrade=Currency2.Code ";
-            sql = sql + " WHERE " + criteria;
+            if (criteria != "")
+                sql = sql + " WHERE " + criteria;
             sql = sql + " ORDER BY " + orderBy;
 
             try
@@ -753,7 +754,7 @@ namespace BusinessBaseCore.Models
                 {
                     AverageRate = AggrCostTrans / AggrNumber;
                     AverageCurrencyRate = (AggrCostTrans == 0 ? 0 : (AggrCostLocal + AggrExpensesLocal) / (AggrCostTrans + AggrExpensesTrans));
-                    AverageExpenses = Math.Abs((AggrExpensesTrans ?? 0 / AggrNumber) ?? 0);
+                    AverageExpenses = Math.Abs(((AggrExpensesTrans ?? 0) / AggrNumber) ?? 0);
                 }
 
                 Trans.AggrNumber = AggrNumber ?? 0;
@@ -1195,7 +1196,7 @@ namespace BusinessBaseCore.Models
                 }
             }
 
-            if (advancedCriteria != null)
+            if ((advancedCriteria ?? "") != "")
             {
                 SQLCriteria = SQLCriteria + " AND " + advancedCriteria;
             }

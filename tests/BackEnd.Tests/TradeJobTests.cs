@@ -37,6 +37,10 @@ public class TradeJobTests
         Assert.Contains("GetByIdAsync 2:\n  Transnumber=2, Symbol=AAPL, Investor=INV1", output);
         Assert.Contains("GetTransactionCriteria:\n  Transactions.Investor='INV1' AND Transactions.Number>0", output);
         Assert.Contains("GetTransaction 999999:\n  (null)", output);
+
+        var trades = new BusinessBaseCore.Models.TransactionsRepository();
+        Assert.Equal(14, trades.GetTransactionsList(null, null).Result.Count);            // no criteria: all 14, as GetAllAsync lists them
+        Assert.Equal("Transactions.Investor='INV1'", trades.GetTransactionCriteria(new() { Investor = "INV1" }, ""));
     }
 
     [Fact]
@@ -62,6 +66,11 @@ public class TradeJobTests
         Assert.Contains("RestOnDateTransaction buy:\n  40", output);
         Assert.Contains("GetCostTransactions open lots (matched by UpdateSoldOnTransactions):\n  Transnumber=42", output);
         Assert.Contains("Transaction with Transnumber 999999 not found!", output);
+
+        var repository = new BusinessBaseCore.Models.TransactionsRepository();
+        var sale = repository.GetTransaction(44);
+        repository.GetCostTransactions(sale, "Stocks", false, true).Wait();
+        Assert.Equal(0.99m, sale.AverageExpenses);                                                     // 99 over the 100 bought
     }
 
     [Fact]
@@ -165,6 +174,9 @@ public class TradeJobTests
         Assert.Contains("Symbol=EQNR, CurrencyCode=NOK, Asset=100, MarketRate=270.5, MarketCurrencyRate=1, MarketValueInstrument=27050", output);
         Assert.Contains("CurrencyCode=USD, Asset=2806", output);
         Assert.Contains("Symbol=VOLV, CurrencyCode=SEK, Asset=100, MarketRate=250, MarketCurrencyRate=103.2, MarketValueInstrument=25000, MarketValueBase=25800, CostValueInstrument=25000, CostValueBase=24500", output);
+
+        var byDefault = new BusinessBaseCore.Models.PositionsRepository().GetPositionsListAsync(new() { Investor = "INV1", ReportEndDate = new DateTime(2024, 12, 31) }, "", "").Result;
+        Assert.Contains(byDefault, p => p.Symbol == "VOLV" && p.Asset == 100);           // an empty grouping groups by symbol
     }
 
     [Fact]
