@@ -79,7 +79,7 @@ namespace BusinessBaseCore.Models
                     feeStartDate = new DateTime(1990, 1, 1);
                 posCrit.Investor = investor.ShortCode;
                 List<Position> posList = await positionRep.GetPositionsListAsync(posCrit, "", "Transactions.Investor", false, true, true, false, false, false, false, true);
-                if (posList != null)
+                if (posList != null && posList.Count > 0)
                 {
                     Position currPos = posList.FirstOrDefault();
                     FeeItem feeItem = new FeeItem();

@@ -1173,10 +1173,9 @@ namespace BusinessBaseCore.Models
                 NAV.ValuePerUnit = 0;
             // Subscription adds the entry charge percent and redemption subtracts the exit
             // percent. Example: 100.0000 * (1 + 2/100) = 102.0000. A null BrokerageNew or
-            // BrokerageOut makes the product null, so the rate becomes 0 rather than the plain
-            // unit value.
-            NAV.SubscriptionRate = decimal.Round(NAV.ValuePerUnit * (multi + FundInfo.BrokerageNew / divider) ?? 0, (int)(FundInfo.DecimalRate ?? 4));
-            NAV.RedemptionRate = decimal.Round(NAV.ValuePerUnit * (multi - FundInfo.BrokerageOut / divider) ?? 0, (int)(FundInfo.DecimalRate ?? 4));
+            // BrokerageOut counts as 0, so the rate is the plain unit value.
+            NAV.SubscriptionRate = decimal.Round(NAV.ValuePerUnit * (multi + FundInfo.BrokerageNew.GetValueOrDefault() / divider), (int)(FundInfo.DecimalRate ?? 4));
+            NAV.RedemptionRate = decimal.Round(NAV.ValuePerUnit * (multi - FundInfo.BrokerageOut.GetValueOrDefault() / divider), (int)(FundInfo.DecimalRate ?? 4));
         }
 
         private int GetDaysInYear(DateTime calcDate)

@@ -56,8 +56,19 @@ public class FundJobTests
 
         Assert.Contains("Investor=INV1, FeeDate=2024-12-31, MarketValue=252504.82, PreviousMarketValue=0, Contribution=0, Profit=0, FeeAmount=2625.048", output);   // 1 % + 100
         Assert.Contains("Investor=INV2, FeeDate=2024-12-31, MarketValue=166950, PreviousMarketValue=0, Contribution=155750, Profit=11200, FeeAmount=2240", output);  // 20 % of the profit
+        Assert.Contains("Investor=INV1, FeeDate=2024-12-31, MarketValue=252504.82, PreviousMarketValue=0, Contribution=241440, Profit=11064.82", output);  // USD trades at their rates
         Assert.Contains("Profit=0, FeeAmount=100.000000", output);
         Assert.Equal(-2625.0482, Convert.ToDouble(run.Rows("Total", "SELECT Number FROM ProTransactions WHERE Symbol = 'NOK-1' AND TransType = 'Management'").Single()["Number"]), 4);
+    }
+
+    [Fact]
+    public void F4_FeePreview_SkipsAnInvestorWithoutPositions()
+    {
+        using var run = new LibraryHarness("USE [Invest Total]\nGO\nDELETE FROM ProTransactions WHERE Investor = 'INV2';");
+        string output = run.Run("F4", "2024-12-31");
+
+        Assert.Contains("GetFeePreview Management:\n  Investor=INV1, FeeDate=2024-12-31, MarketValue=252504.82, PreviousMarketValue=0, Contribution=0, Profit=0, FeeAmount=2625.048", output);
+        Assert.Contains("  (1 items)\nGetFeePreview Performance:", output);
     }
 
     [Fact]
@@ -71,6 +82,9 @@ public class FundJobTests
         Assert.Contains("TotalFundValue=137475.00, NumberOfUnits=1300, ValuePerUnit=105.75, SubscriptionRate=106.8075, RedemptionRate=105.2212", output);
         Assert.Contains("GetLastNAVDate:\n  2024-12-01", output);
         Assert.Contains("CalculateNAVAsync of no fund:\n  0", output);
+
+        using var noCharges = new LibraryHarness("USE [Invest Fund]\nGO\nUPDATE Funds SET BrokerageNew = NULL, BrokerageOut = NULL;");
+        Assert.Contains("ValuePerUnit=105.75, SubscriptionRate=105.75, RedemptionRate=105.75", noCharges.Run("N1", "FUND1", "2024-12-31"));
     }
 
     [Fact]
