@@ -82,6 +82,8 @@ namespace LibraryExample
             order.Quantity = 1;
             Show("SaveOrders again (replaces the order)", orders.SaveOrders(order, new List<Order>(), allocated));
             Show("GetOrderList", orders.GetOrderList("OrderNumber=" + order.OrderNumber).Select(OrderLine));
+            (order.AllocationMethod, order.Quantity) = (AllocationMethods.EqualShares, 90);
+            Show("AllocatePositions of the order in equal shares", orders.AllocatePositions(positions, order, instrument).Select(p => new { p.Investor, p.OrderAsset }));
         }
     }
 }

@@ -154,7 +154,7 @@ namespace BusinessBaseCore.Models
 
                 aggrMVInvestorGroup = 0;
                 aggrAssetInvestorGroup = 0;
-                int noOrders = 1;
+                int noOrders = currOrder.OneOrderPer == OneOrderPer.InvestorGroup ? 1 : 0;
 
                 if (posList != null && posList.Count > 0)
                 {
@@ -168,7 +168,8 @@ namespace BusinessBaseCore.Models
                     }
                     if (p.InvestorGroup != currInvestorGroup)
                     {
-                        noOrders = noOrders + 1;
+                        if (currOrder.OneOrderPer == OneOrderPer.InvestorGroup)
+                            noOrders = noOrders + 1;
                         posList.ForEach(x => { if (x.InvestorGroup == currInvestorGroup) { x.MarketValueInvestorGroup = aggrMVInvestorGroup; } });
                         posList.ForEach(x => { if (x.InvestorGroup == currInvestorGroup) { x.AssetInvestorGroup = aggrAssetInvestorGroup; } });
                         aggrAssetInvestorGroup = p.CurrentAsset;
@@ -261,11 +262,11 @@ namespace BusinessBaseCore.Models
                         {
                             if (currOrder.TargetPercent.GetValueOrDefault() == 0)
                             {
-                                if (currOrder.OneOrderPer != OneOrderPer.InvestorGroup)
+                                if (currOrder.OneOrderPer != OneOrderPer.Investor)
                                 {
                                     percentFactor = s.MarketValueInvestorGroup / totalAmountAvailable;
                                 }
-                                else if (currOrder.OneOrderPer != OneOrderPer.Investor)
+                                else if (currOrder.OneOrderPer != OneOrderPer.InvestorGroup)
                                 {
                                     percentFactor = s.MarketValueInvestor / totalAmountAvailable;
                                 }
@@ -315,8 +316,8 @@ namespace BusinessBaseCore.Models
                         }
                         s.OrderAsset = quantity;
                         s.Expenses = currOrder.Expenses.GetValueOrDefault();
-                        s.AmountInstrument = (((currOrder.Quantity * sideFactor) * currOrder.OrderPrice / currOrder.PriceDivide) + currOrder.Expenses).GetValueOrDefault() * sideFactor;
-                        s.AmountBase = ((((currOrder.Quantity * sideFactor) * currOrder.OrderPrice / currOrder.PriceDivide) + currOrder.Expenses) * sideFactor * currOrder.CurrencyRate / CurrencyRepository.CurrencyDivide(currOrder.CurrencyCode)).GetValueOrDefault();
+                        s.AmountInstrument = (((quantity * sideFactor) * currOrder.OrderPrice / currOrder.PriceDivide) + currOrder.Expenses).GetValueOrDefault() * sideFactor;
+                        s.AmountBase = ((((quantity * sideFactor) * currOrder.OrderPrice / currOrder.PriceDivide) + currOrder.Expenses) * sideFactor * currOrder.CurrencyRate / CurrencyRepository.CurrencyDivide(currOrder.CurrencyCode)).GetValueOrDefault();
                     }
                 }
 

@@ -44,5 +44,8 @@ public class OrderJobTests
         Assert.Contains("Investor=INV2, InvestorName=Kari Investor, MarketValueInvestor=166950", output);
         Assert.Equal(new object[] { "FUND1", "INV1", "INV2" }, run.Rows("Total", "SELECT Investor FROM OrderAllocation WHERE OrderNumber = 1 ORDER BY Investor").Select(r => r["Investor"]));
         Assert.Equal(1.0, Convert.ToDouble(run.Rows("Total", "SELECT Quantity FROM Orders").Single()["Quantity"]));
+        // FUND1's quantity is cut to what its cash buys, and its amounts follow: 185.12 x 270.50 + 107.99 expenses.
+        Assert.Contains("Investor=FUND1, Include=True, OrderAsset=185.12014787430683918669131238, NewPercent=0, AmountInstrument=50182.98", output);
+        Assert.Contains("in equal shares:\n  Investor=FUND1, OrderAsset=28\n  Investor=INV1, OrderAsset=28\n", output);   // 90 over three orders, less expenses
     }
 }
