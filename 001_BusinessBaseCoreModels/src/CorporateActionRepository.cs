@@ -448,6 +448,11 @@ namespace BusinessBaseCore.Models
                 }
                 //Handle all the transactions involved in the corporate action
                 cas = await GetCorporateActionPreview(true, CA1, CA2, transactionsCriteria);
+                cas.caResult.DeletedExecutedTransactions += result.DeletedExecutedTransactions;
+                if (cas.caResult.ErrorMessage != "")
+                {
+                    return cas;
+                }
                 List<Transactions> allTrans = new List<Transactions>();
                 if (sales != null)
                 {
@@ -779,7 +784,7 @@ namespace BusinessBaseCore.Models
                                 {
                                     currCA = CA2;
                                 }
-                                if (revertPos.Symbol == CA2.FromSymbol)
+                                if (revertPos.Symbol == CA2.FromSymbol && CA2.FromSymbol != CA1.FromSymbol)
                                 {
                                     currCA = CA2;
                                 }

@@ -1,3 +1,4 @@
+using BusinessBaseCore.Models;
 using Xunit;
 
 namespace BackEnd.Tests;
@@ -60,6 +61,26 @@ public class CorporateActionJobTests
         var link = run.Rows("Total", "SELECT TransnumberBuy, Number FROM ProTransLink WHERE Transnumber = 90").Single();
         Assert.Equal(50.0, Convert.ToDouble(link["Number"]));
         Assert.NotEqual(21L, link["TransnumberBuy"]);
+    }
+
+    [Fact]
+    public void CA2_ADemergerGivesEachNewSymbolItsPart_AndAnActionThePreviewFailsOnIsNotExecuted()
+    {
+        using var run = new LibraryHarness();
+        run.Run("CA1", "NHY", "EQNR", "2024-12-02");
+        var actions = new CorporateActionRepository();
+        CorporateAction Action(int id, int ordinal, string type, string toSymbol) => new()
+        {
+            CAID = id, CAOrdinal = ordinal, CAType = type, Module = Modules.Stocks, CADate = new DateTime(2024, 12, 2), FromSymbol = "NHY", ToSymbol = toSymbol,
+            UserFactor1 = 1, UserFactor2 = 1, RoundingRule = CorporateActionRoundingRules.Actual
+        };
+
+        var demerger = actions.GetCorporateActionPreview(false, Action(9, 1, CorporateActionType.Demerging, "NHY"), Action(9, 2, CorporateActionType.Demerging, "AAPL")).Result;
+        Assert.Equal(new[] { "NHY", "AAPL" }, demerger.caPreviewList.Select(p => p.ToSymbol));
+
+        var unknownType = actions.ExecuteCorporateAction(Action(10, 1, "Spin-off", "NHY"), null).Result.caResult;
+        Assert.False(unknownType.ExecutedOK);
+        Assert.Empty(run.Rows("History", "SELECT * FROM CorporateActions WHERE CAID = 10"));
     }
 
     [Fact]
