@@ -303,7 +303,7 @@ namespace DatabaseDefinitionCore {
 					}
 
 					//Tilbakeskift er å sammenligne 1. desember med oktober.
-					if (repConst.ReportEndDate.Month < repConst.ReportEndDate.Add(new TimeSpan(1, 0, 0, 0)).Month) { //Egentlig ren måned sammenligning for å ta hensyn til skuddår
+					if (repConst.ReportEndDate.Month != repConst.ReportEndDate.Add(new TimeSpan(1, 0, 0, 0)).Month) { //Egentlig ren måned sammenligning for å ta hensyn til skuddår
 						if (strUttr.Contains("«PreviousYear»")) {
 							// Month-end one year back. 30.06.2016 becomes DateSerial(2016, -5, 0),
 							// which gives 30.06.2015.
@@ -570,7 +570,7 @@ namespace DatabaseDefinitionCore {
 							if (strUttr.Contains("SymbolStartRate")) {
 								strUttr = SQLParser.ReplaceEx(strUttr, "HistoricOptionRate(«ReportStartDate»)", "SymbolStartRate.Rate");
 							}
-							if (strUttr.Contains("SymbolEndRate") && strUttr.Contains("SymbolStartRate")) {
+							if (strUttr.Contains($"HistoricOptionRate({strString})")) {
 								strUttr = SQLParser.ReplaceEx(strUttr, $"HistoricOptionRate({strString})", HistoriskKursSQL("Options.OptionTicker", strString));
 							}
 						} else {
@@ -739,7 +739,7 @@ namespace DatabaseDefinitionCore {
 					}
 
 					if (strUttr.Contains("RestFundUnitsOnDate(") && strUttr.Contains(",Transactions")) {
-						strUttr = ReplaceFunctionEx(strUttr, "RestFundUnitsOnDate(", "Abs(Transactions.UnitNumber)-Abs((SELECT Val(Mid('0'&Str(Sum(Sales.UnitNumber)),2,50)) FROM Sales WHERE (Sales.TransnumberBuy=Transactions.Transnumber) And Sales.DealDate<=" + strString + "))-Abs((SELECT Val(Mid('0'&Str(Sum(Sales.UnitNumber)),2,50)) FROM Sales WHERE (Sales.TransnumberSale=Transactions.Transnumber) And Sales.DealDate<=<ARG1>))", "0", DatabaseHandler.AllowedModules.Derivat, true);
+						strUttr = ReplaceFunctionEx(strUttr, "RestFundUnitsOnDate(", "Abs(Transactions.UnitNumber)-Abs((SELECT Val(Mid('0'&Str(Sum(Sales.UnitNumber)),2,50)) FROM Sales WHERE (Sales.TransnumberBuy=Transactions.Transnumber) And Sales.DealDate<=<ARG1>))-Abs((SELECT Val(Mid('0'&Str(Sum(Sales.UnitNumber)),2,50)) FROM Sales WHERE (Sales.TransnumberSale=Transactions.Transnumber) And Sales.DealDate<=<ARG1>))", "0", DatabaseHandler.AllowedModules.Derivat, true);
 						BlnLoop = true;
 					}
 

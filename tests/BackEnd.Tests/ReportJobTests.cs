@@ -79,5 +79,22 @@ public class ReportJobTests
         Assert.Equal("'20240331'", parsed("«LastQuarterLastDate»"));
         Assert.Equal("'20240517'", parsed("«ThisWeekLastDate»"));       // the Friday of the week of Wednesday 15 May
         Assert.Equal("'20230930'", new SQLParser(null).ParseSQL(null, new ReportSettings { ReportEndDate = new DateTime(2023, 12, 1) }, "«LastQuarterLastDate»"));
+        var yearEnd = new ReportSettings { ReportEndDate = new DateTime(2024, 12, 31) };
+        Assert.Equal("'20241130' '20240930'", new SQLParser(null).ParseSQL(null, yearEnd, "«PreviousMonth» «PreviousQuarter»"));   // 31 December is a month end
+    }
+
+    [Fact]
+    public void ParseSQL_OptionRateAndRestFundUnitsTakeTheirCallsDate()
+    {
+        var settings = new ReportSettings { ReportEndDate = new DateTime(2024, 12, 31) };
+        DatabaseHandler.AllowedModules.Derivat = true;
+        try
+        {
+            Assert.Equal("SELECT (SELECT TOP 1 Rate FROM History WHERE RateDate <= '20241231' AND Symbol=[Options].OptionTicker ORDER BY RateDate DESC) FROM [Options]",
+                new SQLParser(null).ParseSQL(null, settings, "SELECT HistoricOptionRate(«ReportEndDate») FROM Options"));
+            string rest = new SQLParser(null).ParseSQL(null, settings, "SELECT RestFundUnitsOnDate(«ReportEndDate»,Transactions) FROM Funds,Transactions");
+            Assert.Equal(2, rest.Split("Sales.DealDate<='20241231'").Length - 1);
+        }
+        finally { DatabaseHandler.AllowedModules.Derivat = false; }
     }
 }
