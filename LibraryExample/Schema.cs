@@ -91,7 +91,7 @@ namespace LibraryExample
         {
             var info = new DBInfo();
             var lines = info.GetTables(conn.Connection).Select(t => t.Name + ": " +
-                string.Join(", ", t.Fields.Select(f => $"{f.Name} {f.DataType}{(f.Size != 0 ? "(" + f.Size + ")" : "")}{(f.Nullable == "NO" ? " NOT NULL" : "")}")) +
+                string.Join(", ", t.Fields.Select(f => $"{f.Name} {f.DataType}{(f.Size != 0 ? "(" + f.Size + ")" : "")}{(f.Scale != 0 ? $"({f.Precision},{f.Scale})" : "")}{(f.Nullable == "NO" ? " NOT NULL" : "")}")) +
                 string.Concat(t.Indexes.Select(i => $"; index {i.Name} ({string.Join("+", i.Fields)}){(i.Primary ? " primary" : "")}{(i.Unique ? " unique" : "")}{(i.Clustered ? " clustered" : "")}")))
                 .Concat(info.GetViews(conn.Connection).Select(v => "view " + v.Name))
                 .Concat(conn.OpenDataTable("SELECT name, xtype FROM sysobjects WHERE xtype IN ('FN', 'TR')").Rows.Cast<DataRow>().Select(r => r["xtype"] + " " + r["name"]));

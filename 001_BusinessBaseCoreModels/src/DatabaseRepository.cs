@@ -128,7 +128,7 @@ namespace BusinessBaseCore.Models
                         sql += " tinyint";
                         break;
                     case "System.Decimal":
-                        sql += " decimal ";
+                        sql += " decimal(20,8) ";
                         break;
                     case "System.DateTime":
                         sql += " datetime ";

@@ -371,8 +371,8 @@ namespace DBUpdateCore
                                 if (currField.ComputedExpression == "")
                                 {
                                     // The collation clause is added only for text columns,
-                                    // matching the check above.
-                                    SQLToExecute = "ALTER TABLE [" + modelTable.TableName + "] ALTER COLUMN [" + currField.FieldName + "] " + appColString + (currField.FieldType == DBFieldType.Text ? collateClause : "");
+                                    // matching the check above, and goes before NOT NULL.
+                                    SQLToExecute = "ALTER TABLE [" + modelTable.TableName + "] ALTER COLUMN [" + currField.FieldName + "] " + (currField.FieldType == DBFieldType.Text ? appColString.Replace(" NOT NULL", "") + collateClause + (currField.NotNullable ? " NOT NULL" : "") : appColString);
                                 }
                                 else
                                 {

@@ -12,7 +12,7 @@ public class SchemaJobTests
         string output = run.Run("D1", "EQNR");
 
         Assert.Contains("RunUpdate:\n  \n", output);
-        Assert.Contains("RatingAgencies: AutoID BigInt NOT NULL, ShortCode NVarChar(10) NOT NULL, Description NVarChar(50), Country NVarChar(2), Added DateTime, Weight Decimal NOT NULL; " +
+        Assert.Contains("RatingAgencies: AutoID BigInt NOT NULL, ShortCode NVarChar(10) NOT NULL, Description NVarChar(50), Country NVarChar(2), Added DateTime, Weight Decimal(20,8) NOT NULL; " +
                         "index Country (Country); index PK_RatingAgencies (ShortCode) primary unique\n", output);
         Assert.Matches(@"\n  Instruments: Symbol .*, RatingSource NVarChar\(10\)", output);
         Assert.Contains("  FN fn_RatingAgencyName\n", output);
@@ -24,7 +24,7 @@ public class SchemaJobTests
         string secondProgress = output[output.IndexOf("MDY=Moody's, XX=XX")..output.IndexOf("RunUpdate again:")];
         Assert.DoesNotMatch("Create Table|Create Field|Changing Field|Create Index|Set to not nullable", secondProgress);
         Assert.Contains("AgencyCountries:\n  Country=US, Agencies=2", output);
-        Assert.Contains("ImportRows: AutoID BigInt NOT NULL, Code NVarChar(12), Amount Decimal, Booked DateTime", output);
+        Assert.Contains("ImportRows: AutoID BigInt NOT NULL, Code NVarChar(12), Amount Decimal(20,8), Booked DateTime", output);   // CreateTable keeps a decimal's fraction
         Assert.Contains("GetDatabaseTableList has ImportRows:\n  False", output);
     }
 
