@@ -1030,7 +1030,8 @@ namespace DBConnectionCore
 
                 string[] comma = { "," };
                 string[] arrFields = strFields.Split(comma, StringSplitOptions.None);
-                string[] arrValues = strValues.Split(comma, StringSplitOptions.None);
+                // A comma inside a quoted text value does not split it.
+                string[] arrValues = Regex.Split(strValues, ",(?=(?:[^']*'[^']*')*[^']*$)");
 
                 for (int i = 0; i < arrFields.Length; i++)
                 {

@@ -50,6 +50,7 @@ public class SetupJobTests
         Assert.Contains("GetUserSetting before:\n  (default)\nGetUserSetting after SetUserSetting:\n  Oslo\nGetUserSetting after a second SetUserSetting:\n  Oslo again", output);
         Assert.Contains("GetUserSetting of another user:\n  (default)", output);
         Assert.Single(run.Rows("Service", "SELECT * FROM UserSettings WHERE UserName = 'anna'"));
+        Assert.Contains("GetUserSetting after a second SetUserSetting:\n  Oslo, Norway again", run.Run("S4", "anna", "3001", "Oslo, Norway"));
         var settings = Enum.GetValues<BusinessBaseCore.Models.CommonRepository.EUserSetting>();
         Assert.Equal(settings.Length, settings.Distinct().Count());     // each setting has a stored row of its own
     }
