@@ -89,6 +89,8 @@ INSERT INTO Stocks (Symbol) VALUES ('NHY');
 GO
 INSERT INTO Instruments (Symbol, SymbolName, ISIN, CurrencyCode, Country, Module, Sector) VALUES ('ETF1', 'An ETF', 'SE0000000001', 'SEK', 'Sweden', 'Stocks', 'ETF');
 INSERT INTO Instruments (Symbol, SymbolName, ISIN, CurrencyCode, Country, Module) VALUES ('BOND1', 'A bond', 'NO0000000002', 'NOK', '', 'Bonds');
+INSERT INTO Instruments (Symbol, SymbolName, ISIN, CurrencyCode, Country, Module) VALUES ('SAP', 'SAP', 'DE0007164600', 'EUR', 'Germany', 'Stocks');
+INSERT INTO Instruments (Symbol, SymbolName, CurrencyCode, Country, Module) VALUES ('NOISIN', 'No ISIN', 'USD', 'United States', 'Stocks');
 ", Prices);
         run.Run(new() { ["Yahoo:UseYahoo"] = false });
         var repository = new CommonMarketDataRepository();
@@ -98,11 +100,14 @@ INSERT INTO Instruments (Symbol, SymbolName, ISIN, CurrencyCode, Country, Module
         Assert.True(repository.AddInstrumentPB("BOND1", price));
         Assert.False(repository.AddInstrumentPB("XYZ", price));
         Assert.False(repository.AddInstrumentPB("NOSUCH", price));
+        Assert.False(repository.AddInstrumentPB("NOISIN", price));
+        Assert.True(repository.AddInstrumentPB("SAP", price));
 
         var etf = repository.pbInstruments[0];
         Assert.Equal(("22", "XSTO", "SWE"), (etf.VP_TYPE, etf.TS_EXCH_ID, etf.COUNTRY_CODE));
         var bond = repository.pbInstruments[1];
         Assert.Equal(("09", "XOSE", "NOR"), (bond.VP_TYPE, bond.TS_EXCH_ID, bond.COUNTRY_CODE));
-        Assert.Equal(2, repository.pbInstruments.Count);
+        Assert.Equal("XRTR", repository.pbInstruments[2].TS_EXCH_ID);           // a EUR share with a German ISIN
+        Assert.Equal(3, repository.pbInstruments.Count);
     }
 }

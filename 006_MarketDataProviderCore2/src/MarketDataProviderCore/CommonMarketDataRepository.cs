@@ -791,8 +791,8 @@ namespace MarketDataProviderCore
             if (tazInstr != null)
             {
                 // A missing exchange code is derived before the check below, so that check fails
-                // only if derivation also yields empty.
-                if ((tazInstr.ExchangeCode ?? "") == "")
+                // only if derivation also yields empty. Without an ISIN the ISIN check rejects it.
+                if ((tazInstr.ExchangeCode ?? "") == "" && !tazInstr.ISIN.IsNullOrEmpty())
                     tazInstr.ExchangeCode = GetExchangeCode(tazInstr);
                 if (tazInstr.ISIN.IsNullOrEmpty())
                 {
@@ -931,7 +931,8 @@ namespace MarketDataProviderCore
         }
         /// <summary>
         /// Picks an exchange code from currency or ISIN country. The first matching branch wins,
-        /// and the default is XOSE. A null ISIN makes the checks throw.
+        /// and the default is XOSE. A EUR instrument goes to XHEL unless its ISIN is German or
+        /// Swiss. A null ISIN makes the checks throw.
         /// </summary>
         private string GetExchangeCode(Instruments? tazInstr)
         {
@@ -963,11 +964,11 @@ namespace MarketDataProviderCore
                 {
                     retVal = "XJAS";
                 }
-                else if (tazInstr.CurrencyCode == "EUR" || tazInstr.ISIN.ToUpper().StartsWith("FI"))
+                else if (tazInstr.ISIN.ToUpper().StartsWith("FI") || (tazInstr.CurrencyCode == "EUR" && !tazInstr.ISIN.ToUpper().StartsWith("DE") && !tazInstr.ISIN.ToUpper().StartsWith("CH")))
                 {
                     retVal = "XHEL";
                 }
-                else if (tazInstr.CurrencyCode == "EUR" || tazInstr.ISIN.ToUpper().StartsWith("DE"))
+                else if (tazInstr.ISIN.ToUpper().StartsWith("DE"))
                 {
                     retVal = "XRTR";
                 }
