@@ -128,9 +128,9 @@ namespace DatabaseDefinitionCore {
 			bool BlnLoop = true;
 			bool BlnFound = false;
 			string strUser = repConst.CurrentUser;
-			// DayOfWeek counts Sunday as 0 and Saturday as 6. The week placeholders below subtract
-			// offsets based on this value.
-			int x = (int)repConst.ReportEndDate.DayOfWeek;
+			// Monday counts as 1 and Sunday as 7, so a Sunday belongs to the week that began on the
+			// Monday before. The week placeholders below subtract offsets based on this value.
+			int x = ((int)repConst.ReportEndDate.DayOfWeek + 6) % 7 + 1;
 			// Each pass may expand text that contains further placeholders, such as
 			// «ReportEndDate» inside a bond formula or «BaseCurrency» inside a currency
 			// expression. The loop runs until a pass changes nothing, or until the pass limit is
@@ -379,13 +379,13 @@ namespace DatabaseDefinitionCore {
 						if (!repConst.MultiReport) {
 							strSymbol = "Address.ShortCode";
 						} else {
-							strSymbol = repConst.MultiReportInvestor;
+							strSymbol = $"'{repConst.MultiReportInvestor?.Replace("'", "''")}'";
 						}
 						// The placeholder is replaced only when the looked-up value parses as a
 						// date. If it does not, the placeholder remains, so every later pass finds
 						// it again until the pass limit turns the whole result into the error
 						// text.
-						string? tmpSQL = Connection.FinnFeltVerdi("Address", $"ShortCode='{strSymbol?.Replace("'", "''")}'", "OpenDate")?.ToString();
+						string? tmpSQL = Connection.FinnFeltVerdi("Address", $"ShortCode={strSymbol}", "OpenDate")?.ToString();
 						if (DateTime.TryParse(tmpSQL, out DateTime tmpDateTime)) {
 							strReplace = CommonUtilsCore.Parse.ParseToDatabaseDate(tmpDateTime);
 							strUttr = SQLParser.ReplaceEx(strUttr, "«InvestorOpenDate»", strReplace);
@@ -699,7 +699,7 @@ namespace DatabaseDefinitionCore {
 					}
 
 					if (strUttr.Contains("HistoricBondSaleCurrRate(")) {
-						strUttr = ReplaceFunction(strUttr, "HistoricBondSaleCurrRate(", "IIf(BondSale.TransnumberBuy=-1000,(SELECT Sum(IIf(BondBuy.BuyDate<<ARG>,HistoricBondPrice(«ReportStartDate»)*HistoricCurrencyRate(«ReportStartDate»),BondBuy.Price*BondBuy.CurrencyRate)*BondSaleTrans.NominalValue)/Sum(IIf(BondBuy.BuyDate<<ARG>,BondSaleTrans.NominalValue*HistoricBondPrice(«ReportStartDate»),BondSaleTrans.NominalValue*BondBuy.Price)) FROM (BondSale As BondSale1 INNER JOIN BondSaleTrans ON BondSale1.Transnumber = BondSaleTrans.Transnumber) INNER JOIN BondBuy ON BondSaleTrans.TransnumberBuy = BondBuy.Transnumber WHERE BondSale1.Transnumber=BondSale.Transnumber),IIf(BondSale.BuyDate<<ARG>,HistoricCurrencyRate(«ReportStartDate»,BondSale),BondSale.CurrencyRateBuy))", "0", DatabaseHandler.AllowedModules.Bonds, true);
+						strUttr = ReplaceFunction(strUttr, "HistoricBondSaleCurrRate(", "IIf(BondSale.TransnumberBuy=-1000,(SELECT Sum(IIf(BondBuy.BuyDate<<ARG>,HistoricBondPrice(«ReportStartDate»)*HistoricCurrencyRate(«ReportStartDate»),BondBuy.Price*BondBuy.CurrencyRate)*BondSaleTrans.NominalValue)/Sum(IIf(BondBuy.BuyDate<<ARG>,BondSaleTrans.NominalValue*HistoricBondPrice(«ReportStartDate»),BondSaleTrans.NominalValue*BondBuy.Price)) FROM (BondSale As BondSale1 INNER JOIN BondSaleTrans ON BondSale1.Transnumber = BondSaleTrans.Transnumber) INNER JOIN BondBuy ON BondSaleTrans.TransnumberBuy = BondBuy.Transnumber WHERE BondSale1.Transnumber=BondSale.Transnumber),IIf(BondSale.BuyDate<<ARG>,HistoricCurrencyRate(«ReportStartDate»),BondSale.CurrencyRateBuy))", "0", DatabaseHandler.AllowedModules.Bonds, true);
 						BlnLoop = true;
 					}
 
@@ -739,7 +739,7 @@ namespace DatabaseDefinitionCore {
 					}
 
 					if (strUttr.Contains("RestFundUnitsOnDate(") && strUttr.Contains(",Transactions")) {
-						strUttr = ReplaceFunctionEx(strUttr, "RestFundUnitsOnDate(", "Abs(Transactions.UnitNumber)-Abs((SELECT Val(Mid('0'&Str(Sum(Sales.UnitNumber)),2,50)) FROM Sales WHERE (Sales.TransnumberBuy=Transactions.Transnumber) And Sales.DealDate<=<ARG1>))-Abs((SELECT Val(Mid('0'&Str(Sum(Sales.UnitNumber)),2,50)) FROM Sales WHERE (Sales.TransnumberSale=Transactions.Transnumber) And Sales.DealDate<=<ARG1>))", "0", DatabaseHandler.AllowedModules.Derivat, true);
+						strUttr = ReplaceFunctionEx(strUttr, "RestFundUnitsOnDate(", "Abs(Transactions.UnitNumber)-Abs((SELECT Val(Mid('0'&Str(Sum(Sales.UnitNumber)),2,50)) FROM Sales WHERE (Sales.TransnumberBuy=Transactions.Transnumber) And Sales.DealDate<=<ARG1>))-Abs((SELECT Val(Mid('0'&Str(Sum(Sales.UnitNumber)),2,50)) FROM Sales WHERE (Sales.TransnumberSale=Transactions.Transnumber) And Sales.DealDate<=<ARG1>))", "0", DatabaseHandler.AllowedModules.Fund, true);
 						BlnLoop = true;
 					}
 
@@ -1038,13 +1038,16 @@ namespace DatabaseDefinitionCore {
 				sqlInner = SQLParser.ReplaceEx(sqlInner, "Stocks.Symbol", "Symbol");
 				sqlInner = SQLParser.ReplaceEx(sqlInner, "Bonds.Symbol", "Symbol");
 				sqlInner = SQLParser.ReplaceEx(sqlInner, "Transactions.Symbol", "Symbol");
-				if (sqlInner.ToUpper().StartsWith("AND ")) {
+				if (sqlInner.ToUpper().StartsWith(" AND ")) {
 					sqlInner = sqlInner[5..];
 				}
 				if (sqlInner.ToUpper().EndsWith("AND ")) {
 					sqlInner = sqlInner[0..^5];
 				}
 				strSimpleCriteria = sqlInner;
+			}
+			if (strSimpleCriteria != "") {
+				strAdd += $" AND ({strSimpleCriteria})";
 			}
 
 			if (!Connection.SQLServer) {

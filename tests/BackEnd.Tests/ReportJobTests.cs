@@ -81,10 +81,23 @@ public class ReportJobTests
         Assert.Equal("'20230930'", new SQLParser(null).ParseSQL(null, new ReportSettings { ReportEndDate = new DateTime(2023, 12, 1) }, "«LastQuarterLastDate»"));
         var yearEnd = new ReportSettings { ReportEndDate = new DateTime(2024, 12, 31) };
         Assert.Equal("'20241130' '20240930'", new SQLParser(null).ParseSQL(null, yearEnd, "«PreviousMonth» «PreviousQuarter»"));   // 31 December is a month end
+        Assert.Equal("'20241209'", new SQLParser(null).ParseSQL(null, new ReportSettings { ReportEndDate = new DateTime(2024, 12, 15) }, "«ThisWeekFirstDate»"));   // a Sunday's week began on Monday 9th
     }
 
     [Fact]
-    public void ParseSQL_OptionRateAndRestFundUnitsTakeTheirCallsDate()
+    public void ParseSQL_InvestorOpenDateAndTheTWRsCriteriaAreLookedUpAndApplied()
+    {
+        using var run = new LibraryHarness("USE [Invest Service]\nGO\nUPDATE Address SET OpenDate = '20240105';");
+        run.Run("R1");
+        var total = DatabaseHandler.Databases.TotalBase;
+
+        Assert.Equal("'20240105'", total.SQLParse.ParseSQL(total, new ReportSettings(), "«InvestorOpenDate»"));
+        Assert.Contains("AND (Investor='INV1')", total.SQLParse.ParseSQL(total, new ReportSettings { SimpleCriteria = " AND Address.ShortCode='INV1'" },
+            "GetTWR(Investor,Total,Transactions,'20240101','20241231',True,«SimpleCriteria»,x)"));
+    }
+
+    [Fact]
+    public void ParseSQL_OptionRateRestFundUnitsAndBondSaleCurrencyRate_ExpandUnderTheirModules()
     {
         var settings = new ReportSettings { ReportEndDate = new DateTime(2024, 12, 31) };
         DatabaseHandler.AllowedModules.Derivat = true;
@@ -92,9 +105,16 @@ public class ReportJobTests
         {
             Assert.Equal("SELECT (SELECT TOP 1 Rate FROM History WHERE RateDate <= '20241231' AND Symbol=[Options].OptionTicker ORDER BY RateDate DESC) FROM [Options]",
                 new SQLParser(null).ParseSQL(null, settings, "SELECT HistoricOptionRate(«ReportEndDate») FROM Options"));
-            string rest = new SQLParser(null).ParseSQL(null, settings, "SELECT RestFundUnitsOnDate(«ReportEndDate»,Transactions) FROM Funds,Transactions");
-            Assert.Equal(2, rest.Split("Sales.DealDate<='20241231'").Length - 1);
         }
         finally { DatabaseHandler.AllowedModules.Derivat = false; }
+        var (fund, bonds) = (DatabaseHandler.AllowedModules.Fund, DatabaseHandler.AllowedModules.Bonds);
+        (DatabaseHandler.AllowedModules.Fund, DatabaseHandler.AllowedModules.Bonds) = (true, true);
+        try
+        {
+            string rest = new SQLParser(null).ParseSQL(null, settings, "SELECT RestFundUnitsOnDate(«ReportEndDate»,Transactions) FROM Funds,Transactions");
+            Assert.Equal(2, rest.Split("Sales.DealDate<='20241231'").Length - 1);
+            Assert.DoesNotContain("Error", new SQLParser(null).ParseSQL(null, settings, "SELECT HistoricBondSaleCurrRate(«ReportEndDate») FROM BondSale"));
+        }
+        finally { (DatabaseHandler.AllowedModules.Fund, DatabaseHandler.AllowedModules.Bonds) = (fund, bonds); }
     }
 }
