@@ -582,9 +582,7 @@ namespace DBUpdateCore
                         }
                         else
                         {
-                            // UNIQUE goes into the statement only together with CLUSTERED, so a
-                            // unique nonclustered model index is created as non-unique.
-                            SQLToExecute = "CREATE " + (databaseIndex.Clustered ? "UNIQUE CLUSTERED" : "") + " INDEX [" + IndexFields + "] ON [" + databaseTable.TableName + "] (" + strSQLKey + ")" + ((databaseIndex.Primary && tableNeedsKey) ? " WITH PRIMARY" : "") + IndexIncluded;
+                            SQLToExecute = "CREATE " + (databaseIndex.Unique ? "UNIQUE " : "") + (databaseIndex.Clustered ? "CLUSTERED" : "") + " INDEX [" + IndexFields + "] ON [" + databaseTable.TableName + "] (" + strSQLKey + ")" + ((databaseIndex.Primary && tableNeedsKey) ? " WITH PRIMARY" : "") + IndexIncluded;
                         }
 
                         if (databaseConnection.SQLServer)

@@ -1,3 +1,7 @@
+using BusinessBaseCore.Models;
+using Dapper;
+using DatabaseDefinitionCore;
+using DBUpdateCore;
 using Xunit;
 
 namespace BackEnd.Tests;
@@ -26,6 +30,13 @@ public class SchemaJobTests
         Assert.Contains("AgencyCountries:\n  Country=US, Agencies=2", output);
         Assert.Contains("ImportRows: AutoID BigInt NOT NULL, Code NVarChar(12), Amount Decimal(20,8), Booked DateTime", output);   // CreateTable keeps a decimal's fraction
         Assert.Contains("GetDatabaseTableList has ImportRows:\n  False", output);
+
+        var codes = new DatabaseTable("Total", "UniqueCodes", new List<DatabaseField> { new("Code", DBFieldType.Text, 10, "20261201") },
+            new List<DatabaseIndex> { new("Code", DBIndexAttribute.Unique, "20261201") }, "20261201");
+        var total = DatabaseHandler.Databases.TotalBase;
+        Assert.Equal("", DatabaseRepository.RunUpdate(new() { total }, new() { codes }, null, null, null, null, new DateTime(2020, 1, 1), null));
+        total.Connection.Execute("INSERT INTO UniqueCodes (Code) VALUES ('A')");
+        Assert.ThrowsAny<Exception>(() => total.Connection.Execute("INSERT INTO UniqueCodes (Code) VALUES ('A')"));   // a unique index that is not clustered
     }
 
     [Fact]
