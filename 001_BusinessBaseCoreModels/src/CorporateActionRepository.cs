@@ -729,7 +729,7 @@ namespace BusinessBaseCore.Models
                                         if (currCA.CAType == CorporateActionType.Dividend)
                                         {
                                             transInfo = string.Format("Dividend {0} {1} to {2}-{3}", revertPos.Number, revertPos.Symbol, revertPos.Rate, revertPos.Expenses);
-                                            cash = -revertPos.Number * (revertPos.Rate ?? (0 - revertPos.WithHoldingTax ?? 0)) - revertPos.Expenses ?? 0;
+                                            cash = -revertPos.Number * ((revertPos.Rate ?? 0) - revertPos.WithHoldingTax ?? 0) - revertPos.Expenses ?? 0;
                                         }
                                         else if (currCA.CAType == CorporateActionType.Interest)
                                         {

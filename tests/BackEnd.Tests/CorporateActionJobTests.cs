@@ -64,7 +64,7 @@ public class CorporateActionJobTests
     }
 
     [Fact]
-    public void CA2_ADemergerGivesEachNewSymbolItsPart_AndAnActionThePreviewFailsOnIsNotExecuted()
+    public void CA2_ADemergerGivesEachNewSymbolItsPart_ADividendPaysLessItsTax_AndAnActionThePreviewFailsOnIsNotExecuted()
     {
         using var run = new LibraryHarness();
         run.Run("CA1", "NHY", "EQNR", "2024-12-02");
@@ -77,6 +77,10 @@ public class CorporateActionJobTests
 
         var demerger = actions.GetCorporateActionPreview(false, Action(9, 1, CorporateActionType.Demerging, "NHY"), Action(9, 2, CorporateActionType.Demerging, "AAPL")).Result;
         Assert.Equal(new[] { "NHY", "AAPL" }, demerger.caPreviewList.Select(p => p.ToSymbol));
+
+        var taxed = Action(11, 1, CorporateActionType.Dividend, "NHY");
+        (taxed.NewRate, taxed.WithholdingTax, taxed.ToCurrency, taxed.NewCurrencyRate) = (4.5m, 1m, "NOK", 1m);
+        Assert.Equal(1750m, actions.GetCorporateActionPreview(false, taxed, null).Result.caPreviewList.Single().CashPayment);   // 500 x (4.50 - 1.00)
 
         var unknownType = actions.ExecuteCorporateAction(Action(10, 1, "Spin-off", "NHY"), null).Result.caResult;
         Assert.False(unknownType.ExecutedOK);
