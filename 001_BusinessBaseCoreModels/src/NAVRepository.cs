@@ -407,9 +407,9 @@ namespace BusinessBaseCore.Models
                     return "NAV interest rate part was not stored to database :" + DatabaseHandler.Databases.HistoryBase.ErrorMessage;
             }
 
-            // Fee records are only written when an administration fee accrued. The error is
+            // Fee records are only written when a fee or deferred tax accrued. The error is
             // returned only if none of the three lists stored anything.
-            if (NAV.AdministrationFeeFromLastNAV != 0)
+            if (NAV.AdministrationFeeFromLastNAV != 0 || NAV.CustodyFeeFromLastNAV != 0 || NAV.DeferredTaxFromLastNAV != 0)
             {
                 historyObj.Symbol = NAV.FundCode + "-I"; //Interest and dividend for records in price
                 historyObj.Rate = NAV.InterestDividendPerUnit;
@@ -646,8 +646,8 @@ namespace BusinessBaseCore.Models
             // counting it twice next to the accrued interest at the end of the period.
             NAV.PortfolioValue = decimal.Round(NAV.CostPrice - NAV.PaidSecurityInterest + NAV.UnrealizedResult + NAV.AccruedBondsEnd, SettingsRepository.FundSetup.AmountPrecision);
 
-            // Only one of the two fields is written. The other keeps the value it had before on
-            // this NAV object.
+            // Only one of the two fields gets the amount. The other is set to 0.
+            NAV.LiabilitiesSecurities = NAV.ReceivableSecurities = 0;
             if (unpaidSecurities < 0)
                 NAV.LiabilitiesSecurities = decimal.Round(-unpaidSecurities, SettingsRepository.FundSetup.AmountPrecision);
             else
@@ -696,7 +696,7 @@ namespace BusinessBaseCore.Models
                         // The base amount uses the currency rate at the NAV date, not the rates on
                         // the days the interest accrued.
                         pos.InterestAccruedEndBase = pos.InterestAccruedEndInstrument * histRep.GetHistoricRate(pos.CurrencyCode, navDate, true).GetValueOrDefault(); //At NAV date is used
-                        totalInterest += instrumentAccruedInterest;
+                        totalInterest += instrumentAccruedInterest * histRep.GetHistoricRate(pos.CurrencyCode, navDate, true).GetValueOrDefault();
                         if (pos.UnpaidBase != 0)
                         {
                             UnpaidCashTransactions.Add(pos);
@@ -708,6 +708,7 @@ namespace BusinessBaseCore.Models
             NAV.Cash = decimal.Round(marketValue, SettingsRepository.FundSetup.AmountPrecision);
             NAV.AccruedMoneyToLastNAV = decimal.Round(totalAccruedInterest, SettingsRepository.FundSetup.AmountPrecision);
             NAV.AccruedMoneyFromLastNAV = decimal.Round(totalInterest, SettingsRepository.FundSetup.AmountPrecision);
+            NAV.LiabilitiesCash = NAV.ReceivableCash = 0;
             if (unpaidCash < 0)
                 NAV.LiabilitiesCash = decimal.Round(-unpaidCash, SettingsRepository.FundSetup.AmountPrecision);
             else
@@ -742,6 +743,7 @@ namespace BusinessBaseCore.Models
                         unpaidFund += item.TotalAmount.GetValueOrDefault() * sign;
                     }
                 }
+                NAV.LiabilitiesShareholder = NAV.ReceivableShareholder = 0;
                 if (unpaidFund < 0)
                     NAV.LiabilitiesShareholder = decimal.Round(-unpaidFund, SettingsRepository.FundSetup.AmountPrecision);
                 else
@@ -764,6 +766,7 @@ namespace BusinessBaseCore.Models
                         unpaidFund += item.Amount;
                     }
                 }
+                NAV.LiabilitiesFund = NAV.ReceivableFund = 0;
                 if (unpaidFund < 0)
                     NAV.LiabilitiesFund = decimal.Round(-unpaidFund, SettingsRepository.FundSetup.AmountPrecision);
                 else
@@ -894,6 +897,8 @@ namespace BusinessBaseCore.Models
                 Status = "Get accrued administration fee from last NAV";
                 if (managementFee != 0)
                     totalOfAllDays = GetCalculatedDailyValue(fundCode, lastNAVDate, navDate, FeeCode.AdministrationFee, managementFee, NAV.TotalFundValue);
+                else
+                    DailyAdministrationFee.Clear();
                 // The fee is the sum of the whole in-memory list, so records left over from an
                 // earlier pass are counted too. The return value of GetCalculatedDailyValue is not
                 // used for the NAV.
@@ -907,6 +912,8 @@ namespace BusinessBaseCore.Models
                 Status = "Get accrued custody fee from last NAV";
                 if (custodyFee != 0)
                     totalOfAllDays = GetCalculatedDailyValue(fundCode, lastNAVDate, navDate, FeeCode.CustodyFee, custodyFee, NAV.TotalFundValue);
+                else
+                    DailyCustodyFee.Clear();
                 NAV.CustodyFeeFromLastNAV = decimal.Round(DailyCustodyFee.Sum(a => a.Amount), SettingsRepository.FundSetup.AmountPrecision);
             }
 
@@ -948,19 +955,16 @@ namespace BusinessBaseCore.Models
                 + NAV.UnrealizedResult;
 
             //Calculate tax deduction based on result above
-            taxValue = (preResult + FundInfo.LossCarryforward).GetValueOrDefault()
+            taxValue = (preResult + FundInfo.LossCarryforward.GetValueOrDefault())
                 * FundInfo.TaxOnProfitPercent.GetValueOrDefault() / 100
                - NAV.DeferredTaxToLastNAV;
 
             // The accumulated deferred tax is kept at zero or above. If the stored amount plus
-            // this period would go negative, a positive taxValue is turned into the amount that
-            // brings the total exactly to zero, and a negative one is dropped to 0.
+            // this period would go negative, taxValue is turned into the amount that brings the
+            // total exactly to zero.
             if (NAV.DeferredTaxToLastNAV + taxValue < 0)
             {
-                if (taxValue > 0)
-                    taxValue = -NAV.DeferredTaxToLastNAV;
-                else
-                    taxValue = 0;
+                taxValue = -NAV.DeferredTaxToLastNAV;
             }
 
             NAV.DeferredTaxFromLastNAV = decimal.Round(taxValue, SettingsRepository.FundSetup.AmountPrecision);
@@ -1288,11 +1292,11 @@ namespace BusinessBaseCore.Models
                         }
                     }
 
-                    // Correction holds whatever the amounts do not explain. Cost is signed: plus
-                    // for buys, minus for others.
+                    // Correction holds whatever the amounts do not explain. Cost and bank cost are
+                    // signed: plus for buys, minus for others.
                     item.Correction = decimal.Round(((item.TotalAmount ?? 0) -
                         ((item.Cost ?? 0)*signCost) -
-                        (item.BankCost ?? 0) - (item.Value ?? 0)), 2);
+                        ((item.BankCost ?? 0)*signCost) - (item.Value ?? 0)), 2);
                     // The interest included in the rate, per unit from the previous pass, for the
                     // transaction's units.
                     item.IncInterest = decimal.Round(newNAVInterest * (item.UnitNumber ?? 0), 2);

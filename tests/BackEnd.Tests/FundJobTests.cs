@@ -82,9 +82,18 @@ public class FundJobTests
         Assert.Contains("TotalFundValue=137475.00, NumberOfUnits=1300, ValuePerUnit=105.75, SubscriptionRate=106.8075, RedemptionRate=105.2212", output);
         Assert.Contains("GetLastNAVDate:\n  2024-12-01", output);
         Assert.Contains("CalculateNAVAsync of no fund:\n  0", output);
+        var nav = new BusinessBaseCore.Models.NAVRepository();
+        nav.CalculateNAVAsync("FUND1", new DateTime(2024, 12, 31)).Wait();
+        nav.CalculateNAVAsync("FUND1", new DateTime(2024, 12, 1)).Wait();
+        Assert.Equal((0m, 150075m), (nav.NAV.LiabilitiesShareholder, nav.NAV.ReceivableShareholder));   // the subscriptions unpaid on the 1st, no redemption yet
 
         using var noCharges = new LibraryHarness("USE [Invest Fund]\nGO\nUPDATE Funds SET BrokerageNew = NULL, BrokerageOut = NULL;");
         Assert.Contains("ValuePerUnit=105.75, SubscriptionRate=105.75, RedemptionRate=105.75", noCharges.Run("N1", "FUND1", "2024-12-31"));
+
+        using var usdAccount = new LibraryHarness("USE [Invest Total]\nGO\nINSERT INTO Instruments (Symbol, CurrencyCode, Module, Owner, CalculationFactor, OriginalInterest, InterestCalculate)" +
+            " VALUES ('FUND-USD', 'USD', 'Money', 'FUND1', 1, 3.6, '360');\nINSERT INTO ProTransactions (Transnumber, Symbol, Investor, Portfolio, TradeDate, PayDate, Number, PaidAmount, Rate," +
+            " CurrencyTrade, CurrencyRate, TransType, Type, TransnumberBuy, Paid) VALUES (45, 'FUND-USD', 'FUND1', 'F1', '20241101', '20241101', 1000, 1000, 1, 'USD', 11, 'Manual', 'Deposits', 0, 1);");
+        Assert.Contains("Cash=61425, AccruedMoneyFromLastNAV=34.05,", usdAccount.Run("N1", "FUND1", "2024-12-31"));   // 3 USD of interest in December, at 11.35
     }
 
     [Fact]
@@ -93,18 +102,44 @@ public class FundJobTests
         using var run = new LibraryHarness("USE [Invest Fund]\nGO\nINSERT INTO Transactions (Transnumber, FundCode, TransType, Investor, Dealer, DealDate, SettlementDate, UnitNumber, Rate, Value," +
             " Cost, BankCost, TotalAmount, CurrencyRate, CurrencyTrade, Rest, Portfolio, FixedUnits, FixedCost, FixedAmount) VALUES" +
             " (700010, 'FUND1', 'BUY', 'INV2', 'DLR', '20241231', '20250103', 100, 100, 10000, 50, 0, 10050, 1, 'NOK', 100, 'A', 1, 0, 0)," +
-            " (700011, 'FUND1', 'SELL', 'INV1', 'DLR', '20241231', '20250103', 50, 100, 5000, 20, 0, 4980, 1, 'NOK', 50, 'A', 1, 0, 1)," +
+            " (700011, 'FUND1', 'SELL', 'INV1', 'DLR', '20241231', '20250103', 50, 100, 5000, 20, 5, 4980, 1, 'NOK', 50, 'A', 1, 0, 1)," +
             " (700012, 'FUND1', 'BUY', 'INV1', 'DLR', '20241231', '20250103', 20, 100, 2000, 10, 0, 2010, 1, 'NOK', 20, 'A', 0, 0, 0);");
         run.Run("N1", "FUND1", "2024-12-31");                                        // loads the fund setup, which is kept once read
         BusinessBaseCore.Models.SettingsRepository.FundSetup.SetTransactionRateAfterNAV = true;
         try { run.Run("N1", "FUND1", "2024-12-31"); }
         finally { BusinessBaseCore.Models.SettingsRepository.FundSetup.SetTransactionRateAfterNAV = false; }
 
-        var deals = run.Rows("Fund", "SELECT UnitNumber, Value, Cost, IncInterest FROM Transactions WHERE Transnumber >= 700010 ORDER BY Transnumber")
+        var deals = run.Rows("Fund", "SELECT UnitNumber, Value, Cost, IncInterest, Correction FROM Transactions WHERE Transnumber >= 700010 ORDER BY Transnumber")
             .Select(r => string.Join(" ", r.Values.Select(v => Convert.ToDouble(v).ToString(System.Globalization.CultureInfo.InvariantCulture)))).ToList();
-        Assert.Equal("100 10604.61 53.02 -19", deals[0]);       // units fixed: the value follows the rate 106.0461; interest -0.19 a unit
-        Assert.Equal("50 5302.3 322.3 -9.5", deals[1]);         // a sell with a fixed cash amount: the cost is the value less the cash
-        Assert.Equal("18.859722 2000 10 -3.58", deals[2]);      // the value fixed: the units follow the rate
+        Assert.Equal("100 10604.61 53.02 -19 0", deals[0]);       // units fixed: the value follows the rate 106.0461; interest -0.19 a unit
+        Assert.Equal("50 5302.3 317.3 -9.5 0", deals[1]);         // a sell with a fixed cash amount: the cost is the value less the cash and the bank cost
+        Assert.Equal("18.859722 2000 10 -3.58 0", deals[2]);      // the value fixed: the units follow the rate
+    }
+
+    [Fact]
+    public void N2_ACustodyFeeAloneIsStored_ALaterCalculationWithoutItCountsNone_AndDeferredTaxFollowsTheResult()
+    {
+        using var run = new LibraryHarness("USE [Invest Fund]\nGO\nUPDATE Funds SET CustodyFeeYear = 0.5;");
+        run.Run("N1", "FUND1", "2024-12-31");                                        // loads the fund setup, which is kept once read
+        var nav = new BusinessBaseCore.Models.NAVRepository();
+        BusinessBaseCore.Models.SettingsRepository.FundSetup.CalculateCustodyFee = true;
+        try
+        {
+            nav.CalculateNAVAsync("FUND1", new DateTime(2024, 12, 31)).Wait();
+            Assert.NotEqual(0m, nav.NAV.CustodyFeeFromLastNAV);
+            Assert.Equal("", nav.SaveNAV());
+            Assert.Equal(30, run.Rows("Fund", "SELECT * FROM DailyFee WHERE FeeCode IS NOT NULL").Count);   // one a day from the 2nd to the 31st
+            DatabaseDefinitionCore.DatabaseHandler.Databases.FundBase.Execute("UPDATE Funds SET CustodyFeeYear = 0");
+            nav.CalculateNAVAsync("FUND1", new DateTime(2024, 12, 31)).Wait();
+            Assert.Equal(0m, nav.NAV.CustodyFeeFromLastNAV);
+        }
+        finally { BusinessBaseCore.Models.SettingsRepository.FundSetup.CalculateCustodyFee = false; }
+
+        nav.FundInfo.TaxOnProfitPercent = 22;
+        (nav.NAV.UnrealizedResult, nav.NAV.DeferredTaxToLastNAV, nav.NAV.RealizedResult) = (1000m, 0m, 0m);
+        Assert.Equal(220m, nav.CalculateDeferredTax("FUND1", new DateTime(2024, 12, 31)));   // no loss carried forward
+        (nav.NAV.UnrealizedResult, nav.NAV.DeferredTaxToLastNAV) = (-1000m, 500m);
+        Assert.Equal(0m, nav.CalculateDeferredTax("FUND1", new DateTime(2024, 12, 31)));     // a loss takes the stored tax to 0
     }
 
     [Fact]
