@@ -325,9 +325,10 @@ namespace BusinessBaseCore.Models
                 {
                     currInvestorGroup = posList[0].InvestorGroup;
                     decimal maxPercentBuy = posList[0].MarketValueCash;
-                    decimal maxPercentSale = posList[0].MarketValueCash;
-                    int maxPercentBuyNo = 0;
-                    int maxPercentSaleNo = 0;
+                    decimal maxPercentSale = posList[0].CurrentAsset;
+                    // -1 is a side that the group has no candidate for.
+                    int maxPercentBuyNo = -1;
+                    int maxPercentSaleNo = -1;
                     int count = 0;
                     foreach (OrderAllocation p in posList)
                     {
@@ -340,8 +341,6 @@ namespace BusinessBaseCore.Models
                                 {
                                     posList[maxPercentBuyNo].Include = true;
                                 }
-                                maxPercentBuy = p.MarketValueCash;
-                                maxPercentBuyNo = count;
                             }
                             else
                             {
@@ -349,9 +348,12 @@ namespace BusinessBaseCore.Models
                                 {
                                     posList[maxPercentSaleNo].Include = true;
                                 }
-                                maxPercentSale = p.MarketValueCash;
-                                maxPercentSaleNo = count;
                             }
+                            // The new group starts from its first row, on that row's side.
+                            maxPercentBuy = p.MarketValueCash;
+                            maxPercentBuyNo = p.Side == TransTypes.Buy ? count : -1;
+                            maxPercentSale = p.CurrentAsset;
+                            maxPercentSaleNo = p.Side == TransTypes.Sale ? count : -1;
                         }
                         else
                         {

@@ -1,3 +1,4 @@
+using BusinessBaseCore.Models;
 using Xunit;
 
 namespace BackEnd.Tests;
@@ -47,5 +48,23 @@ public class OrderJobTests
         // FUND1's quantity is cut to what its cash buys, and its amounts follow: 185.12 x 270.50 + 107.99 expenses.
         Assert.Contains("Investor=FUND1, Include=True, OrderAsset=185.12014787430683918669131238, NewPercent=0, AmountInstrument=50182.98", output);
         Assert.Contains("in equal shares:\n  Investor=FUND1, OrderAsset=28\n  Investor=INV1, OrderAsset=28\n", output);   // 90 over three orders, less expenses
+    }
+
+    [Fact]
+    public void O1_OneOrderPerGroup_GoesToTheInvestorWithTheMostCashInEachGroup()
+    {
+        using var run = new LibraryHarness("USE [Invest Service]\nGO\nUPDATE Address SET InvestorGroup = 'G2', DefaultPortfolio = 'A1' WHERE ShortCode = 'INV2';\n" +
+            "UPDATE Address SET InvestorGroup = 'G2' WHERE ShortCode = 'FUND1';");
+        run.Run("O1", "EQNR", "50000", "2024-12-31");
+        var orders = new OrderRepository();
+        var instrument = new InstrumentsRepository().GetInstrument("EQNR");
+        var order = orders.CalculateOrder(new Order
+        {
+            Symbol = "EQNR", Side = TransTypes.Buy, OrderType = OrderTypes.MarketOrder, Module = instrument.Module, Broker = "BRK", CurrencyCode = "NOK", CurrencyRate = 1,
+            LastPrice = 270.5m, AmountBase = 50000, AllocationMethod = AllocationMethods.InvestorMarketValue, OneOrderPer = OneOrderPer.InvestorGroup
+        }, "AmountBase");
+
+        var allocated = orders.AllocatePositions(orders.GetPositionsForAllocation("EQNR", order.Side, "", new DateTime(2024, 12, 31)), order, instrument);
+        Assert.Equal(new[] { "INV1", "FUND1" }, allocated.Where(p => p.Include).Select(p => p.Investor));   // G1: INV1; G2: FUND1's 50 075 over INV2's 0
     }
 }
