@@ -864,7 +864,7 @@ namespace BusinessBaseCore.Models
                     item.SoldResultLocal = ((((item.SoldNumber * Rate) / item.RateFactor) - (item.Number == 0 ? 0 : ((Expenses * item.SoldNumber) / SaleNumber))) * CurrencyRate);
                     item.SoldResultLocal -= item.SoldCostPriceLocal;
 
-                    item.SoldAgio = (((item.SoldNumber * (item.Rate ?? 0) / item.RateFactor) * (item.Number ?? 0)) * ((saleTransaction.CurrencyRate ?? 0) - (item.CurrencyRateBuy ?? 0))) / CurrencyRepository.CurrencyDivide(saleTransaction.CurrencyTrade);
+                    item.SoldAgio = ((item.SoldNumber * (item.Rate ?? 0) / item.RateFactor) * ((saleTransaction.CurrencyRate ?? 0) - (item.CurrencyRateBuy ?? 0))) / CurrencyRepository.CurrencyDivide(saleTransaction.CurrencyTrade);
                     item.Rest = item.AvailableNumber - item.SoldNumber;
 
                     SoldNumber += item.SoldNumber;

@@ -85,6 +85,11 @@ public class TradeJobTests
         Assert.Equal(0.0, Convert.ToDouble(trades[2]["OpenedNumber"]));
         Assert.Equal(225.0, Convert.ToDouble(trades[2]["RateBuy"]));                                   // (6 x 220 + 2 x 240) / 8
         Assert.Equal(new object[] { 2L, 42L }, run.Rows("Total", "SELECT TransnumberBuy FROM ProTransLink WHERE Transnumber = 44 ORDER BY TransnumberBuy").Select(l => l["TransnumberBuy"]));
+
+        var repository = new BusinessBaseCore.Models.TransactionsRepository();
+        var sale = repository.GetTransaction(44);
+        repository.GetCostTransactions(sale, "Stocks", false, false).Wait();
+        Assert.Equal(-12540m, sale.SoldAgio);                                                       // 6 of lot 2 x 220 x (1 - 10.5); lot 42 bought at the sale's rate
     }
 
     [Fact]
