@@ -67,17 +67,17 @@ INSERT INTO Stocks (Symbol) VALUES ('NHY');
     [Fact]
     public void P8_WriteXMLFiles_InstrumentsAndHistoricPricesFromTheSavedPrices()
     {
-        using var run = new ProgramHarness(Rows, Prices);
+        using var run = new ProgramHarness(Rows + "USE [Invest Total]\nGO\nUPDATE Instruments SET Ticker = 'EQNR.OL' WHERE Symbol = 'EQNR';\n", Prices);
         run.Run(new() { ["IncludeCurrency"] = false, ["WriteXMLFiles"] = true });
 
         var instruments = XDocument.Load(Path.Combine(run.Install, "Instruments.xml")).Root!.Elements("Instrument").ToList();
-        var eqnr = instruments.Single(i => (string?)i.Element("TICKER_CODE") == "EQNR");
+        var eqnr = instruments.Single(i => (string?)i.Element("TICKER_CODE") == "EQNR.OL");
         Assert.Equal(("NO0010096985", "XOSL", "NOK", "NOR", "269.75"),
             ((string?)eqnr.Element("VP_NO"), (string?)eqnr.Element("TS_EXCH_ID"), (string?)eqnr.Element("ISO_CURR"), (string?)eqnr.Element("COUNTRY_CODE"), (string?)eqnr.Element("CLOSE_PRICE")));
         Assert.Equal(2, instruments.Count);
 
         var history = XDocument.Load(Path.Combine(run.Install, "HistoricPrices.xml")).Root!.Elements("Instrument")
-            .Where(i => (string?)i.Element("TICKER_CODE") == "EQNR").Select(i => ((string?)i.Element("CLOSE_TIMESTAMP"), (string?)i.Element("CLOSE_PRICE")));
+            .Where(i => (string?)i.Element("TICKER_CODE") == "EQNR.OL").Select(i => ((string?)i.Element("CLOSE_TIMESTAMP"), (string?)i.Element("CLOSE_PRICE")));
         Assert.Equal(new[] { (Today.ToString("yyyyMMdd") + "000000", "269.75"), (Today.AddDays(-3).ToString("yyyyMMdd") + "000000", "268.40"),
             (Today.AddDays(-2).ToString("yyyyMMdd") + "000000", "271.10"), (Today.AddDays(-1).ToString("yyyyMMdd") + "000000", "269.75") }, history);
     }

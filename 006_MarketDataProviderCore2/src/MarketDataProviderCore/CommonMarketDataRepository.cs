@@ -705,8 +705,8 @@ namespace MarketDataProviderCore
 
         /// <summary>
         /// Writes Instruments.xml and HistoricPrices.xml, replacing any existing files. Each
-        /// history row is matched to a PB instrument by TICKER_CODE equal to its Symbol. Rows
-        /// without a match are left out of the history file.
+        /// history row is matched to the PB instrument made from the instrument with its Symbol,
+        /// by ISIN, exchange and currency. Rows without a match are left out of the history file.
         /// </summary>
         public bool CreateXMLFiles()
         {
@@ -730,8 +730,9 @@ namespace MarketDataProviderCore
             foreach (var tazHist in historicRates)
             {
                 // retrieve PB instrument to include other attributes
+                Instruments? tazInstr = tazInstruments.FirstOrDefault(t => t.Symbol == tazHist.Symbol);
                 InstrumentPB? sourceInstr = pbInstruments.FirstOrDefault(
-                    x => x.TICKER_CODE == tazHist.Symbol);
+                    x => x.VP_NO == tazInstr?.ISIN && x.TS_EXCH_ID == tazInstr?.ExchangeCode && x.ISO_CURR == tazInstr?.CurrencyCode);
                 if (sourceInstr != null)
                 {
                     InstrumentPB targetInstr = new InstrumentPB();
@@ -790,6 +791,7 @@ namespace MarketDataProviderCore
             Instruments? tazInstr = DatabaseHandler.Databases.TotalBase.CreateObjectFromDatabaseTable<Instruments>("Instruments", "*", "Symbol='" + SqlText(tazSymbol) + "'", "", "", "Instruments");
             if (tazInstr != null)
             {
+                tazInstruments.Add(tazInstr);
                 // A missing exchange code is derived before the check below, so that check fails
                 // only if derivation also yields empty. Without an ISIN the ISIN check rejects it.
                 if ((tazInstr.ExchangeCode ?? "") == "" && !tazInstr.ISIN.IsNullOrEmpty())
