@@ -695,8 +695,9 @@ namespace BusinessBaseCore.Models
                         pos.InterestAccruedEndInstrument = (marketValue == 0 ? 0 : totalAccruedInterest * pos.MarketValueBase / marketValue) + accrPos[0].InterestAccruedEndInstrument; //Extra added lines older transactions
                         // The base amount uses the currency rate at the NAV date, not the rates on
                         // the days the interest accrued.
-                        pos.InterestAccruedEndBase = pos.InterestAccruedEndInstrument * histRep.GetHistoricRate(pos.CurrencyCode, navDate, true).GetValueOrDefault(); //At NAV date is used
-                        totalInterest += instrumentAccruedInterest * histRep.GetHistoricRate(pos.CurrencyCode, navDate, true).GetValueOrDefault();
+                        var navDateRate = histRep.GetHistoricRate(pos.CurrencyCode, navDate, true).GetValueOrDefault();
+                        pos.InterestAccruedEndBase = pos.InterestAccruedEndInstrument * navDateRate; //At NAV date is used
+                        totalInterest += instrumentAccruedInterest * navDateRate;
                         if (pos.UnpaidBase != 0)
                         {
                             UnpaidCashTransactions.Add(pos);
